@@ -1,0 +1,8 @@
+namespace Ads
+{
+	public interface IAdInterstitial
+	{
+		// Shows the interstitial
+		void ShowAd();
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+using NLog;
+using Xamarin.Forms;
+
+namespace LanneVia.Views.Static
+{
+    public partial class PrivacyPolicyPage : ContentPage
+    {
+        private readonly ILogger Logger = LogManager.GetCurrentClassLogger();
+
+        public PrivacyPolicyPage()
+        {
+            InitializeComponent();
+            // Hides the bar, so the header back image is the only way back.
+            NavigationPage.SetHasNavigationBar(this, false);
+            Helpers.General.TrackEvent("Show Privacy Policy");
+        }
+
+        public async void OnHeaderBackImagePressed(object sender, EventArgs e)
+        {
+            Logger.Debug("Closed PrivacyPolicy");
+            // Closes the modal screen; it only works when this page was shown with PushModalAsync,
+            // not pushed onto a navigation stack.
+            await Navigation.PopModalAsync();
+        }
+    }
+}
