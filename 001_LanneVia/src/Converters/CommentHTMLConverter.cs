@@ -1,4 +1,3 @@
-using LanneVia.Controls.Login;
 using LanneVia.Helpers;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using LanneVia.Helpers;
-using LanneVia.Helpers.Enums;
 using LanneVia.Interfaces;
-using LanneVia.RestClasses;
+using static LanneVia.Data.RestClasses;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using SQLite;
@@ -13,7 +12,6 @@ using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using NLog;
-using LanneVia.Extensions;
 using Xamarin.Forms;
 
 namespace LanneVia.Data

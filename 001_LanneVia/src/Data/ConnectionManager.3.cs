@@ -1,5 +1,5 @@
 using LanneVia.Helpers;
-using LanneVia.RestClasses;
+using static LanneVia.Data.RestClasses;
 using Newtonsoft.Json;
 using SQLite;
 using System;

@@ -5,7 +5,7 @@ namespace LanneVia.Data
     using Newtonsoft.Json;
     using NLog;
     using Plugin.Connectivity;
-    using RestClasses;
+    using static LanneVia.Data.RestClasses;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

@@ -12,7 +12,6 @@ using Plugin.Settings;
 using SQLite;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
-using LanneVia.Resources.L10N;
 using ModernHttpClient;
 using Plugin.Connectivity.Abstractions;
 using LanneVia.Controls;

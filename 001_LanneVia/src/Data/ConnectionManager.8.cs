@@ -1,5 +1,3 @@
-using LanneVia.Model;
-using LanneVia.Services;
 using SQLite;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LanneVia.Helpers;
-using LanneVia.Models;
 using NLog;
 using Plugin.Contacts;
 using Plugin.Connectivity;

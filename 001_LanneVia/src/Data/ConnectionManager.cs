@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using LanneVia.Helpers;
 using SQLite;
-using LanneVia.RestClasses;
 using Newtonsoft.Json;
 using System.Diagnostics;
 using System;

@@ -7,9 +7,7 @@ using Xamarin.Forms;
 using PanCardView;
 using System.Net.Http;
 using FFImageLoading;
-using LanneVia.Adapters;
 using static LanneVia.Helpers.General;
-using LanneVia.Pages;
 using LanneVia.Data;
 
 namespace LanneVia.Helpers

@@ -1,5 +1,5 @@
 using LanneVia.Helpers;
-using LanneVia.Helpers.General;
+using static LanneVia.Helpers.General;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

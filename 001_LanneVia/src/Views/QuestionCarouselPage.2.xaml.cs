@@ -1,9 +1,5 @@
 using LanneVia.Data;
 using LanneVia.Helpers;
-using LanneVia.Logic;
-using LanneVia.Logic.Interfaces;
-using LanneVia.Resources;
-using LanneVia.Resources.Attributes;
 using NLog;
 using Plugin.StoreReview;
 using Plugin.StoreReview.Abstractions;

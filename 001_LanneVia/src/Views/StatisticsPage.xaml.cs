@@ -1,9 +1,8 @@
 using System;
 using LanneVia.Data;
-using LanneVia.Data.RestClasses;
+using static LanneVia.Data.RestClasses;
 using LanneVia.Helpers;
 using LanneVia.Interfaces;
-using LanneVia.Services;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,7 +1,4 @@
-using LanneVia.Services;
-using LanneVia.Services.DataService;
 using LanneVia.ViewModels;
-using LanneVia.ViewModels.Community;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using System;
-using LanneVia.CustomClasses;
 using LanneVia.Data;
-using LanneVia.Data.RestClasses;
+using static LanneVia.Data.RestClasses;
 using LanneVia.Views.UserProfile;
 using NLog;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using LanneVia.Views.Chats;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,12 +1,5 @@
 using LanneVia.Converters;
-using LanneVia.Services;
-using LanneVia.Services.Navigation;
-using LanneVia.Styles;
-using LanneVia.Utilities;
 using LanneVia.ViewModels;
-using LanneVia.ViewModels.Tools;
-using LanneVia.Views.Payment;
-using LanneVia.Views.Response;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,5 @@
 using LanneVia.Data;
 using LanneVia.Helpers;
-using LanneVia.Services.BackendStub;
-using LanneVia.Services.DependencyInjection;
-using LanneVia.Services.Xamarin;
 using LanneVia.Views.Quiz;
 using LanneVia.Views.Static;
 using LanneVia.Views.Templates;

@@ -1,5 +1,4 @@
 using LanneVia.Helpers;
-using LanneVia.Models;
 using LanneVia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

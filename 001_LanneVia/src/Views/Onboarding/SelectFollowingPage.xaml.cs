@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using NLog;
 using LanneVia.Data;
-using LanneVia.Data.RestClasses;
+using static LanneVia.Data.RestClasses;
 using LanneVia.Helpers;
 using LanneVia.Interfaces;
 using Xamarin.Forms;

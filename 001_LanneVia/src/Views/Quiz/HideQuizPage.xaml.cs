@@ -2,7 +2,6 @@ using NLog;
 using System;
 
 using LanneVia.Helpers;
-using LanneVia.Models;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LanneVia.Data;
-using LanneVia.DependencyServices;
 using LanneVia.Helpers;
 using LanneVia.ViewModels;
 using NLog;

@@ -3,7 +3,6 @@ using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LanneVia.Helpers;
-using LanneVia.Models;
 using NLog;
 using Acr.UserDialogs;
 using System.IO.Compression;

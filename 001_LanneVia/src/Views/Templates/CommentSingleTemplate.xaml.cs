@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using LanneVia.Helpers;
-using LanneVia.Model;
 using LanneVia.Views.UserProfile;
 using NLog;
 using System;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using LanneVia.Models;
 
 namespace LanneVia.Views.Templates
 {

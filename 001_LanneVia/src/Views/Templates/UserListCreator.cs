@@ -1,5 +1,5 @@
 using LanneVia.Data;
-using LanneVia.Data.RestClasses;
+using static LanneVia.Data.RestClasses;
 using LanneVia.Helpers;
 using LanneVia.Views.Quiz;
 using System;

@@ -1,4 +1,3 @@
-using LanneVia.Models;
 using Newtonsoft.Json.Linq;
 using NLog;
 using Plugin.Connectivity;

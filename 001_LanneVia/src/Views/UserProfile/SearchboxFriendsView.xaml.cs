@@ -7,9 +7,7 @@ using Acr.UserDialogs;
 using LanneVia.Data;
 using LanneVia.Helpers;
 using LanneVia.Views.Templates;
-using LanneVia.Network;
 using NLog;
-using LanneVia.Logs;
 
 namespace LanneVia.Views.UserProfile
 {
