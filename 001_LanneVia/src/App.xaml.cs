@@ -329,7 +329,7 @@ namespace LanneVia
                 Guid? installationId = await AppCenter.GetInstallIdAsync();
                 Logger.Debug("InstallationId: " + installationId?.ToString());
                 // Compares only when both ids are known. A stored empty InstallationId never
-                // triggers a logout.
+                // triggers a logout; it takes the first known id instead.
                 if (installationId != null && Settings.InstallationId != Guid.Empty)
                 {
                     // A different AppCenter install id logs the user out, stores the new id and
@@ -339,10 +339,11 @@ namespace LanneVia
                         Logger.Debug($"InstallationId is updated '{Settings.InstallationId}' vs. '{installationId}'. Logout.");
                         await dbConnectionManager.LogOut();
                         Settings.InstallationId = (Guid)installationId;
-                        MainPage = null;
-                        MainPage = new RegistrationPage();
+                        Device.BeginInvokeOnMainThread(() => { MainPage = null; MainPage = new RegistrationPage(); });
                     }
                 }
+                else if (installationId != null)
+                    Settings.InstallationId = (Guid)installationId;
                 // The configuration table refresh runs after the installation check, so a logout
                 // above happens first.
                 await General.updateTableAsync(General.UpdateRequests.Configuration, false, false, false);
@@ -846,7 +847,7 @@ namespace LanneVia
                                     if (add.ActionDate == newsDate && (add.CommentID == id||add.QuestionID==id||add.UserID==id))
                                     {
                                         Logger.Info("Add News '" + add.Id + "' into ReadedNews");
-                                        await dbConnectionManager.AddNewsToReadedNewsAsync(news);
+                                        await dbConnectionManager.AddNewsToReadedNewsAsync(new List<News> { add });
                                     }
                                 }
 
@@ -935,7 +936,7 @@ namespace LanneVia
         /// async void: the caller does not wait for the quiz page. Errors are tracked in the catch
         /// below and go no further.
         /// </summary>
-        private async void HandleQuiz(Data.Questions q)
+        internal async void HandleQuiz(Data.Questions q)
         {
             // The first-visit event is sent only on the very first app start, when AppStartCounter
             // is 1.
@@ -1005,7 +1006,7 @@ namespace LanneVia
             }
         }
 
-        private async Task OpenQuizCarousel(QuizRounds quiz)
+        internal async Task OpenQuizCarousel(QuizRounds quiz)
         {
             // Shows only open questions until the user has answered every question in the round.
             bool openQuestionsOnly = !quiz.AllQuestionsAnsweredByCurrentUser;

@@ -518,7 +518,7 @@ namespace LanneVia
                             Settings.SelectedTab = activeTab.Community.ToString();
                             SetActiveView(communityView);
                             await General.updateTableAsync(General.UpdateRequests.News, false, true);
-                            communityView.UpdateCarousel();
+                            await communityView.UpdateCarousel();
                             if (Settings.HasNewsFirstInfo)
                             {
                                 Settings.HasNewsFirstInfo = false;
@@ -656,7 +656,7 @@ namespace LanneVia
             ScrollActiveTabToTop();
         }
 
-        public async void OnHeaderUserImagePressed(object sender, EventArgs e)
+        public async Task OnHeaderUserImagePressed(object sender, EventArgs e)
         {
             // The page is disabled during the lookups so repeated taps cannot push several profile
             // pages. It is enabled again after the push.

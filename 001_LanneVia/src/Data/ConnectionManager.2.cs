@@ -18,7 +18,7 @@ namespace LanneVia.Data
 {
     public partial class ConnectionManager
     {
-        public async Task<List<Questions>> RetrieveAllQuestionsAsync(Guid targetUserID, Guid quizRoundID)
+        public async Task<List<Questions>> RetrieveAllQuestionsAsync(Guid targetUserID = default, Guid quizRoundID = default)
         {
             Logger.Debug($"RetrieveAllQuestionsAsync -> Start (TargetUser: {targetUserID}.");
             IEnumerable<Questions> AllQuestions;
@@ -168,9 +168,9 @@ namespace LanneVia.Data
             return Questions;
         }
 
-        public async Task<List<Questions>> GetAllQuestionsAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions, bool orderByPopularity, bool orderByPriority, Guid alwaysIncludeThisQuestion)
+        public async Task<List<Questions>> GetAllQuestionsAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions, bool orderByPopularity, bool orderByPriority, Guid alwaysIncludeThisQuestion = default, bool includeChats = false, bool onlyFromMyTeam = false, bool includeQuizRounds = false)
         {
-            return await this.GetAllQuestionsAsync(includeUnansweredQuestions, includeAnsweredQuestions, orderByPopularity, orderByPriority, alwaysIncludeThisQuestion, false, false, false);
+            return await this.GetAllQuestionsFromSQLite(includeUnansweredQuestions, includeAnsweredQuestions, alwaysIncludeThisQuestion, onlyFromMyTeam, includeChats, includeQuizRounds, orderByPopularity, orderByPriority);
         }
 
         public async Task<List<Questions>> GetAllCategoryQuestionsAsync(string category)
@@ -216,7 +216,7 @@ namespace LanneVia.Data
         /// fields unchanged. The method returns false when the question is not in the local table,
         /// and nothing is written.
         /// </summary>
-        public async Task<bool> UpdateQuestionAsync(Guid QuestionID, int? commentsCount = null, QuestionComments lastComment = null, bool? sortResultsByVotes = null)
+        public async Task<bool> UpdateQuestionAsync(Guid QuestionID, int? commentsCount = null, QuestionComments lastComment = null, bool? isUserMember = null)
         {
             Questions q = GetQuestion(QuestionID);
             if (q != null)
@@ -229,8 +229,8 @@ namespace LanneVia.Data
                     q.LastCommentBy = lastComment.UserName;
                 if (commentsCount.HasValue)
                     q.TotalComments = commentsCount.Value;
-                if (sortResultsByVotes.HasValue)
-                    q.SortResultsByVotes = sortResultsByVotes.Value;
+                if (isUserMember.HasValue)
+                    q.SortResultsByVotes = isUserMember.Value;
                 await conn.UpdateAsync(q);
                 return true;
             }
@@ -501,7 +501,7 @@ namespace LanneVia.Data
             return result;
         }
 
-        public async Task<IEnumerable<QuestionAnswers>> PostQuestionAnswerAsync(Guid questionID, int answer, bool hasReadInfoText)
+        public async Task<IEnumerable<QuestionAnswers>> PostQuestionAnswerAsync(Guid questionID, int answer, bool hasReadInfoText = false)
         {
             return await this.PostQuestionAnswerAsync(questionID, answer, string.Empty, string.Empty, hasReadInfoText);
         }

@@ -82,12 +82,12 @@ namespace LanneVia.Data
         /// Gets all question options synchroneously
         /// </summary>
         /// <returns>The all question options.</returns>
-        /// <param name="QuestionID">Question I.</param>
-        public List<QuestionOptions> GetAllQuestionOptions (Guid QuestionID)
+        /// <param name="questionID">Question I.</param>
+        public List<QuestionOptions> GetAllQuestionOptions (Guid questionID)
         {
             lock (CollisionLock)
             {
-                return _connSync.Table<QuestionOptions> ().Where (qo => qo.QuestionID == QuestionID).OrderBy (qo => qo.OptionID).ToList ();
+                return _connSync.Table<QuestionOptions> ().Where (qo => qo.QuestionID == questionID).OrderBy (qo => qo.OptionID).ToList ();
             }
         }
 
@@ -350,7 +350,7 @@ namespace LanneVia.Data
         /// branch also leaves out the current user's own comments. Results are newest first, at
         /// most maxCount.
         /// </summary>
-        public async Task<List<QuestionComments>> GetLatestQuestionCommentsAsync (int maxCount, bool onlyFromMyFriends, bool onlyNotFromMyFriends)
+        public async Task<List<QuestionComments>> GetLatestQuestionCommentsAsync (int maxCount, bool onlyFromMyFriends, bool onlyNotFromMyFriends = false)
         {
             List<QuestionComments> comments;
 
@@ -509,7 +509,7 @@ namespace LanneVia.Data
         /// <summary>
         /// Add new Comment from user to server and also store in local database.
         /// </summary>
-        public async Task<List<QuestionComments>> PostQuestionCommentAsync (Guid? commentID, Guid? questionID, Guid? parentCommentID, string Comment, string TaggedUsersList)
+        public async Task<List<QuestionComments>> PostQuestionCommentAsync (Guid? commentID = null, Guid? questionID = null, Guid? parentCommentID = null, string comment = null, string taggedUserIDs = null)
         {
             Logger.Debug ($"PostQuestionCommentAsync -> Start.");
 
@@ -524,11 +524,11 @@ namespace LanneVia.Data
                     item.CommentID = commentID;
                     item.QuestionID = questionID;
                     item.ParentCommentID = parentCommentID;
-                    item.Comment = Comment;
-                    item.TaggedUsersList = TaggedUsersList;
+                    item.Comment = comment;
+                    item.TaggedUsersList = taggedUserIDs;
 
                     Logger.Debug ("Posting new comment to server.");
-                    Logger.Debug ("Tagged Users: '" + TaggedUsersList + "'.");
+                    Logger.Debug ("Tagged Users: '" + taggedUserIDs + "'.");
 
                     HttpResponseMessage response = await RestService.PostJSON (_questionCommentsUrl, item);
 

@@ -145,7 +145,7 @@ namespace LanneVia.Data
                         // survive.
                         var AllQuizRoundSponsors = JsonConvert.DeserializeObject<IEnumerable<QuizRoundSponsors>>(json);
                         //Delete table content before storing.
-                        await ReplaceTableRows("quizroundsponsors", true, quizroundsponsors: AllQuizRoundSponsors);
+                        await ReplaceTableRows("quizroundsponsors", true, AllQuizRoundSponsors: AllQuizRoundSponsors);
                         // The retrieval timestamp is set only after the table replacement
                         // completed, so a failed store keeps the previous timestamp and allows a
                         // retry.
@@ -258,7 +258,7 @@ namespace LanneVia.Data
                     {
                         var AllUserRanking = JsonConvert.DeserializeObject<IEnumerable<UserRanking>>(json);
                         //Delete table content before storing.
-                        await ReplaceTableRows("userranking", true, userRanking: AllUserRanking);
+                        await ReplaceTableRows("userranking", true, AllUserRanking: AllUserRanking);
                         // Timestamp only on a successful store, so failures leave the last good
                         // retrieval time.
                         Settings.LastRetrievalUserRanking = DateTime.UtcNow;
@@ -448,7 +448,7 @@ namespace LanneVia.Data
                         // the call still counts as a success.
                         if (allQuestionDraftImages != null)
                         {
-                            await ReplaceTableRows("questiondraftimages", true, questionDraftImages: allQuestionDraftImages);
+                            await ReplaceTableRows("questiondraftimages", true, AllQuestionDraftImages: allQuestionDraftImages);
                         }
 
                         // Set even when the body was "null" and nothing was stored, so a null
@@ -796,7 +796,7 @@ namespace LanneVia.Data
 
                         // All option rows are replaced, including the IsMember flags that the
                         // GetAllMyUserOptions queries rely on.
-                        await ReplaceTableRows("useroptions", true, allMyUserOptions: AllOptions);
+                        await ReplaceTableRows("useroptions", true, AllOptions: AllOptions);
 
                         // The timestamp is set only after the store succeeded.
                         Settings.LastRetrievalUserOptions = DateTime.UtcNow;
@@ -851,7 +851,7 @@ namespace LanneVia.Data
                         AllOptions = JsonConvert.DeserializeObject<List<UserOptions>>(json);
 
                         //Delete table content before storing.
-                        await ReplaceTableRows("useroptions", true, allMyUserOptions: AllOptions);
+                        await ReplaceTableRows("useroptions", true, AllOptions: AllOptions);
 
                         Settings.LastRetrievalUserOptions = DateTime.UtcNow;
                     }

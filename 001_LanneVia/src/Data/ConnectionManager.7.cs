@@ -86,7 +86,5 @@ namespace LanneVia.Data
             Logger.Debug("Logout -> end");
             return true;
         }
-
-        static readonly object CollisionLock = new object();
     }
 }

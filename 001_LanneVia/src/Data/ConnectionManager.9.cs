@@ -17,7 +17,7 @@ namespace LanneVia.Data
         /// Counts questions matching either flag; with both flags false the predicate is never
         /// true, so the result is always zero.
         /// </summary>
-        public async Task<int> GetQuestionsCountAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions)
+        public async Task<int> CountAllQuestionsAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions)
         {
             List<Guid> conditionQuestions;
             if (includeUnansweredQuestions)
@@ -56,7 +56,7 @@ namespace LanneVia.Data
         /// While another check runs, callers poll every second and then return the shared cached
         /// result instead of starting a second check.
         /// </summary>
-        internal static async Task<bool> IsConnectedAsync(bool checkHost, bool showOfflineInfobox)
+        internal static async Task<bool> IsConnectedAsync(bool checkHost = true, bool showOfflineInfobox = false)
         {
             var Logger = LogManager.GetCurrentClassLogger();
 

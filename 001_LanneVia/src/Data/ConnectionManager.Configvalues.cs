@@ -58,7 +58,7 @@ namespace LanneVia.Data
                         var configvalues = JsonConvert.DeserializeObject<IEnumerable<ConfigValues>>(json);
 
                         // all configvalues needs to get replaced
-                        await ReplaceTableRows("configvalues", true, configvalues: configvalues);
+                        await ReplaceTableRows("configvalues", true, AllConfigValues: configvalues);
 
                         // Cached advert settings are refreshed right after the table write and
                         // again below when updated is true.

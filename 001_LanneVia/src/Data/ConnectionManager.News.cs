@@ -126,7 +126,7 @@ namespace LanneVia.Data
                             Logger.Debug("Retrieved " + mediaNews.Count().ToString() + " MediaNews and user from Server.");
 
                             // all mediaNews needs to get replaced in the local DB
-                            await ReplaceTableRows("medianews", true, mediaNews: mediaNews);
+                            await ReplaceTableRows("medianews", true, AllMediaNews: mediaNews);
 
                             // The timestamp is set only after the local table was replaced, so a
                             // failed write leaves the previous retrieval time.
@@ -240,7 +240,7 @@ namespace LanneVia.Data
                                 Logger.Debug("Retrieved " + news.Count().ToString() + " news from server.");
 
                                 // all news needs to get replaced in the local DB
-                                await ReplaceTableRows("news", true, news: news);
+                                await ReplaceTableRows("news", true, AllNews: news);
 
                                 Settings.LastRetrievalNews = DateTime.UtcNow;
                                 updated = true;

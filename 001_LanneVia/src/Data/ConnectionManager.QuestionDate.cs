@@ -7,7 +7,7 @@ namespace LanneVia.Data
 {
     public partial class ConnectionManager
     {
-        public async Task<bool> SetQuestionDate(Guid questionID, DateTime? lastDownloadCommentsFromServer, DateTime? lastRead)
+        public async Task<bool> SetQuestionDate(Guid questionID, DateTime? lastDownloadCommentsFromServer, DateTime? lastRead = null)
         {
             try
             {

@@ -17,17 +17,17 @@ namespace LanneVia.Data
         /// <summary>
         /// Calls the ReportContent web service with given parameters.
         /// </summary>
-        /// <param name="ContentType">type of content that shall be reported, e.g. "Question".</param>
+        /// <param name="reportType">type of content that shall be reported, e.g. "Question".</param>
         /// <param name="ContentID">ID of the content that shall be reported.</param>
         /// <param name="Reason">Reason the user wants to report the content.</param>
         /// <returns>ReportID or Empty GUID if there was an issue.</returns>
-        public async Task<Guid> ReportContent(String ContentType, Guid ContentID, String Reason)
+        public async Task<Guid> ReportContent(String reportType, Guid ContentID, String Reason)
         {
             Guid reportID;
 
             //build a report structure
             RestClasses.ReportContent aReport = new RestClasses.ReportContent();
-            aReport.ContentType = ContentType;
+            aReport.ContentType = reportType;
             aReport.ContentID = ContentID;
             aReport.Reason = Reason;
 

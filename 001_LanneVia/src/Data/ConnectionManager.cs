@@ -598,7 +598,7 @@ namespace LanneVia.Data
 			return returnValue;
 		}
 
-		public async Task<Guid> LoginUser(Guid? currentUserID)
+		public async Task<Guid> LoginUser(Guid? currentUserID = null)
 		{
 			Logger.Debug(string.Format(@"LoginUser -> Start [{0:O}].", DateTime.Now));
 
@@ -808,7 +808,7 @@ namespace LanneVia.Data
 						{
 							Logger.Debug(string.Format("Retrieved {0} questions from server.", questionsDownloaded.Count()));
 							// Replace all questions
-							await ReplaceTableRows<Questions>("questions", true, questionsDownloaded);
+							await ReplaceTableRows("questions", true, questionsDownloaded);
 
 							// The timestamp advances only after the table has been replaced. A
 							// failed replace keeps the old window for the next attempt.

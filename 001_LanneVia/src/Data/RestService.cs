@@ -95,10 +95,10 @@ namespace LanneVia.Data
 			bool bConnected;
 			// The connectivity pre-check is a config switch. When it is off, the GET is always
 			// attempted.
-			if (Helpers.ConfigValues.CheckConnectivityBeforeGet())
+			if (ConfigValues.CheckConnectivityBeforeGet())
 			{
 				Logger.Debug("Check connectivity before GET.");
-				bConnected = await Helpers.ConnectivityCheck.IsConnectedAsync(true);
+				bConnected = await ConnectivityCheck.IsConnectedAsync(true);
 				Logger.Debug("Is Connected: " + bConnected.ToString() + ".");
 			}
 			else
@@ -116,7 +116,7 @@ namespace LanneVia.Data
 					Logger.Debug("Calling GET '" + url + "'.");
 					var response = await client.GetAsync(url);
 					Logger.Debug("Check whether success code was returned from '" + url + "'.");
-					Helpers.ConnectivityCheck.CheckSuccess(response);
+					ConnectivityCheck.CheckSuccess(response);
 
 					Logger.Debug("SuccessCode returned. Read return value from '" + url + "' into string.");
 					json = await response.Content.ReadAsStringAsync();
@@ -129,7 +129,7 @@ namespace LanneVia.Data
 
 						// Failures only count as transfer errors while the device still reports a
 						// connection, so offline failures leave the counter unchanged.
-						if (await Helpers.ConnectivityCheck.IsConnectedAsync(true, true))
+						if (await ConnectivityCheck.IsConnectedAsync(true, true))
 						{
 							Settings.TransferErrors++;
 

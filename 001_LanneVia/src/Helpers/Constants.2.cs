@@ -1,6 +1,6 @@
 namespace LanneVia.Helpers
 {
-    public static class Constants
+    public static partial class Constants
     {
         // Azure setting
         public const string ListenConnectionString = "Endpoint=sb://notifications.example/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=<shared-access-key>";

@@ -1,6 +1,6 @@
 namespace LanneVia.Helpers
 {
-	public class Constants
+	public partial class Constants
     {
         #region 
         /// <summary>

@@ -279,7 +279,7 @@ namespace LanneVia.Helpers
         /// <param name="alwaysUpdate">True to update always (independend of last refreshed timestamp).</param>
         /// <param name="showInfobox">True to show an infobox about updating.</param>
         /// <returns>True when table got updated, false otherwise.</returns>
-        public static async Task<bool> updateTableAsync(UpdateRequests tableToUpdate, bool alwaysUpdate, bool showInfobox, bool tapPush=false)
+        public static async Task<bool> updateTableAsync(UpdateRequests tableToUpdate, bool alwaysUpdate = false, bool showInfobox = false, bool tapPush=false)
         {
             var Logger = LogManager.GetCurrentClassLogger();
             Logger.Debug("UpdateTableAsync -> Start [{0} - Always update: {1}]", tableToUpdate.ToString(), alwaysUpdate.ToString());
@@ -641,7 +641,7 @@ namespace LanneVia.Helpers
         /// Updates all tables necessary if needed (or because alwaysUpdate == true).
         /// </summary>
         /// <returns></returns>
-        public static async Task<List<string>> updateTablesSilentAsync(bool alwaysUpdate)
+        public static async Task<List<string>> updateTablesSilentAsync(bool alwaysUpdate = false)
         {
             var Logger = LogManager.GetCurrentClassLogger();
             Logger.Debug("UpdateTablesSilentAsync -> Start (Always update: " + alwaysUpdate.ToString() + ").");

@@ -25,7 +25,7 @@ namespace LanneVia.Views
         bool isLogin = false;
         string email;
 
-        public PinPage(string email, bool isLogin, string pin = "")
+        public PinPage(string email, bool isLogin = false, string pin = "")
         {
             InitializeComponent();
             this.email = email;

@@ -24,7 +24,7 @@ namespace LanneVia.Views
         /// </summary>
         Guid _currentQuestionId;
 
-        readonly ILogger Logger = LogManager.GetCurrentClassLogger();
+        static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 
         Grid pageGrid;
 
@@ -172,8 +172,8 @@ namespace LanneVia.Views
         /// <returns></returns>
         Grid CreateReadonlyGridTemplate(Questions currentQuestion)
         {
-            // Kept in a field because SwitchOptionsInfoText finds the views to toggle by walking
-            // this grid's children.
+            // The info buttons hand this grid to SwitchOptionsInfoText, which finds the views to
+            // toggle by walking its children.
             pageGrid = new Grid()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -217,7 +217,7 @@ namespace LanneVia.Views
             #endregion
 
             #region Add ActionBar to header
-            StackLayout results = CreateHeaderRow(currentQuestion);
+            StackLayout results = CreateHeaderRow(currentQuestion, async (sender, e) => { await OnHeaderBackImageTapped(sender, e); });
             // The negative bottom margin pulls the header 6 units down into the image row.
             results.Margin = new Thickness(0, 0, 0, -6);
             pageGrid.Children.Add(results, 0, 0);
@@ -271,7 +271,7 @@ namespace LanneVia.Views
                 // options. They are added in this order, so the buttons are drawn above the
                 // scroller.
                 pageGrid.Children.Add(ScrollView, 0, 1);
-                pageGrid.Children.Add(CreateShowInfotextFrame(), 0, 1);
+                pageGrid.Children.Add(CreateShowInfotextFrame(OnInfoTextShowPressed), 0, 1);
                 pageGrid.Children.Add(CreateHideInfotextFrame(), 0, 1);
             }
 
@@ -319,7 +319,7 @@ namespace LanneVia.Views
             };
 
             var commentTap = new TapGestureRecognizer();
-            commentTap.Tapped += async (sender, e) => { await OnCommentsIconTapped(currentQuestion.ID); };
+            commentTap.Tapped += async (sender, e) => { await OnCommentsIconTapped(this, currentQuestion.ID); };
 
             stackCommentButton.Children.Add(commentButton);
             stackCommentButton.Children.Add(commentText);
@@ -337,7 +337,7 @@ namespace LanneVia.Views
             return pageGrid;
         }
 
-        ScrollView CreateInfoScroller(string textToShow)
+        internal static ScrollView CreateInfoScroller(string textToShow)
         {
 
             Logger.Debug("Add hidden Infotext");
@@ -362,7 +362,11 @@ namespace LanneVia.Views
             return ScrollView;
         }
 
-        Frame CreateShowInfotextFrame()
+        /// <summary>
+        /// The tap hands the grid the frame sits in to the page's show handler. QuestionCarouselPage
+        /// shares this and the hide frame, the info scroller and the switch below.
+        /// </summary>
+        internal static Frame CreateShowInfotextFrame(Action<Grid> onInfoTextShowPressed)
         {
 
             var img = new Image
@@ -390,7 +394,7 @@ namespace LanneVia.Views
             };
 
             var infoButtonTap = new TapGestureRecognizer();
-            infoButtonTap.Tapped += (sender, e) => { OnInfoTextShowPressed(); };
+            infoButtonTap.Tapped += (sender, e) => { onInfoTextShowPressed((Grid)frm.Parent); };
 
             frm.GestureRecognizers.Add(infoButtonTap);
             frm.Content = img;
@@ -398,7 +402,7 @@ namespace LanneVia.Views
             return frm;
         }
 
-        Frame CreateHideInfotextFrame()
+        internal static Frame CreateHideInfotextFrame()
         {
 
             var img = new Image
@@ -427,7 +431,7 @@ namespace LanneVia.Views
             };
 
             var infoButtonTap = new TapGestureRecognizer();
-            infoButtonTap.Tapped += (sender, e) => { OnInfoTextHidePressed(); };
+            infoButtonTap.Tapped += (sender, e) => { OnInfoTextHidePressed((Grid)frm.Parent); };
 
             frm.GestureRecognizers.Add(infoButtonTap);
 
@@ -439,7 +443,7 @@ namespace LanneVia.Views
         /// <summary>
         /// Executes when tapping on question icon
         /// </summary>
-        void OnInfoTextShowPressed()
+        void OnInfoTextShowPressed(Grid grid)
         {
             Logger.Debug("OnInfoTextShowPressed -> Start");
             // _currentQuestionId is set once per page, so the analytics event fires at most once
@@ -459,7 +463,7 @@ namespace LanneVia.Views
             }
 
             // false hides the options and shows the info text.
-            SwitchOptionsInfoText(false);
+            SwitchOptionsInfoText(grid, false);
 
             Logger.Debug("OnInfoTextShowPressed -> End");
         }
@@ -467,27 +471,26 @@ namespace LanneVia.Views
         /// <summary>
         /// Executes when tapping on question icon
         /// </summary>
-        void OnInfoTextHidePressed()
+        static void OnInfoTextHidePressed(Grid grid)
         {
             Logger.Debug("OnInfoTextHidePressed -> Start");
             // true restores the options and hides the info text again.
-            SwitchOptionsInfoText(true);
+            SwitchOptionsInfoText(grid, true);
             Logger.Debug("OnInfoTextHidePressed -> End");
         }
 
         /// <summary>
         /// Switches showing the info text and the options
         /// </summary>
+        /// <param name="grid">the grid holding the options, the info text and both buttons</param>
         /// <param name="showOptions"></param>
-        void SwitchOptionsInfoText(bool showOptions)
+        internal static void SwitchOptionsInfoText(Grid grid, bool showOptions)
         {
             //we need to search through the grid and set the visibility
             try
 
             {
                 Logger.Debug($"Show Info Text: {showOptions}.");
-
-                var grid = pageGrid;
 
                 // -1 means the height is not known yet. Xamarin.Forms reports -1 for Height before
                 // the view has been laid out, and the check below only accepts positive heights.
@@ -586,8 +589,9 @@ namespace LanneVia.Views
         /// Creates Header Row that show top-most row of the question result with back-button, author and heading
         /// </summary>
         /// <param name="currentQuestion"></param>
+        /// <param name="onBackTapped">what the back button and the whole row do when tapped</param>
         /// <returns></returns>
-        StackLayout CreateHeaderRow(Questions currentQuestion)
+        internal static StackLayout CreateHeaderRow(Questions currentQuestion, EventHandler onBackTapped)
         {
 
             //Add back button on the left
@@ -604,7 +608,7 @@ namespace LanneVia.Views
             TapGestureRecognizer backButtonTap = new TapGestureRecognizer();
             // The same recognizer is also added to the whole header row below, so a tap anywhere
             // in the header goes back.
-            backButtonTap.Tapped += async (sender, e) => { await OnHeaderBackImageTapped(sender, e); };
+            backButtonTap.Tapped += onBackTapped;
             backButton.GestureRecognizers.Add(backButtonTap);
 
             var labelTitle = new Label
@@ -1361,29 +1365,29 @@ namespace LanneVia.Views
             }
         }
 
-        async Task<bool> OnCommentsIconTapped(Guid questionId)
+        internal static async Task<bool> OnCommentsIconTapped(Page page, Guid questionId)
         {
             //if called User pressed on comment icon (bottom right)
             General.TrackEvent("User opens commentpage from icon on single result page");
-            return await ShowCommentPage(questionId);
+            return await ShowCommentPage(page, questionId);
         }
 
         /// <summary>
         /// Go to comment page of current question
         /// </summary>
         /// <returns></returns>
-        async Task<bool> ShowCommentPage(Guid questionId)
+        static async Task<bool> ShowCommentPage(Page page, Guid questionId)
         {
             // PushModalAsync completes once the comments page is shown, not when it closes. Input
             // is therefore blocked only while the page is being pushed, which keeps a second tap
             // from opening it twice.
             Logger.Debug("OnCommentsIconTapped -> Start.");
             // Stop user input
-            IsEnabled = false;
+            page.IsEnabled = false;
             // do not pass any answer ids since singlepopup does not support selection of options
-            await Navigation.PushModalAsync(new QuestionCommentsPage(questionId, new Guid()));
+            await page.Navigation.PushModalAsync(new QuestionCommentsPage(questionId, new Guid()));
             //Allow UI to interact with the user
-            IsEnabled = true;
+            page.IsEnabled = true;
             Logger.Debug("OnCommentsIconTapped -> End.");
             return true;
         }

@@ -52,7 +52,7 @@ namespace LanneVia.Views.Chat
             await App.dbConnectionManager.RetrieveAllQuestionCommentsAsync(currentQuestionId, Guid.Empty);
             await SetCommentsAsync(currentQuestionId);
 
-            await App.dbConnectionManager.SetCommentsOpenedDate(currentQuestionId);
+            await App.dbConnectionManager.SetCommentsOpenedDate(currentQuestionId, (await App.dbConnectionManager.GetAllQuestionCommentsAsync(currentQuestionId, Settings.MinDate)).Count);
 
             await ScrollToLastComment();
 

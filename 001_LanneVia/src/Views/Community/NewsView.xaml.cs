@@ -62,9 +62,9 @@ namespace LanneVia.Views.Community
                 Logger.Debug("Display question '" + questionID.ToString() + "'.");
                 General.TrackDebugEvent("Display question '" + questionID.ToString() + "'.");
 
-                // Passing queryQuestionID narrows the query to this question, but the filters
+                // Passing questionID always includes this question, but the filters
                 // still apply, so the result can be empty when the user may not see it.
-                List<Questions> allQuestions = await App.dbConnectionManager.GetAllQuestionsAsync(filterOutLiked: true, filterOutSeen: true, filterOutOwn: false, filterOutNonCurrentLocation: false, queryQuestionID: questionID);
+                List<Questions> allQuestions = await App.dbConnectionManager.GetAllQuestionsAsync(true, true, false, false, questionID);
 
                 //Wenn Frage nicht in der Fragenliste (ggf. wg. Standortfilter etc.) enthalten ist, dann nichts anzeigen.
                 if (allQuestions.Find(q => q.ID == questionID) == null)
@@ -75,9 +75,9 @@ namespace LanneVia.Views.Community
                 else
 				{
                     int startIndex = 0;
-                    // With the list built for this one question, the start index of 0 points the
-                    // carousel at the tapped question.
-                    QuestionCarouselPage questionCarousel = new QuestionCarouselPage(questionID: questionID, allQuestions, true, true, false, false, false, false, startIndex: startIndex, 99999);
+                    // The carousel opens at the tapped question; startIndex is its lowest priority,
+                    // so with 99999 every priority band is shown.
+                    QuestionCarouselPage questionCarousel = new QuestionCarouselPage(questionID, allQuestions, true, true, false, false, false, false, startIndex, 99999);
                     await this.Navigation.PushModalAsync(questionCarousel);
                 }
             }
@@ -137,7 +137,7 @@ namespace LanneVia.Views.Community
             // Remote news is retrieved first so that the following local read returns the
             // refreshed list.
             await App.dbConnectionManager.RetrieveAllNewsAsync();
-            ObservableCollection<News> allNewsCol = new ObservableCollection<News>(await App.dbConnectionManager.GetAllNewsAsync (addUserProfilePicture: false));
+            ObservableCollection<News> allNewsCol = new ObservableCollection<News>(await App.dbConnectionManager.GetAllNewsAsync (false));
             allNews.ItemsSource = allNewsCol;
             Logger.Debug("Finished refreshing news.");
         }

@@ -10,6 +10,23 @@ namespace LanneVia.Views.Inbox
 {
 	public partial class InboxNewView : ContentView
 	{
+		// The named elements that InitializeComponent builds.
+		RefreshView refreshView;
+		Image CurrentPageTitle;
+		Image bell;
+		CachedImage HeaderUserImage;
+		CachedImage HasNotOpenedOwnProfileImage;
+		StackLayout bannersStackLayout;
+		StackLayout topQuestionsStackLayout;
+		CollectionView topQuestions;
+		AnimationView topCheckmark;
+		AnimationView bottomCheckmark;
+		StackLayout highlightsStackLayout;
+		StackLayout answersStackLayout;
+		StackLayout restQuestionsStackLayout;
+		StackLayout quizesStackLayout;
+		StackLayout communityNewsStackLayout;
+
 		/// <summary>
 		/// Builds the feed in code; sections hide via count converters when empty.
 		/// </summary>
@@ -250,6 +267,52 @@ namespace LanneVia.Views.Inbox
 			scrollView.Content = grid;
 			refreshView.Content = scrollView;
 			Content = refreshView;
+		}
+
+		// The item templates of the sections; each builds one card per item from the card builders
+		// of this view: banners and quizzes the wide card (ImageUrlInboxBreaking), top and further
+		// questions the tall card with its author (ImageUrlInbox), highlights and top results the
+		// small card (ImageUrlInboxHighlight), community news the news card.
+		private sealed class BannerTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => root.CreateBreakingQuestionTemplate().CreateContent();
+		}
+
+		private sealed class TopQuestionTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => root.CreateQuestionCard();
+		}
+
+		private sealed class HighlightTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => new HighlightTemplateLoader().LoadDataTemplate();
+		}
+
+		private sealed class AnswerTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => new HighlightTemplateLoader().LoadDataTemplate();
+		}
+
+		private sealed class RestQuestionTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => root.CreateInboxItemTemplate().CreateContent();
+		}
+
+		private sealed class QuizTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => root.CreateInboxCardTemplate().CreateContent();
+		}
+
+		private sealed class CommunityNewsTemplate
+		{
+			internal InboxNewView root;
+			internal object LoadDataTemplate() => new tm().LoadDataTemplate();
 		}
 	}
 }

@@ -2,22 +2,11 @@ using Lottie.Forms;
 using LanneVia.Converters;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace LanneVia.Views.Inbox
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/Inbox/InboxNewView.xaml")]
     public partial class InboxNewView : ContentView
     {
-        public InboxNewView()
-        {
-            InitializeComponent();
-            // The view binds to itself, so the card's bindings resolve against this view unless a
-            // parent sets a different context.
-            BindingContext = this;
-        }
-
         private View CreateQuestionCard()
         {
             var grid = new Grid
@@ -116,23 +105,6 @@ namespace LanneVia.Views.Inbox
                 IsClippedToBounds = true,
                 Content = grid
             };
-        }
-
-        /// <summary>
-        /// Looks in this view's resources first, then in the application's. Returns null when
-        /// neither has the key, or when the value found is not an IValueConverter.
-        /// </summary>
-        private IValueConverter FindConverter(string key)
-        {
-            // A match here returns straight away, even if the value is not a converter, so
-            // application resources are never searched for that key.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value as IValueConverter;
-
-            object appValue = null;
-            if (Application.Current?.Resources != null)
-                Application.Current.Resources.TryGetValue(key, out appValue);
-            return appValue as IValueConverter;
         }
     }
 }

@@ -2,18 +2,11 @@ using LanneVia.Converters;
 using LanneVia.ViewModels;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace LanneVia.Views.Inbox
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InboxNewView : ContentView
     {
-        public InboxNewView ()
-        {
-            InitializeComponent ();
-        }
-
         // Card shown for each inbox entry: question picture, author line and question text.
         private DataTemplate CreateInboxItemTemplate ()
         {

@@ -78,20 +78,5 @@ namespace LanneVia.Views.Inbox
                 };
             });
         }
-
-        IValueConverter FindConverter(string key)
-        {
-            object converter;
-            // Looks in this view's own resources first, so a local entry overrides an
-            // application-wide one with the same key.
-            if (Resources != null && Resources.TryGetValue(key, out converter))
-                return converter as IValueConverter;
-            if (Application.Current != null && Application.Current.Resources != null
-                && Application.Current.Resources.TryGetValue(key, out converter))
-                return converter as IValueConverter;
-            // Null when neither dictionary has the key, or when the entry is not an
-            // IValueConverter; the binding is then built without a converter.
-            return null;
-        }
     }
 }

@@ -3,8 +3,6 @@ namespace LanneVia.Views.Inbox {
     using Xamarin.Forms.Xaml;
     
     
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/Inbox/InboxNewView.xaml")]
     public partial class InboxNewView : ContentView {
         private sealed partial class tm {
             /// <summary>

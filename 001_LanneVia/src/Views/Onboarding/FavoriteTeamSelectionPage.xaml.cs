@@ -137,7 +137,7 @@ namespace LanneVia.Views.Onboarding
             if (Settings.isUpdateNecessary(Settings.LastRetrievalUserOptions, 1440))
             {
                 _logger.Debug($"Updating List of all available options...");
-                await General.updateTableAsync(requestType: General.UpdateRequests.UserOptions, updateTopTeamsInObservable: false, updateObservable: true, showDialog: false);
+                await General.updateTableAsync(General.UpdateRequests.UserOptions, false, false);
                 var result1 = await App.dbConnectionManager.CountAllFavoriteTeams();
                 _logger.Debug($"Now {result1} favorite teams are available.");
             }

@@ -97,7 +97,7 @@ namespace LanneVia.Views.Quiz
         /// All pages are built here, and options load on the first OnAppearing. In full mode the
         /// given question list is edited in place.
         /// </summary>
-        public QuizCarouselPage(QuizRounds quizRound, List<Questions> questionsToShow, bool openQuestionsOnly, List<QuizRanking> top10Ranking, List<QuizRanking> friendsRanking, List<QuizRoundSponsors> quizRoundSponsors, QuizQuestions lastQuestionUpdated)
+        public QuizCarouselPage(QuizRounds quizRound, List<Questions> questionsToShow, bool openQuestionsOnly, List<QuizRanking> top10Ranking, List<QuizRanking> friendsRanking, List<QuizRoundSponsors> quizRoundSponsors, QuizQuestions lastQuestionUpdated = null)
         {
             _logger.Debug($"Initializing Quiz Carousel for Quiz Round '{quizRound.QuizRoundTitle}' ({quizRound.QuizRoundID}).");
             InitializeComponent();

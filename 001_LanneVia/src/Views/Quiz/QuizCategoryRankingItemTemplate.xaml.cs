@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LanneVia.Views.Quiz
 {
-    [XamlFilePath("Views/Quiz/QuizCategoryRankingItemTemplate.xaml")]
     public partial class QuizCategoryRankingItemTemplate : ContentView
     {
         private readonly ILogger Logger = LogManager.GetCurrentClassLogger();

@@ -25,7 +25,7 @@ namespace LanneVia.Views.Quiz
             base.OnAppearing();
 
             // The local pub table is refreshed first so the read below sees the updated rows.
-            await General.updateTableAsync(General.UpdateRequests.QuizPubs, forceUpdateFromRemote: false, projectAdsToGoogleSheetUrl: true);
+            await General.updateTableAsync(General.UpdateRequests.QuizPubs, false);
 
             var pubs = await App.dbConnectionManager.GetAllQuizPubsAsync();
 

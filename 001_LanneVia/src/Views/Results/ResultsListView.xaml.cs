@@ -79,12 +79,12 @@ namespace LanneVia.Views.Results
             if (Settings.SelectedTabResultSort == "current")
             {
                 await General.updateTablesSilentAsync(true);
-                this.allCompletedQuestions.ItemsSource = await App.dbConnectionManager.GetAllQuestionsAsync(CompletedQuestionsID: true, Completed: true);
+                this.allCompletedQuestions.ItemsSource = await App.dbConnectionManager.GetAllQuestionsAsync(true, true, false, false, Guid.Empty, true, false, false);
             }
             else if (Settings.SelectedTabResultSort == "popular")
             {
                 await General.updateTablesSilentAsync(true);
-                this.allCompletedQuestions.ItemsSource = await App.dbConnectionManager.GetAllQuestionsAsync(CompletedQuestionsID: true, Completed: true, Popular: true);
+                this.allCompletedQuestions.ItemsSource = await App.dbConnectionManager.GetAllQuestionsAsync(true, true, true, false, Guid.Empty, true, false, false);
             }
             else if (Settings.SelectedTabResultSort == "myteam")
             {

@@ -1,9 +1,11 @@
 using System;
 using NLog;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace LanneVia.Views.Static
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrivacyPolicyPage : ContentPage
     {
         private readonly ILogger Logger = LogManager.GetCurrentClassLogger();

@@ -10,7 +10,6 @@ namespace LanneVia.Views.Templates
     /// <summary>
     /// Statistics user accordance template.
     /// </summary>
-    [XamlFilePath("Views/Templates/StatisticsUserAccordanceTemplate.xaml")]
     public partial class StatisticsUserAccordanceTemplate : ContentView
     {
         /// <summary>
