@@ -31,7 +31,10 @@ namespace LanneVia.Views.Community
         private readonly ChatsView chatsView = new ChatsView();
         private readonly FollowersView followersView = new FollowersView();
         private readonly RankingView rankingView = new RankingView();
-        private readonly StatisticsView statisticsView = new StatisticsView();
+        // StatisticsView counts as opened when it is built, so it is built when its tab is first
+        // shown and this holds its place until then.
+        private readonly ContentView statisticsTab = new ContentView();
+        private StatisticsView statisticsView;
 
         private bool isEnabled = true;
 
@@ -39,7 +42,7 @@ namespace LanneVia.Views.Community
         {
             InitializeComponent();
 
-            communityCarouselView.ItemsSource = new List<View> { latestNewsView, chatsView, followersView, rankingView, statisticsView };
+            communityCarouselView.ItemsSource = new List<View> { latestNewsView, chatsView, followersView, rankingView, statisticsTab };
             ShowHeader(Settings.CurrentUser);
         }
 
@@ -107,6 +110,12 @@ namespace LanneVia.Views.Community
                         break;
 
                     case StatisticsTab:
+                        if (statisticsView == null)
+                        {
+                            statisticsView = new StatisticsView();
+                            statisticsTab.Content = statisticsView;
+                        }
+
                         // The statistics come from the server only; offline the view keeps
                         // showing that they are loading.
                         StatisticsClass statistics = await App.dbConnectionManager.RetrieveAllStatisticsAsync();
