@@ -80,6 +80,8 @@ namespace LanneVia.Host
             // On the phone LocalApplicationData is the app's own folder; the app keeps its logs below it.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
             ConfigureLogging();
+            if (App != null)
+                Invoke(ForgetEarlierRun);
             Init();
             Invoke(() =>
             {
@@ -287,13 +289,46 @@ namespace LanneVia.Host
             DependencyService.RegisterSingleton<IStatusBar>(new StatusBar());
             DependencyService.RegisterSingleton<IAppSettingsHelper>(new AppSettingsHelper());
             DependencyService.RegisterSingleton<IFirebaseAnalyticsService>(new FirebaseAnalyticsService());
+            Subscribe();
+            uiThread = new Thread(Loop) { IsBackground = true, Name = "UI" };
+            uiThread.Start();
+        }
+
+        private static void Subscribe()
+        {
             MessagingCenter.Subscribe<Page, AlertArguments>(gate, Page.AlertSignalName, (page, args) => Open(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(gate, Page.ActionSheetSignalName, (page, args) => Open(args));
             MessagingCenter.Subscribe<Page, PromptArguments>(gate, Page.PromptSignalName, (page, args) => Open(args));
             // The Adjust SDK's bridge in the head.
             MessagingCenter.Subscribe<string, string>(gate, "TrackEventWithAdjustSdk", (sender, text) => Logger.Info("Adjust event: " + text));
-            uiThread = new Thread(Loop) { IsBackground = true, Name = "UI" };
-            uiThread.Start();
+        }
+
+        // A phone runs each start of the app in a new process. A second start in this process (tests) gets the
+        // same: the statics of the app and of the packages' stand-ins begin anew, and nothing of the earlier run
+        // (its pages' message subscriptions, its timers) goes on.
+        private static readonly string[] StandIns = { "Acr.UserDialogs", "FFImageLoading.Forms", "Lottie.Forms", "PanCardView",
+            "Plugin.Connectivity", "Plugin.Contacts", "Plugin.DeviceInfo", "Plugin.Media", "Plugin.Settings", "Plugin.StoreReview",
+            "Microsoft.AppCenter", "Microsoft.Azure.NotificationHubs", "ModernHttpClient", "Xamarin.Essentials" };
+
+        private static void ForgetEarlierRun()
+        {
+            lock (gate)
+                timers.Clear();
+            var subscriptions = typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((System.Collections.IDictionary)subscriptions.GetValue(MessagingCenter.Instance)).Clear();
+            Subscribe();
+            var appAndStandIns = AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(App).Assembly || StandIns.Contains(a.GetName().Name));
+            foreach (var type in appAndStandIns.SelectMany(a => a.GetTypes()))
+            {
+                if (type.ContainsGenericParameters || type.IsDefined(typeof(CompilerGeneratedAttribute)))
+                    continue;
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                // The runtime runs a type initializer once only; its code is called again directly.
+                if (type.TypeInitializer != null)
+                    unsafe { ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())(); }
+            }
         }
 
         // What the head's NLog.config gives: a log file in the app's folder, whose levels the app sets, and the

@@ -221,7 +221,8 @@ namespace LanneVia.Host
         // takes the texts inside it.
         private static void Walk(Element element, List<Line> lines)
         {
-            if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity <= 0))
+            // A date picker that has the focus shows its dialog, also when the picker itself is hidden.
+            if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity <= 0) && !(visual is DatePicker && visual.IsFocused))
                 return;
             var view = element as View;
             var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
