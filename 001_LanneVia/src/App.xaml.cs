@@ -725,10 +725,11 @@ namespace LanneVia
                                     await General.updateTableAsync(General.UpdateRequests.News, true, false, true);
 
                                     // The questions tab opens no modal. It records the tab and the
-                                    // question to scroll to in Settings for the root page to pick
-                                    // up.
+                                    // question to scroll to in Settings and shows the tab on the
+                                    // running root page.
                                     Settings.SelectedTab = RootPage.activeTab.Questions.ToString();
                                     Settings.QuestionIdToScroll = id;
+                                    (MainPage.Navigation.NavigationStack.FirstOrDefault() as RootPage)?.SetActiveTab(RootPage.activeTab.Questions, false);
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
                                         if (MainPage.Navigation.NavigationStack.Contains(oPushPage))

@@ -40,6 +40,15 @@ public class BackendStore
 	/// <summary>The last code "mailed" to this address (it is also printed on the console).</summary>
 	public string LastMailCode(string email) { lock (this) return outbox.GetValueOrDefault(email); }
 
+	/// <summary>An editor's change of a global config value; only a test's own call makes it.</summary>
+	public void SetConfig(string key, string value) { lock (this) seed.ConfigValues.First(e => e.ConfigKey == key).ConfigValue = value; }
+
+	/// <summary>What was posted to crashreports, or to errorreport (with sender and time), oldest first.</summary>
+	public List<JsonElement> Reports(bool crashes) { lock (this) return (crashes ? crashReports : errorReports).Select(r => JsonSerializer.SerializeToElement(r, JsonOptions)).ToList(); }
+
+	/// <summary>The question drafts posted (with sender and time), oldest first.</summary>
+	public List<JsonElement> Drafts() { lock (this) return drafts.Select(d => JsonSerializer.SerializeToElement(d, JsonOptions)).ToList(); }
+
 	static DateTime Now => DateTime.UtcNow;
 
 	public IResult Do(HttpContext c, bool needsUser, Func<Account, IResult> f)
@@ -211,8 +220,8 @@ public class BackendStore
 			RankingRank = showRank ? rank.Rank : (int?)null, RankingScore = showRank ? rank.Score : (int?)null,
 			Followers = (int?)accounts.Values.Count(x => x.Following.Contains(a.Id)), Following = (int?)a.Following.Count,
 			QuizLastRank = QuizLastRank(a), a.AboutMe, a.BestMoment, a.MyIdol,
-			QuestionsCreated = (int?)seed.Questions.Count(q => q.DraftCreatedBy == a.Id && q.StartDate <= Now),
-			CommentsPosted = (int?)comments.Count(k => k.UserID == a.Id), a.Postcode, a.City, a.State, a.Verified,
+			QuestionsCreated = self || a.ShowQuestions ? seed.Questions.Count(q => q.DraftCreatedBy == a.Id && q.StartDate <= Now) : 0,
+			CommentsPosted = self || a.ShowComments ? comments.Count(k => k.UserID == a.Id) : 0, a.Postcode, a.City, a.State, a.Verified,
 		};
 	}
 
@@ -366,6 +375,8 @@ public class BackendStore
 		r.LastCommentAt = qc.FirstOrDefault()?.CreationDate;
 		r.Reactions = qc.Sum(k => k.Reactions.Count);
 		r.FromMyTeam = q.TeamOptionID != null && Team(me)?.OptionID == q.TeamOptionID;
+		// The inbox is sorted by the caller's interests: a question in the category of a chosen interest ranks ahead of those of equal priority.
+		if (seed.Interests.Any(i => i.Interest == q.Category && me.Interests.Contains(i.InterestID))) r.Priority++;
 		if (IsChat(q)) r.SortResultsByVotes = me.Chats.Contains(q.ID);
 		if (q.DraftCreatedBy is Guid g && Acc(g) is Account creator) { r.DraftCreatedByName = NameOf(creator); r.DraftCreatedByImage = creator.Picture; }
 		return r;
@@ -465,18 +476,18 @@ public class BackendStore
 		int N(string r) => k.Reactions.Values.Count(x => x == r);
 		return new
 		{
-			k.QuestionID, k.UserID, UserImageUrl = a?.Picture, UserName = a?.Name, k.CommentID, k.ParentCommentID, Comment = k.Text,
+			k.QuestionID, k.UserID, UserImageUrl = a?.Picture, UserName = a == null ? null : NameOf(a), k.CommentID, k.ParentCommentID, Comment = k.Text,
 			Likes = N("Like"), Excited = N("Excited"), Dislikes = N("Dislike"), Laughing = N("Laughing"), Angry = N("Angry"), Bored = N("Bored"),
 			MyReaction = k.Reactions.GetValueOrDefault(me.Id), k.CreationDate, CommentHTML = (string)null, k.EditedText, Verified = a?.Verified,
 		};
 	}
 
-	IResult CommentList(Guid question, Account me) => Json(CommentsOn(question).Select(k => CommentRow(k, me)).ToList());
+	IResult CommentList(Guid question, Account me) => Json(CommentsOn(question).Where(k => !me.Blocked.Contains(k.UserID)).Select(k => CommentRow(k, me)).ToList());
 
 	public IResult AllComments(Account me)
 	{
 		var visible = Visible(me).Select(q => q.ID).ToHashSet();
-		return Json(comments.Where(k => visible.Contains(k.QuestionID) && k.CreationDate > Now.AddDays(-30))
+		return Json(comments.Where(k => visible.Contains(k.QuestionID) && !me.Blocked.Contains(k.UserID) && k.CreationDate > Now.AddDays(-30))
 			.OrderByDescending(k => k.CreationDate).Take(300).Select(k => CommentRow(k, me)).ToList());
 	}
 
@@ -749,7 +760,7 @@ public class BackendStore
 	public IResult UserRanking(Account me) => Json(Ranking()
 		.Where(x => x.A == me || (x.A.ShowRank && ((x.Rank >= 1 && x.Rank <= 10) || me.Following.Contains(x.A.Id))))
 		.OrderBy(x => x.Rank == 0 ? int.MaxValue : x.Rank)
-		.Select(x => new { UserID = x.A.Id, DisplayName = NameOf(x.A), x.Score, ImageURL = x.A.Picture, x.Rank, IsFollowed = me.Following.Contains(x.A.Id) }).ToList());
+		.Select(x => new { UserID = x.A.Id, DisplayName = NameOf(x.A), x.Score, ImageURL = x.A.Picture, x.Rank, IsFollowed = x.A == me || me.Following.Contains(x.A.Id) }).ToList());
 
 	public IResult Statistics(Account me)
 	{

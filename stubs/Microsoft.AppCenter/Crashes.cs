@@ -30,18 +30,15 @@ namespace Microsoft.AppCenter.Crashes
         // Null unless the last session ended in a crash.
         public static Task<ErrorReport> GetLastSessionCrashReportAsync() => Task.FromResult(lastSessionReport);
 
-        // Once a process: takes over the crash the last session recorded, and records this session's.
+        // Each launch takes over the crash the last session recorded; once a process, it records this session's.
         internal static void Start()
         {
+            string path = DataFolder.PathOf(CrashFile);
+            lastSessionReport = File.Exists(path) ? JsonSerializer.Deserialize<ErrorReport>(File.ReadAllText(path)) : null;
+            File.Delete(path);
             if (started)
                 return;
             started = true;
-            string path = DataFolder.PathOf(CrashFile);
-            if (File.Exists(path))
-            {
-                lastSessionReport = JsonSerializer.Deserialize<ErrorReport>(File.ReadAllText(path));
-                File.Delete(path);
-            }
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => Record(e.ExceptionObject as Exception);
         }
 

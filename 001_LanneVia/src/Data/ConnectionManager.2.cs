@@ -168,7 +168,7 @@ namespace LanneVia.Data
             return Questions;
         }
 
-        public async Task<List<Questions>> GetAllQuestionsAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions, bool orderByPopularity, bool orderByPriority, Guid alwaysIncludeThisQuestion = default, bool includeChats = false, bool onlyFromMyTeam = false, bool includeQuizRounds = false)
+        public async Task<List<Questions>> GetAllQuestionsAsync(bool includeUnansweredQuestions, bool includeAnsweredQuestions, bool orderByPopularity, bool orderByPriority, Guid alwaysIncludeThisQuestion = default, bool includeQuizRounds = false, bool onlyFromMyTeam = false, bool includeChats = false)
         {
             return await this.GetAllQuestionsFromSQLite(includeUnansweredQuestions, includeAnsweredQuestions, alwaysIncludeThisQuestion, onlyFromMyTeam, includeChats, includeQuizRounds, orderByPopularity, orderByPriority);
         }

@@ -210,8 +210,8 @@ namespace LanneVia.Helpers
         }
 
         /// <summary>
-        /// Media news open their article, quizzes the quiz round, and questions the carousel of
-        /// the given questions within the priority band.
+        /// Media news open their article, quizzes the quiz round, chats their comments page, and
+        /// questions the carousel of the given questions within the priority band.
         /// </summary>
         private static async Task OpenQuestionAsync(Questions q, List<Questions> questions, int minPrio, int maxPrio)
         {
@@ -233,9 +233,13 @@ namespace LanneVia.Helpers
             {
                 ((App)Application.Current).HandleQuiz(q);
             }
+            else if (q.QuestionType?.Contains("Chat") == true)
+            {
+                await Navigation.PushModalAsync(new QuestionCommentsPage(q.ID));
+            }
             else
             {
-                List<Questions> carouselQuestions = questions.Where(x => x != null && x.QuizRoundID == null && x.QuestionType != "Media-News").ToList();
+                List<Questions> carouselQuestions = questions.Where(x => x != null && x.QuizRoundID == null && x.QuestionType != "Media-News" && x.QuestionType?.Contains("Chat") != true).ToList();
                 await Navigation.PushModalAsync(new QuestionCarouselPage(q.ID, carouselQuestions, true, q.AnsweredByCurrentUser != null, true, false, false, false, minPrio, maxPrio));
             }
         }

@@ -85,8 +85,7 @@ namespace LanneVia.Views
 			var countQuizQuestionComments = CountQuestionComments.Text = (await App.dbConnectionManager.CountAllQuestionCommentsAsync()).ToString();
 			var countQuizQuestionConditions = CountQuestionConditions.Text = (await App.dbConnectionManager.CountallQuestionConditionsAsync()).ToString();
 			var countQuizQuestionDraftImages = CountQuestionDraftImages.Text = (await App.dbConnectionManager.CountAllQuestionDraftImagesAsync()).ToString();
-			// The same round count is shown under both the QuizPubs and the Quizrounds headings.
-			var countQuizRounds = CountQuizPubs.Text = (await App.dbConnectionManager.CountAllQuizRoundsAsync()).ToString();
+			var countQuizRounds = CountQuizPubs.Text = (await App.dbConnectionManager.CountAllQuizPubsAsync()).ToString();
 			var countQuizPubQuestionOptions = CountQuizrounds.Text = (await App.dbConnectionManager.CountAllQuizRoundsAsync()).ToString();
 			var countQuizRanking = CountQuizRankings.Text = (await App.dbConnectionManager.CountAllQuizRankingAsync()).ToString();
 			var countLastDownload = countLastDownloads.Text = (await App.dbConnectionManager.CountLastDownloadAsync()).ToString();

@@ -24,7 +24,7 @@ namespace LanneVia.Views
 
             // The subscription is removed only in OnHeaderBackImagePressed, so leaving the page
             // any other way keeps this handler registered.
-            MessagingCenter.Subscribe<object>(Application.Current, UpdateRequests.News.ToString() + "-Updated", ItemsUpdated);
+            MessagingCenter.Subscribe<object>(this, UpdateRequests.News.ToString() + "-Updated", ItemsUpdated);
         }
 
         private void ItemsUpdated(object obj)
@@ -100,7 +100,7 @@ namespace LanneVia.Views
                 backButtonClicked = true;
                 Logger.Debug("Close NewsPage.");
                 // Unsubscribe from notifications while this view is closed
-                MessagingCenter.Unsubscribe<object>(Application.Current, UpdateRequests.News.ToString() + "-Updated");
+                MessagingCenter.Unsubscribe<object>(this, UpdateRequests.News.ToString() + "-Updated");
                 await Navigation.PopModalAsync();
             }
         }

@@ -121,8 +121,10 @@ namespace LanneVia.Views.Chat
 
             _logger.Debug($"Found {commentsOfQuestion.Count} comments for question '{selectedQuestionId}'.");
 
+            CommentsListView.Children.Clear();
             if (commentsOfQuestion.Count > 0)
             {
+                commentsOfQuestion.ForEach(AddComment);
                 _logger.Debug($"Added {CommentsListView.Children.Count} comments to StackLayout.");
             }
             else
@@ -145,9 +147,18 @@ namespace LanneVia.Views.Chat
                     CommentID = new Guid(),
                     MyReaction = "Like"
                 };
+                AddComment(noComment);
             }
 
             _logger.Debug(@"Set CommentsAsync -> End.");
+        }
+
+        // The cell's view goes into the stack and keeps the comment as its own binding context.
+        private void AddComment(QuestionComments comment)
+        {
+            var view = new Templates.ChatSingleTemplate().View;
+            view.BindingContext = comment;
+            CommentsListView.Children.Add(view);
         }
 
         private async void OnSaveCommentClicked(object sender, EventArgs e)

@@ -123,6 +123,12 @@ namespace LanneVia.Views.Community
                         {
                             statisticsView.SetData(statistics);
                         }
+
+                        List<StatisticsAccordanceClass> accordances = await App.dbConnectionManager.RetrieveAllStatisticsAccordanceAsync();
+                        if (accordances != null)
+                        {
+                            statisticsView.SetAccordance(accordances);
+                        }
                         break;
                 }
             }

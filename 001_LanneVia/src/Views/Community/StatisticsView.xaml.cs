@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using LanneVia.Data;
 using static LanneVia.Data.RestClasses;
+using LanneVia.Views.Templates;
 using LanneVia.Views.UserProfile;
 using NLog;
 using Xamarin.Forms;
@@ -36,6 +38,17 @@ namespace LanneVia.Views.Community
             isDataSet = true;
             ShowLoadingSL.IsVisible = !isDataSet;
             ShowStatsSL.IsVisible = isDataSet;
+        }
+
+        /// <summary>
+        /// Lists the fans whose answers agree most and least with the user's answers.
+        /// </summary>
+        public void SetAccordance(List<StatisticsAccordanceClass> accordances)
+        {
+            AccordanceSL.Children.Clear();
+            NoAccordanceSL.Children.Clear();
+            UserListCreator.SetupStatisticsAccordanceList(accordances, 5, false).ForEach(AccordanceSL.Children.Add);
+            UserListCreator.SetupStatisticsNoAccordanceList(accordances, 5, false).ForEach(NoAccordanceSL.Children.Add);
         }
 
         public async void OnHeaderUserImagePressed(object sender, EventArgs e)

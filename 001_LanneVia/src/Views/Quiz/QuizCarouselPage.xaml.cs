@@ -1708,7 +1708,7 @@ namespace LanneVia.Views.Quiz
                     // Rankings, rounds and questions are refreshed first. Then a new carousel in
                     // result mode, with the ranking page first, is pushed over this one.
                     await App.dbConnectionManager.RetrieveAllQuizRankingsAsync(_currentQuizRound.QuizRoundID);
-                    await General.updateTableAsync(General.UpdateRequests.QuizRounds);
+                    await General.updateTableAsync(General.UpdateRequests.QuizRounds, true);
                     await General.updateTableAsync(General.UpdateRequests.Questions);
 
                     var currentQuizRoundSponsors = await App.dbConnectionManager.GetQuizRoundSponsorsAsync(_currentQuizRound.QuizRoundID);

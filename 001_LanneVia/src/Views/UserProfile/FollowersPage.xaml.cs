@@ -93,9 +93,7 @@ namespace LanneVia.Views.UserProfile
                         this.MeFollowingStackLayout.Children.Add(followerView);
                     }
 
-                    // Only NoFollowing is hidden here; if NoFollowers was shown by an earlier
-                    // empty load, it stays visible next to the list.
-                    this.NoFollowing.IsVisible = false;
+                    this.NoFollowers.IsVisible = false;
                     this.MeFollowingStackLayout.IsVisible = true;
                 }
             }

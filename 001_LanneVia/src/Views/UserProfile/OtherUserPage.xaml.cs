@@ -89,23 +89,20 @@ namespace LanneVia.Views.UserProfile
         /// </summary>
         public async Task<bool> SetValuesForUnknownUser()
         {
-            // Get user data
-            user = await App.dbConnectionManager.RetrieveUserAsync(userId);
-            // Bindings in the page read from the user object, so it is set as the context before
-            // the labels below read user.Name.
-            BindingContext = user;
-
-            // Get user questions data
-            userQuestions = await App.dbConnectionManager.RetrieveAllQuestionsAsync(userId, Guid.Empty);
+            // Get user data and questions; the profile settings decide what is loaded and shown
+            await LoadDataForSelectedUser();
             QuestionsCreatedLabel.Text = "Fragen von " + user.Name;
 
-            // Get user comments data
-            userComments = await App.dbConnectionManager.RetrieveAllQuestionCommentsFromUserAsync(userId);
+            // Get user comments data; shown at once when their list is the one in view
+            await LoadDataUpdatesForSelectedUser();
             CommentsPostedLabel.Text = "Kommentare von " + user.Name;
+            if (CommentsPostedSL.IsVisible)
+            {
+                DisplayMoreComments();
+            }
 
             // Change display of quesitons and comments on user profile
             await ShowUserCommentsAsync();
-            DisplayMoreQuestions();
 
             // Change visibility and color of icons for following and blocked user
             if (user.isBlocked)
@@ -143,30 +140,30 @@ namespace LanneVia.Views.UserProfile
         private async Task ShowUserCommentsAsync()
         {
             // Show number of questions
-            switch (userQuestions.Count)
+            switch (user.QuestionsCreated ?? 0)
             {
                 case 0:
                     lblQuestion.Text = "Noch keine Fragen gestellt";
                     break;
                 case 1:
-                    lblQuestion.Text = userQuestions.Count.ToString() + " Frage gestellt";
+                    lblQuestion.Text = user.QuestionsCreated.ToString() + " Frage gestellt";
                     break;
                 default:
-                    lblQuestion.Text = userQuestions.Count.ToString() + " Fragen gestellt";
+                    lblQuestion.Text = user.QuestionsCreated.ToString() + " Fragen gestellt";
                     break;
             }
 
             // Show number of comments
-            switch (userComments.Count)
+            switch (user.CommentsPosted ?? 0)
             {
                 case 0:
                     lblComment.Text = "Noch keine Kommentare geschrieben";
                     break;
                 case 1:
-                    lblComment.Text = userComments.Count.ToString() + " Kommentar geschrieben";
+                    lblComment.Text = user.CommentsPosted.ToString() + " Kommentar geschrieben";
                     break;
                 default:
-                    lblComment.Text = userComments.Count.ToString() + " Kommentare geschrieben";
+                    lblComment.Text = user.CommentsPosted.ToString() + " Kommentare geschrieben";
                     break;
             }
 

@@ -154,6 +154,7 @@ namespace LanneVia.Views.UserProfile
                 this.UpdateContactsButton.IsVisible = true;
 
                 // display contacts
+                this.ContactList.Children.Clear();
                 int rowCount = 0;
                 int colCount = 0;
 
@@ -376,16 +377,13 @@ namespace LanneVia.Views.UserProfile
 
             UserDialogs.Instance.ShowLoading("Abmeldung wird durchgeführt...");
 
-            // LogOut replaces the user GUID with an anonymous one, which the next log line
-            // records. Tables are then reloaded for that anonymous user before the page state is
-            // refreshed.
+            // LogOut empties the user GUID and puts the app back into onboarding; the registration
+            // page then registers a new anonymous user.
             await App.dbConnectionManager.LogOut();
             this.Logger.Debug("User GUID for anonymous user: '" + Settings.UserGUID + "'.");
 
-            this.Logger.Debug("Reload all table data.");
-            await General.updateTablesSilentAsync(true);
-            this.SetValues();
             UserDialogs.Instance.HideLoading();
+            Application.Current.MainPage = new RegistrationPage();
 
             this.Logger.Debug("Logoff -> End.");
         }

@@ -84,6 +84,14 @@ namespace LanneVia.Views.UserProfile
             await SetValuesAsync();
         }
 
+        protected override async void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Sends the interests whose selection changed since the page appeared, also those
+            // whose single update after a tap did not reach the server.
+            await SaveInterests();
+        }
+
         public void SetValues()
         {
             Logger.Debug("Current App Version is " + Settings.CurrentAppVersion + ".");
@@ -112,18 +120,17 @@ namespace LanneVia.Views.UserProfile
 
             var blockedUsers = await App.dbConnectionManager.GetAllBlockedUsersAsync();
             Logger.Debug($"User has {blockedUsers.Count} blocked users.");
+            // Cleared for the same reason as the interests list: this method runs on every
+            // appearance.
+            BlockedUserListStackLayout.Children.Clear();
             // With zero blocked users the whole section is hidden, even when the constructor
-            // opened it for "BlockedUsers". In this branch the previously built list is left
-            // untouched.
+            // opened it for "BlockedUsers".
             if (blockedUsers.Count == 0)
             {
                 BlockedUsersOverviewStackLayout.IsVisible = false;
             }
             else
             {
-                // Cleared for the same reason as the interests list: this method runs on every
-                // appearance.
-                BlockedUserListStackLayout.Children.Clear();
                 var blockedUserList = UserListCreator.SetupUserList(blockedUsers);
                 foreach (var user in blockedUserList)
                 {
@@ -261,7 +268,7 @@ namespace LanneVia.Views.UserProfile
             // update blocked users frames
             Logger.Debug("Blocked Users List is currently visible: {0}.", BlockedUsersOverviewStackLayout.IsVisible);
             // The toggle can show this section even when SetValuesAsync hid it for an empty
-            // blocked list. In that case the list inside is whatever was last built.
+            // blocked list. In that case the list inside is empty.
             BlockedUsersOverviewStackLayout.IsVisible = !BlockedUsersOverviewStackLayout.IsVisible;
 
             // change the icons that indicate that the visibility can be changed when tapped

@@ -1,0 +1,336 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using LanneVia.Data;
+using LanneVia.Helpers;
+using LanneVia.Host;
+using Xunit;
+
+namespace LanneVia.Tests
+{
+    /// <summary>Following, finding, inviting, blocking and reporting fans, and the fan ranking (J26-J30).</summary>
+    public class FansTests : AppDriver
+    {
+        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
+
+        public FansTests(BackendFixture backend) : base(backend) { }
+
+        /// <summary>A second user on another phone: registered and named through the backend's HTTP API as the app does it.</summary>
+        private sealed class Fan
+        {
+            private readonly HttpClient http;
+            public readonly Guid Id;
+            public readonly string Name;
+
+            /// <summary>Names are unique on the backend, which all tests share: each gets a tag of its own.</summary>
+            public Fan(BackendFixture backend, string name)
+            {
+                Name = name + " " + Guid.NewGuid().ToString("N").Substring(0, 4);
+                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
+                string device = Guid.NewGuid().ToString("N").Substring(0, 16);
+                http.DefaultRequestHeaders.Add("DeviceID", device);
+                http.DefaultRequestHeaders.Add("Platform", "Android");
+                // The password the app computes from its device (RestClasses.RegisterNewUser).
+                string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
+                string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
+                Id = Guid.Parse(pair[0]);
+                http.DefaultRequestHeaders.Add("CurrentUserGuid", pair[0]);
+                http.DefaultRequestHeaders.Add("CurrentUserHash", pair[1]);
+                Post("api/pseudonymnames", new { Pseudonym = Name });
+            }
+
+            public string Post(string path, object body)
+            {
+                var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
+                response.EnsureSuccessStatusCode();
+                return response.Content.ReadAsStringAsync().Result;
+            }
+
+            public JsonElement[] Get(string path) => JsonDocument.Parse(http.GetStringAsync(path).Result).RootElement.EnumerateArray().ToArray();
+
+            public void Follow(Guid user) => Post("api/followers", new[] { new { FollowUser = user, SetFollowing = true } });
+
+            public void Comment(string text) => Post("api/questioncomments", new { QuestionID = MessiOrRonaldo, Comment = text });
+
+            /// <summary>This fan's row of the given user in their friends list, or null.</summary>
+            public JsonElement? Row(Guid user) => Get("api/friends").Where(u => u.GetProperty("UserID").GetGuid() == user).Select(u => (JsonElement?)u).FirstOrDefault();
+        }
+
+        private static T Run<T>(Func<System.Threading.Tasks.Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
+
+        /// <summary>What the app hands to the e-mail, share and browser stand-ins while the command runs.</summary>
+        private string HandOff(string command)
+        {
+            var console = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                Do(command);
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return console.ToString();
+        }
+
+        private void OpenProfile()
+        {
+            Tap("fusericon.png");
+            Assert.Contains("== UserPage", Screen);
+        }
+
+        private void FindFan(string name)
+        {
+            Tap("Community");
+            Tap("Fans");
+            Type("Suche (mind. 5", name);
+        }
+
+        private void Offline() => Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", "http://127.0.0.1:9/");
+
+        // J26
+        [Fact]
+        public void FollowBackAFollowerFromTheProfileAndUnfollowOnTheirPage()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            StartOnboarded();
+            Guid me = Settings.UserGUID;
+            anna.Follow(me);
+
+            OpenProfile();
+            Tap("1 Abonnenten");
+            Assert.Contains("== FollowersPage", Screen);
+            Tap("Abonnieren");
+            Assert.Contains(anna.Name + " · Abonniert", Screen);
+            Assert.True(anna.Row(me)?.GetProperty("FollowingMe").GetBoolean());
+            Assert.Contains(anna.Get("api/news"), n => n.GetProperty("NewsType").GetString() == "NewFollower" && n.GetProperty("UserID").GetGuid() == me);
+            Assert.Contains(Run(() => App.dbConnectionManager.GetAllIAmFollowingAsync()), u => u.UserID == anna.Id);
+
+            Tap(anna.Name);
+            Assert.Contains("== OtherUserPage", Screen);
+            Tap("Nicht mehr folgen");
+            Assert.Contains("button: Folgen", Screen);
+            Assert.False(anna.Row(me)?.GetProperty("FollowingMe").GetBoolean());
+            Assert.Empty(Run(() => App.dbConnectionManager.GetAllIAmFollowingAsync()));
+        }
+
+        [Fact]
+        public void FollowersPageDropsTheEmptyHintOnceAFollowerIsListed()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            StartOnboarded();
+            OpenProfile();
+            Tap("0 Abonnenten");
+            Assert.Contains("Lade deine Freunde ein", Screen);
+
+            // Anna follows meanwhile; following her back from the page's search stores her as a follower.
+            anna.Follow(Settings.UserGUID);
+            Type("Suche (mind. 5", anna.Name);
+            Tap("Abonnieren");
+            Tap(anna.Name);
+            Tap("iconback");
+            Assert.Contains("== FollowersPage", Screen);
+            Assert.Contains("tap: Anna Beispiel", Screen);
+            Assert.DoesNotContain("Lade deine Freunde ein", Screen);
+        }
+
+        // J27
+        [Fact]
+        public void FindAFanByNameAndFollowFromTheHits()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            StartOnboarded();
+            FindFan(anna.Name.Substring(5).ToLowerInvariant());
+            Tap("Abonnieren");
+            Assert.Contains(anna.Name + " · Abonniert", Screen);
+            Assert.True(anna.Row(Settings.UserGUID)?.GetProperty("FollowingMe").GetBoolean());
+
+            Tap(anna.Name + " · Abonniert");
+            Assert.Contains("== OtherUserPage", Screen);
+            Assert.Contains("Nicht mehr folgen", Screen);
+        }
+
+        [Fact]
+        public void SearchNeedsFiveLettersAndSaysWhenNobodyIsFound()
+        {
+            StartOnboarded();
+            FindFan("Anna");
+            Assert.Contains("-- alert: Name zu kurz", Screen);
+            Do("answer OK");
+
+            Type("Suche (mind. 5", "Niemand-" + Guid.NewGuid().ToString("N"));
+            Assert.Contains("-- alert: Nicht gefunden", Screen);
+        }
+
+        // J28
+        [Fact]
+        public void InviteContactsByEmailAndWhatsApp()
+        {
+            StartOnboarded();
+            File.WriteAllText(Path.Combine(Phone.DataFolder, "contacts.json"),
+                "[{\"DisplayName\":\"Anna Beispiel\",\"FirstName\":\"Anna\",\"LastName\":\"Beispiel\",\"Emails\":[{\"Type\":\"Home\",\"Address\":\"anna@mail.example\"}],\"Phones\":[{\"Number\":\"+49 170 1234567\"}]}," +
+                "{\"DisplayName\":\"Bernd Ohne\",\"LastName\":\"Ohne\",\"Emails\":[],\"Phones\":[{\"Number\":\"+49 170 7654321\"}]}," +
+                "{\"DisplayName\":\"Clara Test\",\"LastName\":\"Test\",\"Emails\":[{\"Type\":\"Work\",\"Address\":\"clara@mail.example\"}]}]");
+            OpenProfile();
+            Tap("Per E-Mail einladen");
+            Assert.DoesNotContain("Bernd", Screen);
+            Tap("Anna Beispiel");
+            Tap("Clara Test");
+
+            string mail = HandOff("tap " + Find("E-Mail erstellen"));
+            Assert.Contains("[launcher] mailto:anna@mail.example?cc=clara@mail.example&subject=", mail);
+            Assert.Contains("euch würde sie bestimmt auch gefallen", mail);
+
+            string share = HandOff("tap " + Find("Per WhatsApp einladen"));
+            Assert.Contains("[share] LanneVia Voting App: Hallo,", share);
+            Assert.Contains("https://app-download.example/", share);
+        }
+
+        [Fact]
+        public void InvitationNeedsContactsAndRecipientsAndIsOfferedOnTheCommunityTabAndInbox()
+        {
+            StartOnboarded();
+            OpenProfile();
+            Tap("Per E-Mail einladen");
+            Assert.Contains("-- confirm: Kein Zugriff", Screen.Replace("-- alert: Kein Zugriff", "-- confirm: Kein Zugriff"));
+            Do("answer Später");
+
+            File.WriteAllText(Path.Combine(Phone.DataFolder, "contacts.json"),
+                "[{\"DisplayName\":\"Clara Test\",\"LastName\":\"Test\",\"Emails\":[{\"Type\":\"Work\",\"Address\":\"clara@mail.example\"}]}]");
+            Tap("Per E-Mail einladen");
+            Tap("Kontakte aktualisieren");
+            Assert.Single(Screen.Split('\n'), l => l.Contains("Clara Test"));
+            Tap("E-Mail erstellen");
+            Assert.Contains("-- alert: Keine Empfänger gewählt", Screen);
+            Do("answer OK");
+            Tap("Clara Test");
+            Tap("Clara Test");
+            Tap("E-Mail erstellen");
+            Assert.Contains("-- alert: Keine Empfänger gewählt", Screen);
+            Do("answer OK");
+
+            Tap("iconback");
+            Tap("Community");
+            Tap("Fans");
+            Assert.Contains("als 'Fan' angemeldet", HandOff("tap " + Find("Einladen")));
+
+            Tap("Inbox");
+            Tap("Lade sie ein");
+            Assert.Contains("== ShareAppPage", Screen);
+            Assert.Contains("[share] LanneVia Voting App", HandOff("tap " + Find("button:")));
+        }
+
+        // J29
+        [Fact]
+        public void BlockAFanHidesTheirCommentsAndUnblockFromTheSettings()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            var bernd = new Fan(Backend, "Bernd Zuschauer");
+            anna.Comment("Messi natürlich.");
+            bernd.Comment("Ronaldo!");
+            StartOnboarded();
+            FindFan(anna.Name);
+            Tap(anna.Name);
+            Tap("userprofilesettingsotherusers");
+            Do("answer Blockieren");
+            Assert.Contains("-- alert: Benutzer geblockt.", Screen);
+            Do("answer OK");
+
+            Assert.True(Run(() => App.dbConnectionManager.RetrieveUserAsync(anna.Id)).isBlocked);
+            Assert.True(App.dbConnectionManager.IsUserBlocked(anna.Id));
+            Assert.True(Run(() => App.dbConnectionManager.RetrieveAllQuestionCommentsAsync(MessiOrRonaldo)));
+            var comments = Run(() => App.dbConnectionManager.GetAllQuestionCommentsAsync(MessiOrRonaldo, DateTime.MinValue));
+            Assert.Contains(comments, c => c.UserID == bernd.Id);
+            Assert.DoesNotContain(comments, c => c.UserID == anna.Id);
+
+            Tap("iconback");
+            Tap("Inbox");
+            OpenProfile();
+            Tap("userprofilesettings.png");
+            Tap("Blockierte Benutzer");
+            Tap(anna.Name);
+            Tap("userprofilesettingsotherusers");
+            Do("answer Blockierung aufheben");
+            Assert.Contains("-- alert: Benutzer entsperrt", Screen);
+            Do("answer OK");
+            Tap("iconback");
+            Tap("Blockierte Benutzer");
+            Assert.DoesNotContain(anna.Name, Screen);
+            Assert.False(Run(() => App.dbConnectionManager.RetrieveUserAsync(anna.Id)).isBlocked);
+        }
+
+        [Fact]
+        public void ReportAFanWithAReasonCancelAndShareNotYet()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            StartOnboarded();
+            FindFan(anna.Name);
+            Tap(anna.Name);
+            Tap("userprofilesettingsotherusers");
+            Do("answer Melden");
+            Assert.Contains("Warum willst du das Profil melden?", Screen);
+            Do("answer Abbrechen");
+            Assert.DoesNotContain("-- alert", Screen);
+
+            Tap("userprofilesettingsotherusers");
+            Do("answer Melden");
+            Do("answer Bild melden");
+            Assert.Contains("-- alert: Melden war erfolgreich", Screen);
+            Do("answer OK");
+
+            Tap("userprofilesettingsotherusers");
+            Do("answer Dieses Profil teilen");
+            Assert.Contains("-- alert: Kommt bald...", Screen);
+
+            // The backend thanks once: for the report, not for the cancelled one.
+            Run(() => App.dbConnectionManager.RetrieveAllNewsAsync());
+            Assert.Single(Run(() => App.dbConnectionManager.GetAllNewsAsync()), n => n.NewsType == "ThanksForReporting");
+        }
+
+        // J30
+        [Fact]
+        public void FanRankingFromTheProfileAndTheCommunityTab()
+        {
+            // Points are counted over every user of a backend, so this ranking gets a backend of its own.
+            using var own = new BackendFixture();
+            try
+            {
+                var anna = new Fan(own, "Anna Beispiel");
+                var bernd = new Fan(own, "Bernd Zuschauer");
+                anna.Comment("Messi natürlich.");
+                anna.Comment("Und zwar deutlich.");
+                bernd.Comment("Ronaldo!");
+                StartOnboarded();
+
+                OpenProfile();
+                Tap("Platz");
+                Assert.Contains("== UserRankingPage", Screen);
+                Assert.Contains("1. · " + anna.Name + " · 10 Punkte", Screen);
+                Assert.Contains("2. · " + bernd.Name + " · 5 Punkte", Screen);
+                Do("tap " + (Find(bernd.Name) + 1));
+                Assert.Contains(bernd.Name + " · 5 Punkte · Abonniert", Screen);
+                Assert.True(bernd.Row(Settings.UserGUID)?.GetProperty("FollowingMe").GetBoolean());
+
+                Tap("tap: i");
+                Assert.Contains("(web page: https://ranking-help.example/punkte-fan-rangliste/)", Screen);
+                Tap("iconback");
+                Tap("iconback");
+                Tap("iconback");
+
+                Tap("Community");
+                Tap("Rangliste");
+                Assert.Contains("1. · " + anna.Name + " · 10 Punkte", Screen);
+                Assert.Contains(bernd.Name + " · 5 Punkte · Abonniert", Screen);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", Backend.Url);
+            }
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using LanneVia.Data;
+using LanneVia.Helpers;
+using LanneVia.Host;
+using Xunit;
+
+namespace LanneVia.Tests
+{
+    /// <summary>Notifications and news (J14), media news (J15) and content opened from a push (J41).</summary>
+    public class NewsTests : AppDriver
+    {
+        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
+        private const string FanprojekteMediaNews = "55d08557-66db-4782-a5ac-e003511c2dd9";
+        private const string QuizQuestion = "11d20bd2-0e9d-4633-9698-18a4ba776f6d";
+
+        public NewsTests(BackendFixture backend) : base(backend) { }
+
+        /// <summary>Another fan on another phone, who causes news for the user through the backend's HTTP API.</summary>
+        private sealed class Fan
+        {
+            private readonly HttpClient http;
+            public readonly Guid Id;
+
+            public Fan(BackendFixture backend)
+            {
+                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
+                string device = Guid.NewGuid().ToString("N");
+                http.DefaultRequestHeaders.Add("DeviceID", device);
+                http.DefaultRequestHeaders.Add("Platform", "Android");
+                // The password the app computes from its device (RestClasses.RegisterNewUser).
+                string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
+                string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
+                Id = Guid.Parse(pair[0]);
+                http.DefaultRequestHeaders.Add("CurrentUserGuid", pair[0]);
+                http.DefaultRequestHeaders.Add("CurrentUserHash", pair[1]);
+            }
+
+            private string Post(string path, object body)
+            {
+                var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
+                response.EnsureSuccessStatusCode();
+                return response.Content.ReadAsStringAsync().Result;
+            }
+
+            public void Follow(Guid user) => Post("api/followers", new[] { new { FollowUser = user, SetFollowing = true } });
+
+            /// <summary>Mentions the user in a new comment; gives the comment's id.</summary>
+            public Guid Tag(Guid user, string text) => JsonDocument.Parse(Post("api/questioncomments", new { QuestionID = MessiOrRonaldo, Comment = text, TaggedUsersList = user.ToString() }))
+                .RootElement.EnumerateArray().First(c => c.GetProperty("Comment").GetString() == text).GetProperty("CommentID").GetGuid();
+        }
+
+        private static T Run<T>(Func<Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
+
+        private static List<ReadedNews> Read() => Run(() => App.dbConnectionManager.GetAllReadedNewsAsync());
+
+        /// <summary>Bell, then pull to refresh: the news page with the backend's news.</summary>
+        private void OpenNewsAndRefresh()
+        {
+            Tap("(image bellicon");
+            Assert.Contains("== NewsPage", Screen);
+            Do($"swipe {Find("pull to refresh")} down");
+        }
+
+        [Fact]
+        public void BellShowsANewFollowerAndItsTapOpensTheProfileAndMarksItRead()
+        {
+            StartOnboarded();
+            var fan = new Fan(Backend);
+            fan.Follow(Settings.UserGUID);
+
+            OpenNewsAndRefresh();
+            Assert.Contains("folgt dir jetzt.", Screen);
+            Tap("folgt dir jetzt.");
+
+            Assert.Contains("== OtherUserPage", Screen);
+            News follower = Run(() => App.dbConnectionManager.GetAllNewsAsync(false)).Single(n => n.NewsType == "NewFollower");
+            Assert.Equal(fan.Id, follower.UserID);
+            Assert.Equal(new[] { follower.Id }, Read().Select(r => r.Id));
+        }
+
+        [Fact]
+        public void NewsTapOpensTheCommentOrTheQuestionItNames()
+        {
+            StartOnboarded();
+            new Fan(Backend).Tag(Settings.UserGUID, "Was meinst du dazu?");
+            OpenNewsAndRefresh();
+
+            Tap("in einem Kommentar erwähnt");
+            Assert.Contains("== QuestionCommentsPage", Screen);
+            Assert.Contains("Was meinst du dazu?", Screen);
+
+            Do("back");
+            Tap("Neue Ergebnisse");
+            Assert.Contains("== QuestionCarouselPage", Screen);
+            Assert.Contains("Wird der FC Bayern in dieser Saison Meister?", Screen);
+            Assert.Equal(2, Read().Count);
+        }
+
+        [Fact]
+        public void AllReadMarksEveryNewsAndRemovesItsButtons()
+        {
+            StartOnboarded();
+            for (int i = 0; i < 5; i++)
+                new Fan(Backend).Follow(Settings.UserGUID);
+            OpenNewsAndRefresh();
+
+            Tap("Als gelesen markieren (6)");
+
+            Assert.DoesNotContain("Als gelesen markieren", Screen);
+            Assert.Equal(6, Read().Count);
+        }
+
+        [Fact]
+        public void ReceivedPushRefreshesTheNewsAndTheBellCountsThemUntilItIsTapped()
+        {
+            StartOnboarded();
+            // The bell counts from the second start on.
+            Phone.Start(Phone.DataFolder);
+            Tap("(image bellicon");
+            Do("back");
+            var fan = new Fan(Backend);
+            fan.Follow(Settings.UserGUID);
+            Assert.Contains("(image bellicon.png)", Screen);
+
+            Do($"push user {fan.Id}");
+
+            Assert.Contains("(image bellicon1.png)", Screen);
+            Assert.Contains(Run(() => App.dbConnectionManager.GetAllNewsAsync(false)), n => n.UserID == fan.Id);
+            Tap("(image bellicon1.png)");
+            Do("back");
+            Assert.Contains("(image bellicon.png)", Screen);
+        }
+
+        [Fact]
+        public void MediaNewsFromTheInboxShowsItsTextAndItsLinkOpensInTheBrowser()
+        {
+            StartOnboarded();
+            Tap("Fanprojekte ausgezeichnet");
+            Assert.Contains("== MediaNewsPage", Screen);
+            Assert.Contains("Ausgezeichnet wurden Projekte aus Bremen, Hamburg und Stuttgart.", Screen);
+
+            var console = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                Tap("tap: https://fanprojekte.example/preis");
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            Assert.Contains("[browser] https://fanprojekte.example/preis", console.ToString());
+        }
+
+        [Fact]
+        public void TappedCommentPushOpensTheCommentWithTheNewsRefreshed()
+        {
+            StartOnboarded();
+            Guid comment = new Fan(Backend).Tag(Settings.UserGUID, "Schau mal hier!");
+
+            Do($"push comment {comment} tap");
+
+            Assert.Contains("== QuestionCommentsPage", Screen);
+            Assert.Contains("Schau mal hier!", Screen);
+            Assert.Contains(Run(() => App.dbConnectionManager.GetAllNewsAsync(false)), n => n.CommentID == comment);
+        }
+
+        [Fact]
+        public void TappedPushOpensTheQuestionTheProfileTheNewsOrTheMediaNews()
+        {
+            StartOnboarded();
+            var fan = new Fan(Backend);
+
+            Do("push question db9c90bb-26a5-4522-8368-bdf27a8bb4fe tap");
+            Assert.Contains("== QuestionCarouselPage", Screen);
+            Assert.Contains("Wird der FC Bayern in dieser Saison Meister?", Screen);
+
+            Do($"push user {fan.Id} tap");
+            Assert.Contains("== OtherUserPage", Screen);
+
+            Do($"push community_tab {Guid.Empty} tap");
+            Assert.Contains("== NewsPage", Screen);
+
+            Do($"push medianews {FanprojekteMediaNews} tap");
+            Assert.Contains("== MediaNewsPage", Screen);
+            Assert.Contains("Fanprojekte ausgezeichnet", Screen);
+        }
+
+        [Fact]
+        public void TappedPushMarksOnlyItsOwnNewsRead()
+        {
+            StartOnboarded();
+            var fan = new Fan(Backend);
+            fan.Follow(Settings.UserGUID);
+            new Fan(Backend).Follow(Settings.UserGUID);
+            Do($"push user {fan.Id}");
+            News own = Run(() => App.dbConnectionManager.GetAllNewsAsync(false)).Single(n => n.UserID == fan.Id);
+            var data = new Dictionary<string, string>
+            {
+                { "type", "user" }, { "id", fan.Id.ToString() }, { "news_date", own.ActionDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff") }
+            };
+
+            Run(async () => { await Phone.App.HandlePushReceivedAsync(data, false); return 0; });
+            Assert.Empty(Read());
+
+            Run(async () => { await Phone.App.HandlePushReceivedAsync(data, true); return 0; });
+            Assert.Equal(new[] { own.Id }, Read().Select(r => r.Id));
+        }
+
+        [Fact]
+        public void QuizQuestionPushAsksForThePromoCodeThenOpensTheQuiz()
+        {
+            StartOnboarded();
+            Do($"push question {QuizQuestion} tap");
+            Assert.Contains("== EnterPromoCodePage", Screen);
+            Type("Code-Eingabe", "KNEIPENQUIZ");
+            Do("back");
+
+            Do($"push question {QuizQuestion} tap");
+
+            Assert.Contains("== QuizQuestionPage", Screen);
+            Assert.Contains("Wer schoss im WM-Finale 2014 das Siegtor?", Screen);
+        }
+
+        [Fact]
+        public void QuestionsTabPushShowsTheInbox()
+        {
+            StartOnboarded();
+            Tap("Votings");
+            Assert.DoesNotContain("Für dich ausgewählte Fragen", Screen);
+
+            Do("push questions_tab db9c90bb-26a5-4522-8368-bdf27a8bb4fe tap");
+
+            Assert.Contains("Für dich ausgewählte Fragen", Screen);
+            Assert.Equal(new Guid("db9c90bb-26a5-4522-8368-bdf27a8bb4fe"), Settings.QuestionIdToScroll);
+        }
+
+        [Fact]
+        public void PushDuringOnboardingOpensNothing()
+        {
+            StartFresh();
+
+            Do($"push community_tab {Guid.Empty} tap");
+
+            Assert.Contains("== RegistrationPage", Screen);
+        }
+    }
+}
