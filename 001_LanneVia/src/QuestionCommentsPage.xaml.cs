@@ -640,6 +640,9 @@ namespace LanneVia
                 // text after the last "@", which is recorded in lastTagMarkIdx.
                 if (lastChar == "@" || this.isTagging)
                 {
+                    // Shown first, so the branches below can hide it again.
+                    TagFriendResultsListView.IsVisible = true;
+
                     if (lastChar == "@")
                     {
                         Logger.Debug(string.Format("Show all {0} friends of current user.", this.userFriends.Count));
@@ -699,8 +702,6 @@ namespace LanneVia
                             }
                         }
                     }
-
-                    TagFriendResultsListView.IsVisible = true;
                 }
                 else if (oldText.Length > newText.Length) //text was deleted with backspaces
                 {

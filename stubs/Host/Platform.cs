@@ -528,6 +528,9 @@ namespace LanneVia.Host
                         SetFocus(null);
                     args.Result = true;
                 };
+                // A scroll view scrolls at once; ScrollToAsync waits for the platform to say so.
+                if (visual is ScrollView scroll)
+                    ((IScrollViewController)scroll).ScrollToRequested += (sender, args) => ((IScrollViewController)scroll).SendScrollFinished();
             }
         }
 

@@ -628,6 +628,8 @@ namespace LanneVia.Host
             string texts = string.Join(" · ", inner.Where(l => !l.Target && !l.Image).Select(l => l.Text).Where(t => t.Length > 0));
             if (texts.Length == 0 && target != null)
                 texts = inner.FirstOrDefault(l => l.Image)?.Text ?? target.Element.StyleId ?? target.Element.GetType().Name;
+            else if (target != null)
+                texts = string.Join(" ", new[] { texts }.Concat(inner.Where(l => l.Image).Select(l => l.Text)));
             if (target != null)
                 lines.Add(new Line { Target = true, Text = $"[{number}] {kind}: {texts}" });
             else if (texts.Length > 0)

@@ -17,6 +17,7 @@ namespace LanneVia.Tests
     {
         private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         private static readonly Guid FanTalk = new Guid("3bc44511-b659-4cd2-9494-38ab0161390f");
+        private static readonly Guid FanclubNord = new Guid("4dbe2354-39e4-46d9-b1b0-eda0e9f31517");
 
         public CommentTests(BackendFixture backend) : base(backend) { }
 
@@ -139,10 +140,6 @@ namespace LanneVia.Tests
             ((ITemplatedItemsView<Cell>)Phone.TopPage().FindByName<ListView>("commentsListView")).TemplatedItems.OfType<ViewCell>()
                 .First(c => (c.BindingContext as QuestionComments)?.Comment == comment).View);
 
-        private static bool Shows(Element element, string file) =>
-            (element.GetType().GetProperty("Source")?.GetValue(element) as FileImageSource)?.File == file
-            || ((IElementController)element).LogicalChildren.Any(child => Shows(child, file));
-
         // J8
         [Fact]
         public void WriteACommentTaggingAFanFromTheCarousel()
@@ -170,6 +167,50 @@ namespace LanneVia.Tests
             Guid id = fan.Comment(MessiOrRonaldo, mine).GetProperty("CommentID").GetGuid();
             Assert.True(fan.HasNews("TaggedInComment", id));
             Assert.NotNull(App.dbConnectionManager.GetQuestionComment(id));
+        }
+
+        [Fact]
+        public void TaggingFiltersByTheTextAfterTheAtAndADeletedNameIsNoLongerTagged()
+        {
+            var fan = new Fan(Backend, "Filterfan");
+            string theirs = Unique("Ronaldo trifft immer");
+            fan.Write(MessiOrRonaldo, theirs);
+            StartOnboarded();
+            OpenCommentsFromTheCarousel();
+            TapUnder(theirs, Picture);
+            Tap("button: Folgen");
+            Tap("iconback.png");
+
+            Type("editor", "Hallo @");
+            Type("editor", "Hallo @xyz");
+            Assert.DoesNotContain("Fans, mit denen ich vernetzt bin", Screen);
+            Type("editor", "Hallo @" + fan.Name.Substring(0, 6).ToLower());
+            Do("tap " + Last("row: " + fan.Name));
+            // Deleting a letter of the name drops the tag and the name.
+            Type("editor", "Hallo @" + fan.Name.Substring(0, fan.Name.Length - 1));
+            Assert.Contains("editor \"\": Hallo\n", Screen);
+            string mine = Unique("Hallo");
+            Type("editor", mine);
+            Tap("send.png");
+
+            Guid id = fan.Comment(MessiOrRonaldo, mine).GetProperty("CommentID").GetGuid();
+            Assert.False(fan.HasNews("TaggedInComment", id));
+        }
+
+        [Fact]
+        public void UnsentTextIsKeptForTheQuestionAndACommentOfAVanishedQuestionSaysSo()
+        {
+            StartOnboarded();
+            OpenCommentsFromTheCarousel();
+            Type("editor", "Messi ist");
+            Tap("iconback.png");
+            Tap("btncomment");
+            Assert.Contains("editor \"\": Messi ist", Screen);
+
+            Do("push comment " + Guid.NewGuid() + " tap");
+            Assert.Contains("-- alert: Frage nicht gefunden", Screen);
+            Do("answer OK");
+            Assert.DoesNotContain("== QuestionCommentsPage", Screen);
         }
 
         // J9
@@ -210,15 +251,13 @@ namespace LanneVia.Tests
             OpenCommentsFromTheCarousel();
 
             TapUnder(theirs, Like);
-            Assert.Equal("tap: 1", Under(theirs, Like));
-            Assert.True(Shows(Cell(theirs), "iconlikeselected.png"));
+            Assert.Equal("tap: 1 (image iconlikeselected.png)", Under(theirs, Like));
             Assert.Equal(1, fan.Comment(MessiOrRonaldo, theirs).GetProperty("Likes").GetInt32());
 
             // Another reaction takes the place of the first one.
             TapUnder(theirs, Bored);
-            Assert.Equal("tap: 0", Under(theirs, Like));
-            Assert.Equal("tap: 1", Under(theirs, Bored));
-            Assert.True(Shows(Cell(theirs), "iconboredselected.png"));
+            Assert.Equal("tap: 0 (image iconlike.png)", Under(theirs, Like));
+            Assert.Equal("tap: 1 (image iconboredselected.png)", Under(theirs, Bored));
             Assert.Equal("Bored", App.dbConnectionManager.GetQuestionComment(id).MyReaction);
             JsonElement stored = fan.Comment(MessiOrRonaldo, theirs);
             Assert.Equal(0, stored.GetProperty("Likes").GetInt32());
@@ -226,8 +265,7 @@ namespace LanneVia.Tests
 
             // A second tap takes it back.
             TapUnder(theirs, Bored);
-            Assert.Equal("tap: 0", Under(theirs, Bored));
-            Assert.False(Shows(Cell(theirs), "iconboredselected.png"));
+            Assert.Equal("tap: 0 (image iconbored.png)", Under(theirs, Bored));
             Assert.Null(App.dbConnectionManager.GetQuestionComment(id).MyReaction);
             Assert.Equal(0, fan.Comment(MessiOrRonaldo, theirs).GetProperty("Bored").GetInt32());
         }
@@ -270,6 +308,23 @@ namespace LanneVia.Tests
             Do("answer Missbräuchlicher Inhalt");
             Assert.Contains("-- alert: Danke ...", Screen);
             Do("answer Gern geschehen");
+            Assert.Single(new Fan(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
+        }
+
+        [Fact]
+        public void ReportAMessageInAGroupChat()
+        {
+            var fan = new Fan(Backend, "Groupfan");
+            string theirs = Unique("Wer das liest, ist doof");
+            fan.Write(FanclubNord, theirs);
+            StartOnboarded();
+            OpenGroups();
+            Tap("row: Fanclub Nord");
+
+            Assert.Equal("tap: (image iconreport.png)", Under(theirs, 3));
+            Do("tap " + After(theirs, 3));
+            Do("answer Unangemessener Inhalt");
+            Assert.Contains("-- alert: Danke ...", Screen);
             Assert.Single(new Fan(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
         }
 
@@ -392,6 +447,7 @@ namespace LanneVia.Tests
             Type("editor", mine);
             Tap("send.png");
             Assert.Contains(": " + mine.Substring(0, 280) + "\n", Screen);
+            Assert.DoesNotContain("iconreply.png", Screen);
             new Fan(Backend).Comment(SupportChat, mine.Substring(0, 280));
         }
 
@@ -404,7 +460,7 @@ namespace LanneVia.Tests
             StartOnboarded();
 
             Phone.Invoke(() => Phone.App.MainPage.Navigation.PushModalAsync(new Views.Chat.ChatPage(App.dbConnectionManager.GetQuestion(FanTalk))));
-            Do("wait 2");
+            Do("show");
             Assert.Contains("== ChatPage", Screen);
             Assert.Contains(fan.Name + ": " + theirs, Screen);
             string mine = Unique("Danke fuer die Info");

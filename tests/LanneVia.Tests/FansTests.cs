@@ -111,7 +111,7 @@ namespace LanneVia.Tests
             Assert.Contains(anna.Get("api/news"), n => n.GetProperty("NewsType").GetString() == "NewFollower" && n.GetProperty("UserID").GetGuid() == me);
             Assert.Contains(Run(() => App.dbConnectionManager.GetAllIAmFollowingAsync()), u => u.UserID == anna.Id);
 
-            Tap(anna.Name);
+            Tap("tap: " + anna.Name);
             Assert.Contains("== OtherUserPage", Screen);
             Tap("Nicht mehr folgen");
             Assert.Contains("button: Folgen", Screen);
@@ -132,7 +132,7 @@ namespace LanneVia.Tests
             anna.Follow(Settings.UserGUID);
             Type("Suche (mind. 5", anna.Name);
             Tap("Abonnieren");
-            Tap(anna.Name);
+            Tap("tap: " + anna.Name);
             Tap("iconback");
             Assert.Contains("== FollowersPage", Screen);
             Assert.Contains("tap: Anna Beispiel", Screen);
@@ -235,7 +235,7 @@ namespace LanneVia.Tests
             bernd.Comment("Ronaldo!");
             StartOnboarded();
             FindFan(anna.Name);
-            Tap(anna.Name);
+            Tap("tap: " + anna.Name);
             Tap("userprofilesettingsotherusers");
             Do("answer Blockieren");
             Assert.Contains("-- alert: Benutzer geblockt.", Screen);
@@ -253,7 +253,7 @@ namespace LanneVia.Tests
             OpenProfile();
             Tap("userprofilesettings.png");
             Tap("Blockierte Benutzer");
-            Tap(anna.Name);
+            Tap("tap: " + anna.Name);
             Tap("userprofilesettingsotherusers");
             Do("answer Blockierung aufheben");
             Assert.Contains("-- alert: Benutzer entsperrt", Screen);
@@ -270,7 +270,7 @@ namespace LanneVia.Tests
             var anna = new Fan(Backend, "Anna Beispiel");
             StartOnboarded();
             FindFan(anna.Name);
-            Tap(anna.Name);
+            Tap("tap: " + anna.Name);
             Tap("userprofilesettingsotherusers");
             Do("answer Melden");
             Assert.Contains("Warum willst du das Profil melden?", Screen);

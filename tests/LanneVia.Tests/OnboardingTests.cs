@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using LanneVia.Helpers;
 using LanneVia.Host;
 using Xunit;
@@ -48,7 +47,9 @@ namespace LanneVia.Tests
         {
             StartFresh();
             Assert.Contains("== RegistrationPage", Screen);
-            Tap("Werder Bremen");
+            Tap("Regionalligen");
+            Assert.DoesNotContain("Werder Bremen", Screen);
+            Tap("VfB Lübeck");
             Tap("Los geht");
             Assert.Contains("Bitte bestätige dein Alter und die Nutzungsbedingungen.", Screen);
             Do("answer Ok");
@@ -61,7 +62,7 @@ namespace LanneVia.Tests
             Assert.Contains("== RootPage", Screen);
             Guid user = Settings.UserGUID;
             // The club the backend stored, as the app read it back into its user table.
-            Assert.Equal("Werder Bremen", App.dbConnectionManager.GetUser(user, true).MyTeam);
+            Assert.Equal("VfB Lübeck", App.dbConnectionManager.GetUser(user, true).MyTeam);
             Restart();
             Assert.Contains("== RootPage", Screen);
             Assert.Equal(user, Settings.UserGUID);
@@ -83,6 +84,20 @@ namespace LanneVia.Tests
             var user = App.dbConnectionManager.GetUser(Settings.UserGUID, true);
             Assert.Equal(email, user.Email);
             Assert.False(string.IsNullOrEmpty(user.Verified));
+        }
+
+        [Fact]
+        public void RootPageOffersTheEmailPageOnEveryThirdStart()
+        {
+            StartOnboarded();
+            Restart();
+            Tap("fusericon");
+            Tap("iconback");
+            Assert.Contains("== RootPage", Screen);
+            Restart();
+            Tap("fusericon");
+            Tap("iconback");
+            Assert.Contains("== EmailPage", Screen);
         }
 
         [Fact]
@@ -267,12 +282,11 @@ namespace LanneVia.Tests
         [Fact]
         public void OfflineStartShowsOfflinePageUntilTheBackendAnswers()
         {
-            // A loopback port that nothing listens on; the app reuses a connectivity result for 5 seconds.
+            // A loopback port that nothing listens on.
             var closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             closed.Stop();
             Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", $"http://127.0.0.1:{((IPEndPoint)closed.LocalEndpoint).Port}/");
-            Thread.Sleep(TimeSpan.FromSeconds(5.5));
             try
             {
                 StartFresh();
@@ -287,6 +301,7 @@ namespace LanneVia.Tests
             {
                 Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", Backend.Url);
             }
+            // The app reuses a connectivity result for 5 seconds.
             Do("wait 5.5");
             Tap("Netzverbindung prüfen");
             Assert.Contains("== RegistrationPage", Screen);

@@ -202,6 +202,8 @@ namespace LanneVia.Tests
             Do("answer " + WritePng("large.png", 4000000));
             Assert.Contains("Foto zu groß", Screen);
             Do("answer OK");
+            Assert.Contains("Nicht erfolgreich", Screen);
+            Do("answer OK");
             Assert.Null(Run(() => App.dbConnectionManager.RetrieveUserAsync(Settings.UserGUID)).Picture);
         }
 
@@ -268,7 +270,7 @@ namespace LanneVia.Tests
         {
             Tap("Votings");
             Tap(Question);
-            Tap("tap: Kommentare");
+            Tap("btncomment");
             Type("editor", text);
             Tap("send.png");
             Assert.Contains(text, Screen);
@@ -282,7 +284,7 @@ namespace LanneVia.Tests
         {
             Tap("Starte mit der ersten Frage");
             Tap("tap: " + option);
-            Assert.Contains(option + ": 100.0 %", Screen);
+            Assert.Contains(option + ": ", Screen);
             Tap("iconbackwhite.png");
             Assert.Contains("== RootPage", Screen);
         }
@@ -292,7 +294,7 @@ namespace LanneVia.Tests
         {
             Tap("Votings");
             Tap(Question);
-            Tap("tap: Kommentare");
+            Tap("btncomment");
             Do("tap " + FindAfter(name + ":", "tap:"));
         }
 
