@@ -313,7 +313,11 @@ namespace LanneVia.Host
         private static void ForgetEarlierRun()
         {
             lock (gate)
+            {
                 timers.Clear();
+                // Work of the earlier run that waits for an answer it never gets ends with it.
+                operations = 0;
+            }
             var subscriptions = typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance);
             ((System.Collections.IDictionary)subscriptions.GetValue(MessagingCenter.Instance)).Clear();
             Subscribe();
@@ -425,7 +429,8 @@ namespace LanneVia.Host
         {
             lock (gate)
             {
-                operations--;
+                if (operations > 0)
+                    operations--;
                 lastWork = clock.ElapsedMilliseconds;
                 Monitor.PulseAll(gate);
             }

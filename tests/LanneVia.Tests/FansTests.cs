@@ -135,8 +135,38 @@ namespace LanneVia.Tests
             Tap("tap: " + anna.Name);
             Tap("iconback");
             Assert.Contains("== FollowersPage", Screen);
-            Assert.Contains("tap: Anna Beispiel", Screen);
+            // Anna stands in the search hits and now in the list of followers too.
+            Assert.Equal(2, Screen.Split('\n').Count(l => l.Contains("tap: " + anna.Name)));
             Assert.DoesNotContain("Lade deine Freunde ein", Screen);
+        }
+
+        [Fact]
+        public void OfflineNoFollowAndNoActionMenu()
+        {
+            var anna = new Fan(Backend, "Anna Beispiel");
+            StartOnboarded();
+            FindFan(anna.Name);
+            Tap("tap: " + anna.Name);
+            Offline();
+            try
+            {
+                Do("wait 5.5");
+                Tap("button: Folgen");
+                Assert.Contains("keine Aktualisierung durchgeführt werden!", Screen);
+                Do("answer OK");
+                Tap("userprofilesettingsotherusers");
+                Assert.Contains("die Funktion nicht nutzen!", Screen);
+                Do("answer OK");
+                Tap("iconback");
+                Tap("Abonnieren");
+                Assert.Contains("-- alert: Server nicht erreichbar", Screen);
+                Do("answer OK");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", Backend.Url);
+            }
+            Assert.Null(anna.Row(Settings.UserGUID));
         }
 
         // J27
@@ -165,6 +195,7 @@ namespace LanneVia.Tests
 
             Type("Suche (mind. 5", "Niemand-" + Guid.NewGuid().ToString("N"));
             Assert.Contains("-- alert: Nicht gefunden", Screen);
+            Do("answer OK");
         }
 
         // J28
@@ -197,7 +228,7 @@ namespace LanneVia.Tests
             StartOnboarded();
             OpenProfile();
             Tap("Per E-Mail einladen");
-            Assert.Contains("-- confirm: Kein Zugriff", Screen.Replace("-- alert: Kein Zugriff", "-- confirm: Kein Zugriff"));
+            Assert.Contains("Kein Zugriff", Screen);
             Do("answer Später");
 
             File.WriteAllText(Path.Combine(Phone.DataFolder, "contacts.json"),
@@ -286,6 +317,7 @@ namespace LanneVia.Tests
             Tap("userprofilesettingsotherusers");
             Do("answer Dieses Profil teilen");
             Assert.Contains("-- alert: Kommt bald...", Screen);
+            Do("answer OK");
 
             // The backend thanks once: for the report, not for the cancelled one.
             Run(() => App.dbConnectionManager.RetrieveAllNewsAsync());
@@ -312,6 +344,8 @@ namespace LanneVia.Tests
                 Assert.Contains("== UserRankingPage", Screen);
                 Assert.Contains("1. · " + anna.Name + " · 10 Punkte", Screen);
                 Assert.Contains("2. · " + bernd.Name + " · 5 Punkte", Screen);
+                // The user's own row offers no follow.
+                Assert.Equal(2, Screen.Split('\n').Count(l => l.Contains("button: Abonnieren")));
                 Do("tap " + (Find(bernd.Name) + 1));
                 Assert.Contains(bernd.Name + " · 5 Punkte · Abonniert", Screen);
                 Assert.True(bernd.Row(Settings.UserGUID)?.GetProperty("FollowingMe").GetBoolean());
