@@ -288,7 +288,7 @@ public class BackendStore
 	string NameError(Account me, string name)
 	{
 		name = name?.Trim() ?? "";
-		if (name.Length < 3) return "Dein Name muss mindestens 3 Zeichen lang sein.";
+		if (name.Length < 5) return "Dein Benutzername muss mindestens 5 Zeichen lang sein.";
 		if (name.Length > 20) return "Dein Name darf höchstens 20 Zeichen lang sein.";
 		if (accounts.Values.Any(a => a != me && string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase))) return "Dieser Name ist leider schon vergeben.";
 		return null;

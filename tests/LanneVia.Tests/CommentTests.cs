@@ -18,6 +18,7 @@ namespace LanneVia.Tests
         private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         private static readonly Guid FanTalk = new Guid("3bc44511-b659-4cd2-9494-38ab0161390f");
         private static readonly Guid FanclubNord = new Guid("4dbe2354-39e4-46d9-b1b0-eda0e9f31517");
+        private static readonly Guid SupportChat = new Guid("8f1c2d3e-4b5a-4c6d-9e7f-a0b1c2d3e4f5");
 
         public CommentTests(BackendFixture backend) : base(backend) { }
 
@@ -117,8 +118,6 @@ namespace LanneVia.Tests
 
         /// <summary>The text of the n-th element after the screen line that holds the text.</summary>
         private string Under(string text, int n) => Regex.Match(Screen, @"\[" + After(text, n) + @"\] (.*)").Groups[1].Value;
-
-        private static readonly Guid SupportChat = new Guid("8f1c2d3e-4b5a-4c6d-9e7f-a0b1c2d3e4f5");
 
         private void OpenGroups()
         {

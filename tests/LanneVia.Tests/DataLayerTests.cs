@@ -25,8 +25,10 @@ namespace LanneVia.Tests
 
             Assert.Equal(user, Run(() => App.dbConnectionManager.LoginUser(user)));
 
+            // Other tests vote on the same backend: the percentages of both options add up to 100.
             var results = Run(() => App.dbConnectionManager.PostQuestionAnswerAsync(MessiOrRonaldo, 2)).ToList();
-            Assert.Equal(100m, results.Single(r => r.OptionID == 2).VotesPercent);
+            Assert.True(results.Single(r => r.OptionID == 2).VotesPercent > 0);
+            Assert.Equal(100m, Math.Round(results.Sum(r => r.VotesPercent)));
 
             var comments = Run(() => App.dbConnectionManager.PostQuestionCommentAsync(questionID: MessiOrRonaldo, comment: "Ronaldo, klar."));
             Assert.Equal("Ronaldo, klar.", comments.First().Comment);

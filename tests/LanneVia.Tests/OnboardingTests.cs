@@ -199,6 +199,8 @@ namespace LanneVia.Tests
             Tap("fusericon");
             Tap("tap: Fan");
             Assert.Contains("Dein Benutzername muss mindestens 5 Zeichen lang sein.", Screen);
+            Do("answer Olaf");
+            Assert.Contains("-- prompt", Screen);
             Do("answer " + name);
             Assert.Contains("tap: " + name, Screen);
             Assert.Equal(name, App.dbConnectionManager.GetUser(Settings.UserGUID, true).Name);

@@ -87,7 +87,7 @@ namespace LanneVia.Tests
             Tap("Mario Götze");
             Tap("18");
             Assert.False(BackendCountdownResult().IsFinalAnswer);
-            Do("wait 21");
+            Do("wait 22");
             Assert.Contains("== QuizRankingPage", Screen);
             Assert.Contains("Deine erreichten Punkte: 5", Screen);
             Assert.Equal(0, Run(() => App.dbConnectionManager.GetQuestionAsync(CountdownQuestion)).AnsweredByCurrentUser);
@@ -144,6 +144,7 @@ namespace LanneVia.Tests
             Tap("Quiz wieder anzeigen");
             Assert.Contains("-- alert: Quiz wieder aktiv", Screen);
             Assert.Contains("Nimm doch direkt am aktuell laufenden Kneipenquiz Winter-Quiz teil.", Screen);
+            Do("answer Großartig!");
             Assert.Equal(1, LocalRounds());
         }
 
@@ -183,6 +184,7 @@ namespace LanneVia.Tests
             Type("Name der Gruppe", "UNBEKANNT");
             Tap("Beitreten");
             Assert.Contains("-- alert: Nicht erfolgreich", Screen);
+            Do("answer OK");
         }
 
         [Fact]

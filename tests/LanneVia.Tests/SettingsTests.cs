@@ -256,7 +256,7 @@ namespace LanneVia.Tests
 
         /// <summary>Taps the first push option row that reads text.</summary>
         private void TapOption(string text) =>
-            Do("tap " + Regex.Match(Screen, @"^\s*\[(\d+)\] tap: " + text + "$", RegexOptions.Multiline).Groups[1].Value);
+            Do("tap " + Regex.Match(Screen, @"^\s*\[(\d+)\] tap: " + text + @"( \(image [^)]*\))*$", RegexOptions.Multiline).Groups[1].Value);
 
         private void OpenSettings()
         {
