@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
+using LanneVia.Helpers;
 using LanneVia.Backend;
 using LanneVia.Host;
 using Microsoft.AspNetCore.Builder;
@@ -87,5 +91,84 @@ namespace LanneVia.Tests
             Tap("Los geht");
             Assert.Contains("== RootPage", Screen);
         }
+    }
+    /// <summary>
+    /// A fan on another phone, or the app's own user, speaking to the backend over HTTP as the app does.
+    /// </summary>
+    public sealed class Fan
+    {
+        private readonly HttpClient http;
+        public readonly Guid Id;
+        public readonly string Name;
+
+        /// <summary>
+        /// A new fan, registered with the password the app computes from its device
+        /// (RestClasses.RegisterNewUser); a name is given a tag of its own, since all tests share one backend.
+        /// </summary>
+        public Fan(BackendFixture backend, string name = null)
+        {
+            http = new HttpClient { BaseAddress = new Uri(backend.Url) };
+            string device = Guid.NewGuid().ToString("N").Substring(0, 16);
+            http.DefaultRequestHeaders.Add("DeviceID", device);
+            http.DefaultRequestHeaders.Add("Platform", "Android");
+            string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
+            string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
+            Id = Guid.Parse(pair[0]);
+            Sign(pair[0], pair[1]);
+            if (name != null)
+            {
+                Name = name + " " + Guid.NewGuid().ToString("N").Substring(0, 4);
+                Post("api/pseudonymnames", new { Pseudonym = Name });
+            }
+        }
+
+        private Fan(BackendFixture backend, Guid user, string hash)
+        {
+            http = new HttpClient { BaseAddress = new Uri(backend.Url) };
+            Id = user;
+            Sign(user.ToString(), hash);
+        }
+
+        /// <summary>The app's own user, with the identity the app keeps in its settings.</summary>
+        public static Fan AppUser(BackendFixture backend) => new Fan(backend, Settings.UserGUID, Settings.PasswordHash);
+
+        private void Sign(string user, string hash)
+        {
+            http.DefaultRequestHeaders.Add("CurrentUserGuid", user);
+            http.DefaultRequestHeaders.Add("CurrentUserHash", hash);
+        }
+
+        public string Post(string path, object body)
+        {
+            var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
+            response.EnsureSuccessStatusCode();
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        public JsonElement[] Get(string path, string header = null, Guid value = default)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            if (header != null)
+                request.Headers.Add(header, value.ToString());
+            string json = http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+            return JsonDocument.Parse(json).RootElement.EnumerateArray().ToArray();
+        }
+
+        public void Follow(Guid user) => Post("api/followers", new[] { new { FollowUser = user, SetFollowing = true } });
+
+        /// <summary>This fan's row of the given user in their friends list, or null.</summary>
+        public JsonElement? Row(Guid user) => Get("api/friends").Where(u => u.GetProperty("UserID").GetGuid() == user).Select(u => (JsonElement?)u).FirstOrDefault();
+
+        public JsonElement[] Comments(Guid question) => Get("api/questioncomments", "QuestionID", question);
+
+        public JsonElement Comment(Guid question, string text) => Comments(question).First(c => c.GetProperty("Comment").GetString() == text);
+
+        /// <summary>Posts a comment on the question, mentioning the tagged user; gives the comment's id.</summary>
+        public Guid Write(Guid question, string text, Guid? tagged = null) =>
+            JsonDocument.Parse(Post("api/questioncomments", new { QuestionID = question, Comment = text, TaggedUsersList = tagged?.ToString() ?? "" }))
+                .RootElement.EnumerateArray().First(c => c.GetProperty("Comment").GetString() == text).GetProperty("CommentID").GetGuid();
+
+        public bool HasNews(string type, Guid comment) =>
+            Get("api/news").Any(n => n.GetProperty("NewsType").GetString() == type && n.GetProperty("CommentID").ToString() == comment.ToString());
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using LanneVia.Data;
@@ -21,70 +19,6 @@ namespace LanneVia.Tests
         private static readonly Guid SupportChat = new Guid("8f1c2d3e-4b5a-4c6d-9e7f-a0b1c2d3e4f5");
 
         public CommentTests(BackendFixture backend) : base(backend) { }
-
-        /// <summary>A user on the backend's HTTP API as the app calls it: a second fan on another phone, or the app's own user.</summary>
-        private sealed class Fan
-        {
-            private readonly HttpClient http;
-            public readonly string Name;
-
-            public Fan(BackendFixture backend, string name)
-            {
-                // Names are unique on the backend, which all tests share.
-                Name = name + " " + Guid.NewGuid().ToString("N").Substring(0, 4);
-                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
-                string device = Guid.NewGuid().ToString("N").Substring(0, 16);
-                http.DefaultRequestHeaders.Add("DeviceID", device);
-                http.DefaultRequestHeaders.Add("Platform", "Android");
-                string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
-                string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
-                Sign(pair[0], pair[1]);
-                Post("api/pseudonymnames", new { Pseudonym = Name });
-            }
-
-            /// <summary>The app's own user, with the identity the app keeps in its settings.</summary>
-            public Fan(BackendFixture backend)
-            {
-                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
-                Sign(Settings.UserGUID.ToString(), Settings.PasswordHash);
-            }
-
-            private void Sign(string user, string hash)
-            {
-                http.DefaultRequestHeaders.Add("CurrentUserGuid", user);
-                http.DefaultRequestHeaders.Add("CurrentUserHash", hash);
-            }
-
-            public string Post(string path, object body)
-            {
-                var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
-                response.EnsureSuccessStatusCode();
-                return response.Content.ReadAsStringAsync().Result;
-            }
-
-            public JsonElement[] Get(string path, string header = null, Guid value = default)
-            {
-                var request = new HttpRequestMessage(HttpMethod.Get, path);
-                if (header != null)
-                    request.Headers.Add(header, value.ToString());
-                string json = http.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-                return JsonDocument.Parse(json).RootElement.EnumerateArray().ToArray();
-            }
-
-            public JsonElement[] Comments(Guid question) => Get("api/questioncomments", "QuestionID", question);
-
-            public JsonElement Comment(Guid question, string text) => Comments(question).First(c => c.GetProperty("Comment").GetString() == text);
-
-            /// <summary>Posts a comment on the question and answers its id.</summary>
-            public Guid Write(Guid question, string text)
-            {
-                Post("api/questioncomments", new { QuestionID = question, Comment = text, TaggedUsersList = "" });
-                return Comment(question, text).GetProperty("CommentID").GetGuid();
-            }
-
-            public bool HasNews(string type, Guid comment) =>
-                Get("api/news").Any(n => n.GetProperty("NewsType").GetString() == type && n.GetProperty("CommentID").ToString() == comment.ToString());
-        }
 
         private static string Unique(string text) => text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
@@ -288,7 +222,7 @@ namespace LanneVia.Tests
 
             Assert.Contains("== QuestionCommentsPage", Screen);
             Assert.Contains("Fan: " + edited + " (bearbeitet)", Screen);
-            JsonElement stored = new Fan(Backend).Comment(MessiOrRonaldo, edited);
+            JsonElement stored = Fan.AppUser(Backend).Comment(MessiOrRonaldo, edited);
             Assert.Equal("(bearbeitet)", stored.GetProperty("EditedText").GetString());
         }
 
@@ -307,7 +241,7 @@ namespace LanneVia.Tests
             Do("answer Missbräuchlicher Inhalt");
             Assert.Contains("-- alert: Danke ...", Screen);
             Do("answer Gern geschehen");
-            Assert.Single(new Fan(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
+            Assert.Single(Fan.AppUser(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
         }
 
         [Fact]
@@ -324,7 +258,7 @@ namespace LanneVia.Tests
             Do("tap " + After(theirs, 3));
             Do("answer Unangemessener Inhalt");
             Assert.Contains("-- alert: Danke ...", Screen);
-            Assert.Single(new Fan(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
+            Assert.Single(Fan.AppUser(Backend).Get("api/news"), n => n.GetProperty("NewsType").GetString() == "ThanksForReporting");
         }
 
         [Fact]
@@ -335,7 +269,7 @@ namespace LanneVia.Tests
             fan.Write(MessiOrRonaldo, theirs);
             StartOnboarded();
             OpenCommentsFromTheCarousel();
-            var me = new Fan(Backend);
+            var me = Fan.AppUser(Backend);
 
             TapUnder(theirs, ReportOrEdit);
             Do("answer Abbrechen");
@@ -362,7 +296,7 @@ namespace LanneVia.Tests
         {
             StartOnboarded();
             OpenCommentsFromTheCarousel();
-            var me = new Fan(Backend);
+            var me = Fan.AppUser(Backend);
             int count = me.Comments(MessiOrRonaldo).Length;
 
             Type("editor", "");
@@ -395,7 +329,7 @@ namespace LanneVia.Tests
             string theirs = Unique("Wer faehrt mit zum Auswaertsspiel?");
             fan.Write(FanTalk, theirs);
             StartOnboarded();
-            var me = new Fan(Backend);
+            var me = Fan.AppUser(Backend);
 
             OpenGroups();
             Assert.Contains("Weitere Gruppen", Screen);
@@ -447,7 +381,7 @@ namespace LanneVia.Tests
             Tap("send.png");
             Assert.Contains(": " + mine.Substring(0, 280) + "\n", Screen);
             Assert.DoesNotContain("iconreply.png", Screen);
-            new Fan(Backend).Comment(SupportChat, mine.Substring(0, 280));
+            Fan.AppUser(Backend).Comment(SupportChat, mine.Substring(0, 280));
         }
 
         [Fact]

@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json;
 using LanneVia.Data;
 using LanneVia.Helpers;
 using LanneVia.Host;
@@ -17,47 +14,6 @@ namespace LanneVia.Tests
         private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
 
         public FansTests(BackendFixture backend) : base(backend) { }
-
-        /// <summary>A second user on another phone: registered and named through the backend's HTTP API as the app does it.</summary>
-        private sealed class Fan
-        {
-            private readonly HttpClient http;
-            public readonly Guid Id;
-            public readonly string Name;
-
-            /// <summary>Names are unique on the backend, which all tests share: each gets a tag of its own.</summary>
-            public Fan(BackendFixture backend, string name)
-            {
-                Name = name + " " + Guid.NewGuid().ToString("N").Substring(0, 4);
-                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
-                string device = Guid.NewGuid().ToString("N").Substring(0, 16);
-                http.DefaultRequestHeaders.Add("DeviceID", device);
-                http.DefaultRequestHeaders.Add("Platform", "Android");
-                // The password the app computes from its device (RestClasses.RegisterNewUser).
-                string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
-                string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
-                Id = Guid.Parse(pair[0]);
-                http.DefaultRequestHeaders.Add("CurrentUserGuid", pair[0]);
-                http.DefaultRequestHeaders.Add("CurrentUserHash", pair[1]);
-                Post("api/pseudonymnames", new { Pseudonym = Name });
-            }
-
-            public string Post(string path, object body)
-            {
-                var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
-                response.EnsureSuccessStatusCode();
-                return response.Content.ReadAsStringAsync().Result;
-            }
-
-            public JsonElement[] Get(string path) => JsonDocument.Parse(http.GetStringAsync(path).Result).RootElement.EnumerateArray().ToArray();
-
-            public void Follow(Guid user) => Post("api/followers", new[] { new { FollowUser = user, SetFollowing = true } });
-
-            public void Comment(string text) => Post("api/questioncomments", new { QuestionID = MessiOrRonaldo, Comment = text });
-
-            /// <summary>This fan's row of the given user in their friends list, or null.</summary>
-            public JsonElement? Row(Guid user) => Get("api/friends").Where(u => u.GetProperty("UserID").GetGuid() == user).Select(u => (JsonElement?)u).FirstOrDefault();
-        }
 
         private static T Run<T>(Func<System.Threading.Tasks.Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
 
@@ -262,8 +218,8 @@ namespace LanneVia.Tests
         {
             var anna = new Fan(Backend, "Anna Beispiel");
             var bernd = new Fan(Backend, "Bernd Zuschauer");
-            anna.Comment("Messi natürlich.");
-            bernd.Comment("Ronaldo!");
+            anna.Write(MessiOrRonaldo, "Messi natürlich.");
+            bernd.Write(MessiOrRonaldo, "Ronaldo!");
             StartOnboarded();
             FindFan(anna.Name);
             Tap("tap: " + anna.Name);
@@ -334,9 +290,9 @@ namespace LanneVia.Tests
             {
                 var anna = new Fan(own, "Anna Beispiel");
                 var bernd = new Fan(own, "Bernd Zuschauer");
-                anna.Comment("Messi natürlich.");
-                anna.Comment("Und zwar deutlich.");
-                bernd.Comment("Ronaldo!");
+                anna.Write(MessiOrRonaldo, "Messi natürlich.");
+                anna.Write(MessiOrRonaldo, "Und zwar deutlich.");
+                bernd.Write(MessiOrRonaldo, "Ronaldo!");
                 StartOnboarded();
 
                 OpenProfile();

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 using LanneVia.Data;
 using LanneVia.Helpers;
@@ -21,40 +18,6 @@ namespace LanneVia.Tests
         private const string QuizQuestion = "11d20bd2-0e9d-4633-9698-18a4ba776f6d";
 
         public NewsTests(BackendFixture backend) : base(backend) { }
-
-        /// <summary>Another fan on another phone, who causes news for the user through the backend's HTTP API.</summary>
-        private sealed class Fan
-        {
-            private readonly HttpClient http;
-            public readonly Guid Id;
-
-            public Fan(BackendFixture backend)
-            {
-                http = new HttpClient { BaseAddress = new Uri(backend.Url) };
-                string device = Guid.NewGuid().ToString("N");
-                http.DefaultRequestHeaders.Add("DeviceID", device);
-                http.DefaultRequestHeaders.Add("Platform", "Android");
-                // The password the app computes from its device (RestClasses.RegisterNewUser).
-                string password = Convert.ToBase64String(Encoding.Unicode.GetBytes("vendor-salt.example" + device + "LanneVia" + "Android"));
-                string[] pair = Post("api/register", new { ComputedPassword = password }).Trim('"').Split('#');
-                Id = Guid.Parse(pair[0]);
-                http.DefaultRequestHeaders.Add("CurrentUserGuid", pair[0]);
-                http.DefaultRequestHeaders.Add("CurrentUserHash", pair[1]);
-            }
-
-            private string Post(string path, object body)
-            {
-                var response = http.PostAsync(path, new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")).Result;
-                response.EnsureSuccessStatusCode();
-                return response.Content.ReadAsStringAsync().Result;
-            }
-
-            public void Follow(Guid user) => Post("api/followers", new[] { new { FollowUser = user, SetFollowing = true } });
-
-            /// <summary>Mentions the user in a new comment; gives the comment's id.</summary>
-            public Guid Tag(Guid user, string text) => JsonDocument.Parse(Post("api/questioncomments", new { QuestionID = MessiOrRonaldo, Comment = text, TaggedUsersList = user.ToString() }))
-                .RootElement.EnumerateArray().First(c => c.GetProperty("Comment").GetString() == text).GetProperty("CommentID").GetGuid();
-        }
 
         private static T Run<T>(Func<Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
 
@@ -89,7 +52,7 @@ namespace LanneVia.Tests
         public void NewsTapOpensTheCommentOrTheQuestionItNames()
         {
             StartOnboarded();
-            new Fan(Backend).Tag(Settings.UserGUID, "Was meinst du dazu?");
+            new Fan(Backend).Write(MessiOrRonaldo, "Was meinst du dazu?", Settings.UserGUID);
             OpenNewsAndRefresh();
 
             Tap("in einem Kommentar erwähnt");
@@ -164,7 +127,7 @@ namespace LanneVia.Tests
         public void TappedCommentPushOpensTheCommentWithTheNewsRefreshed()
         {
             StartOnboarded();
-            Guid comment = new Fan(Backend).Tag(Settings.UserGUID, "Schau mal hier!");
+            Guid comment = new Fan(Backend).Write(MessiOrRonaldo, "Schau mal hier!", Settings.UserGUID);
 
             Do($"push comment {comment} tap");
 
