@@ -92,8 +92,14 @@ namespace LanneVia.Tests
             Assert.True(Settings.TutorialCompleted);
             Assert.DoesNotContain("overlayStackLayout", Screen);
             Assert.DoesNotContain("Kneipenquiz Winter", Screen);
+            Assert.DoesNotContain("Thema des Monats", Screen);
             Do("swipe " + Find("pull to refresh") + " down");
             Assert.Contains("item: Quiz · Kneipenquiz Winter", Screen);
+            // The highlight (priority 10000-49999) is the topic of the month.
+            Assert.Contains("Thema des Monats", Screen);
+            Tap("Soll Pyrotechnik in der Kurve erlaubt werden?");
+            Assert.Contains("tap: Nein, zu gefährlich", Screen);
+            Do("back");
 
             Tap("Wird der FC Bayern in dieser Saison Meister?");
             Assert.Contains("== QuestionCarouselPage", Screen);
@@ -245,6 +251,33 @@ namespace LanneVia.Tests
             Tap("row: Wer gewinnt das Nordderby");
             Assert.Contains("== QuestionSinglePopupPage", Screen);
             Assert.Contains("Unentschieden", Screen);
+        }
+
+        [Fact]
+        public void MoreIconOfAResultOpensTheFriendsAnswers()
+        {
+            // Four followed fans chose "Champions League", more than the three icons an option shows; one chose "Bundesliga".
+            Fan[] fans = Enumerable.Range(0, 5).Select(_ => new Fan(Backend, "Kurvenfan")).ToArray();
+            for (int i = 0; i < fans.Length; i++)
+            {
+                fans[i].Post("api/userphoto", new { NewPhoto = new byte[] { 1 }, FromLibrary = true });
+                fans[i].Post("api/questionanswer", new { QuestionID = Competitions, Answer = i == 0 ? 1 : 2 });
+            }
+            StartOnboarded();
+            Tap("Community");
+            Tap("Fans");
+            Type("Suche (mind. 5", "Kurvenfan");
+            foreach (Fan fan in fans)
+                Tap("button: Abonnieren");
+
+            OpenVotings("Suche");
+            Type("Was suchst du?", "Wettbewerbe");
+            Tap("row: Welche Wettbewerbe");
+            Tap("imgmore.png");
+            Assert.Contains("== QuestionFriendsAnswersPage", Screen);
+            int cl = Screen.IndexOf("\nChampions League\n"), el = Screen.IndexOf("\nEuropa League\n");
+            Assert.Contains(fans[0].Id.ToString(), Screen.Substring(0, cl));
+            Assert.All(fans.Skip(1), f => Assert.Contains(f.Id.ToString(), Screen.Substring(cl, el - cl)));
         }
 
         // J7
