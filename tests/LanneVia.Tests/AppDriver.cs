@@ -80,6 +80,38 @@ namespace LanneVia.Tests
 
         protected string Tap(string text) => Do("tap " + Find(text));
 
+        /// <summary>The app started again on its data folder, as after the phone ended it.</summary>
+        protected void Restart()
+        {
+            Phone.Start(Phone.DataFolder);
+            Do("show");
+        }
+
+        /// <summary>Runs one of the app's data calls on the UI thread and waits for its result.</summary>
+        protected static T Run<T>(Func<System.Threading.Tasks.Task<T>> call)
+        {
+            var task = Phone.Invoke(call);
+            Phone.WaitIdle();
+            return task.Result;
+        }
+
+        /// <summary>What the app hands to the e-mail, share and browser stand-ins while the command runs.</summary>
+        protected string HandOff(string command)
+        {
+            var console = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                Do(command);
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return console.ToString();
+        }
+
         protected string Type(string text, string input) => Do($"type {Find(text)} {input}");
 
         /// <summary>Fresh install, registered and onboarded with a club, on RootPage.</summary>

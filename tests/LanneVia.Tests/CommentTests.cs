@@ -59,13 +59,6 @@ namespace LanneVia.Tests
             Tap("tap: Gruppen");
         }
 
-        /// <summary>The app started again on its data folder, as after the phone ended it.</summary>
-        private void Restart()
-        {
-            Phone.Start(Phone.DataFolder);
-            Do("show");
-        }
-
         private static bool Member(Fan me, Guid chat) => me.Get("api/questions", "QuestionID", chat).Single().GetProperty("SortResultsByVotes").GetBoolean();
 
         /// <summary>The view of the comment's cell in the comments list.</summary>

@@ -14,8 +14,6 @@ namespace LanneVia.Tests
 
         public DataLayerTests(BackendFixture backend) : base(backend) { }
 
-        private static T Run<T>(Func<System.Threading.Tasks.Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
-
         [Fact]
         public void RegisteredUserLogsInAnswersAndComments()
         {

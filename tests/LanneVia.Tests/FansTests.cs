@@ -15,25 +15,6 @@ namespace LanneVia.Tests
 
         public FansTests(BackendFixture backend) : base(backend) { }
 
-        private static T Run<T>(Func<System.Threading.Tasks.Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
-
-        /// <summary>What the app hands to the e-mail, share and browser stand-ins while the command runs.</summary>
-        private string HandOff(string command)
-        {
-            var console = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(console);
-            try
-            {
-                Do(command);
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return console.ToString();
-        }
-
         private void OpenProfile()
         {
             Tap("fusericon.png");

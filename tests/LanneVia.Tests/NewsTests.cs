@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using LanneVia.Data;
 using LanneVia.Helpers;
 using LanneVia.Host;
@@ -18,8 +17,6 @@ namespace LanneVia.Tests
         private const string QuizQuestion = "11d20bd2-0e9d-4633-9698-18a4ba776f6d";
 
         public NewsTests(BackendFixture backend) : base(backend) { }
-
-        private static T Run<T>(Func<Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
 
         private static List<ReadedNews> Read() => Run(() => App.dbConnectionManager.GetAllReadedNewsAsync());
 

@@ -14,13 +14,6 @@ namespace LanneVia.Tests
 
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        /// <summary>The app started again on the same data folder.</summary>
-        private void Restart()
-        {
-            Phone.Start(Phone.DataFolder);
-            Do("show");
-        }
-
         /// <summary>From RootPage: profile, "Profil bearbeiten", the e-mail field; a new address sent. Ends on PinPage.</summary>
         private string RequestCode()
         {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using LanneVia.Data;
 using LanneVia.Helpers;
 using LanneVia.Host;
@@ -316,12 +315,5 @@ namespace LanneVia.Tests
             return path;
         }
 
-        /// <summary>Runs one of the app's data calls on the UI thread and waits for its result.</summary>
-        private static T Run<T>(Func<Task<T>> call)
-        {
-            Task<T> task = Phone.Invoke(call);
-            Phone.WaitIdle();
-            return task.Result;
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -36,23 +35,6 @@ namespace LanneVia.Tests
             Match m = Regex.Match(Screen, Regex.Escape(option) + @": (\d+)[.,](\d) %");
             Assert.True(m.Success, $"No result for \"{option}\" on the screen:\n{Screen}");
             return double.Parse(m.Groups[1].Value) + double.Parse(m.Groups[2].Value) / 10;
-        }
-
-        /// <summary>What the app hands to the share and browser stand-ins while the command runs.</summary>
-        private string HandOff(string command)
-        {
-            var console = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(console);
-            try
-            {
-                Do(command);
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return console.ToString() + Screen;
         }
 
         /// <summary>Runs the commands while the backend's address leads nowhere (a path it does not serve).</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using LanneVia.Data;
 using LanneVia.Host;
 using Xunit;
@@ -15,8 +14,6 @@ namespace LanneVia.Tests
         private static readonly Guid CountdownQuestion = new Guid("094c0717-44ed-46cd-9cd5-0ad15cda3451");
 
         public QuizTests(BackendFixture backend) : base(backend) { }
-
-        private static T Run<T>(Func<Task<T>> call) => Phone.Invoke(call).GetAwaiter().GetResult();
 
         private static int LocalRounds() => Run(() => App.dbConnectionManager.GetAllQuizRoundsAsync()).Count;
 
