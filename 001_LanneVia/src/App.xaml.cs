@@ -807,11 +807,11 @@ namespace LanneVia
                                         if (mediaNews != null)
                                         {
                                             await MainPage.Navigation.PushModalAsync(new MediaNewsPage(mediaNews));
+                                        }
 
-                                            if (MainPage.Navigation.NavigationStack.Contains(oPushPage))
-                                            {
-                                                MainPage.Navigation.RemovePage(oPushPage);
-                                            }
+                                        if (MainPage.Navigation.NavigationStack.Contains(oPushPage))
+                                        {
+                                            MainPage.Navigation.RemovePage(oPushPage);
                                         }
                                     });
                                 }

@@ -188,11 +188,11 @@ public class BackendStore
 	#region Users
 	OptionDef Team(Account a) => a == null ? null : seed.UserOptions.FirstOrDefault(o => o.OptionType == "Lieblingsteam" && a.Options.ContainsKey(o.OptionID));
 
-	/// <summary>Ranking points: 10 per answered question, 5 per comment; competition ranks, 0 for no points.</summary>
+	/// <summary>Ranking points: 10 per answered question, 5 per comment; competition ranks.</summary>
 	List<(Account A, int Score, int Rank)> Ranking()
 	{
 		var s = accounts.Values.Select(a => (A: a, Score: 10 * votes.Values.Count(v => v.User == a.Id) + 5 * comments.Count(k => k.UserID == a.Id))).ToList();
-		return s.Select(x => (x.A, x.Score, x.Score == 0 ? 0 : 1 + s.Count(y => y.Score > x.Score))).ToList();
+		return s.Select(x => (x.A, x.Score, 1 + s.Count(y => y.Score > x.Score))).ToList();
 	}
 
 	int? QuizLastRank(Account a)
@@ -758,8 +758,8 @@ public class BackendStore
 
 	/// <summary>The top 10, the caller's own row and the users the caller follows.</summary>
 	public IResult UserRanking(Account me) => Json(Ranking()
-		.Where(x => x.A == me || (x.A.ShowRank && ((x.Rank >= 1 && x.Rank <= 10) || me.Following.Contains(x.A.Id))))
-		.OrderBy(x => x.Rank == 0 ? int.MaxValue : x.Rank)
+		.Where(x => x.A == me || (x.A.ShowRank && (x.Rank <= 10 || me.Following.Contains(x.A.Id))))
+		.OrderBy(x => x.Rank)
 		.Select(x => new { UserID = x.A.Id, DisplayName = NameOf(x.A), x.Score, ImageURL = x.A.Picture, x.Rank, IsFollowed = x.A == me || me.Following.Contains(x.A.Id) }).ToList());
 
 	public IResult Statistics(Account me)

@@ -42,6 +42,7 @@ namespace LanneVia.Host
         private static readonly List<Page> modals = new List<Page>();
         private static readonly NotificationsService notifications = new NotificationsService();
         private static Thread uiThread;
+        private static UiContext context;
         private static bool running;
         private static bool ticking;
         private static int operations;
@@ -135,12 +136,15 @@ namespace LanneVia.Host
             App.SendResume();
         });
 
-        /// <summary>A notification arrives; tap: the user taps it, which also brings a sleeping app back.</summary>
-        public static void Push(string type, string id, bool tap) => Invoke(() =>
+        /// <summary>A notification arrives, with the date of its news item if given; tap: the user taps it,
+        /// which also brings a sleeping app back.</summary>
+        public static void Push(string type, string id, string newsDate, bool tap) => Invoke(() =>
         {
             if (!tap)
                 notifications.Badge++;
             var data = new Dictionary<string, string> { { "type", type }, { "id", id } };
+            if (newsDate != null)
+                data["news_date"] = newsDate;
             Track(App.HandlePushReceivedAsync(data, tap));
             if (tap)
                 Resume();
@@ -305,7 +309,7 @@ namespace LanneVia.Host
 
         // A phone runs each start of the app in a new process. A second start in this process (tests) gets the
         // same: the statics of the app and of the packages' stand-ins begin anew, and nothing of the earlier run
-        // (its pages' message subscriptions, its timers) goes on.
+        // (its pages' message subscriptions, its timers, the continuations of its awaits) goes on.
         private static readonly string[] StandIns = { "Acr.UserDialogs", "FFImageLoading.Forms", "Lottie.Forms", "PanCardView",
             "Plugin.Connectivity", "Plugin.Contacts", "Plugin.DeviceInfo", "Plugin.Media", "Plugin.Settings", "Plugin.StoreReview",
             "Microsoft.AppCenter", "Microsoft.Azure.NotificationHubs", "ModernHttpClient", "Xamarin.Essentials" };
@@ -317,7 +321,9 @@ namespace LanneVia.Host
                 timers.Clear();
                 // Work of the earlier run that waits for an answer it never gets ends with it.
                 operations = 0;
+                context.Ended = true;
             }
+            SynchronizationContext.SetSynchronizationContext(context = new UiContext());
             var subscriptions = typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance);
             ((System.Collections.IDictionary)subscriptions.GetValue(MessagingCenter.Instance)).Clear();
             Subscribe();
@@ -353,7 +359,7 @@ namespace LanneVia.Host
 
         private static void Loop()
         {
-            SynchronizationContext.SetSynchronizationContext(new UiContext());
+            SynchronizationContext.SetSynchronizationContext(context = new UiContext());
             while (true)
             {
                 Action next = NextWork(out bool isTimer);
@@ -548,20 +554,32 @@ namespace LanneVia.Host
             public Func<bool> Callback;
         }
 
-        // Continuations of awaits on the UI thread come back to it; async void methods count as work.
+        // Continuations of awaits on the UI thread come back to it, unless their run has ended; async void
+        // methods count as work.
         private class UiContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
+            public bool Ended;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (!Ended)
+                    Phone.Post(() => d(state));
+            }
 
             public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
             public override void OperationStarted()
             {
                 lock (gate)
-                    operations++;
+                    if (!Ended)
+                        operations++;
             }
 
-            public override void OperationCompleted() => OperationDone();
+            public override void OperationCompleted()
+            {
+                if (!Ended)
+                    OperationDone();
+            }
 
             public override SynchronizationContext CreateCopy() => this;
         }

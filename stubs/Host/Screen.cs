@@ -20,7 +20,7 @@ namespace LanneVia.Host
     {
         private const string Help =
             "Commands: tap N | type N text | toggle N | pick N choice | swipe N left|right|down | back | answer text | " +
-            "push <type> <id> [tap] | sleep | resume | show | wait S | quit";
+            "push <type> <id> [news-date] [tap] | sleep | resume | show | wait S | quit";
 
         private static List<Target> targets = new List<Target>();
         private static int errorsShown;
@@ -97,9 +97,10 @@ namespace LanneVia.Host
                     return Phone.Answer(rest);
                 case "push":
                     string[] push = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (push.Length < 2 || push.Length > 3 || (push.Length == 3 && push[2] != "tap"))
-                        return "push <type> <id> [tap]";
-                    Phone.Push(push[0], push[1], push.Length == 3);
+                    bool tapped = push.Length > 2 && push[^1] == "tap";
+                    if (push.Length < 2 || push.Length > (tapped ? 4 : 3))
+                        return "push <type> <id> [news-date] [tap]";
+                    Phone.Push(push[0], push[1], push.Length > (tapped ? 3 : 2) ? push[2] : null, tapped);
                     return null;
                 case "tap":
                 case "type":

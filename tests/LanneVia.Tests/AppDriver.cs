@@ -112,6 +112,13 @@ namespace LanneVia.Tests
             return console.ToString();
         }
 
+        /// <summary>The rows of a table of the app's database.</summary>
+        protected static int Count(string table)
+        {
+            using (var db = new SQLite.SQLiteConnection(App.dbConnectionManager.PathToDb()))
+                return db.ExecuteScalar<int>("SELECT COUNT(*) FROM " + table);
+        }
+
         protected string Type(string text, string input) => Do($"type {Find(text)} {input}");
 
         /// <summary>Fresh install, registered and onboarded with a club, on RootPage.</summary>

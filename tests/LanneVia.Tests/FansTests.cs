@@ -274,6 +274,7 @@ namespace LanneVia.Tests
                 anna.Write(MessiOrRonaldo, "Messi natürlich.");
                 anna.Write(MessiOrRonaldo, "Und zwar deutlich.");
                 bernd.Write(MessiOrRonaldo, "Ronaldo!");
+                var carla = new Fan(own, "Carla Neu");
                 StartOnboarded();
 
                 OpenProfile();
@@ -281,8 +282,9 @@ namespace LanneVia.Tests
                 Assert.Contains("== UserRankingPage", Screen);
                 Assert.Contains("1. · " + anna.Name + " · 10 Punkte", Screen);
                 Assert.Contains("2. · " + bernd.Name + " · 5 Punkte", Screen);
-                // The user's own row offers no follow.
-                Assert.Equal(2, Screen.Split('\n').Count(l => l.Contains("button: Abonnieren")));
+                // A fan without points follows the ranked ones, with no number; the user's own row offers no follow.
+                Assert.True(Screen.IndexOf(bernd.Name) < Screen.IndexOf("tap: " + carla.Name + " · 0 Punkte"));
+                Assert.Equal(3, Screen.Split('\n').Count(l => l.Contains("button: Abonnieren")));
                 Do("tap " + (Find(bernd.Name) + 1));
                 Assert.Contains(bernd.Name + " · 5 Punkte · Abonniert", Screen);
                 Assert.True(bernd.Row(Settings.UserGUID)?.GetProperty("FollowingMe").GetBoolean());

@@ -152,6 +152,10 @@ namespace LanneVia.Tests
             Do($"push medianews {FanprojekteMediaNews} tap");
             Assert.Contains("== MediaNewsPage", Screen);
             Assert.Contains("Fanprojekte ausgezeichnet", Screen);
+
+            // An unknown media news opens nothing and leaves no empty page behind.
+            Do($"push medianews {Guid.NewGuid()} tap");
+            Assert.Contains("== RootPage", Screen);
         }
 
         [Fact]
@@ -159,20 +163,23 @@ namespace LanneVia.Tests
         {
             StartOnboarded();
             var fan = new Fan(Backend);
+            Guid comment = fan.Write(MessiOrRonaldo, "Lies das!", Settings.UserGUID);
+            fan.Write(MessiOrRonaldo, "Und das!", Settings.UserGUID);
             fan.Follow(Settings.UserGUID);
             new Fan(Backend).Follow(Settings.UserGUID);
-            Do($"push user {fan.Id}");
-            News own = Run(() => App.dbConnectionManager.GetAllNewsAsync(false)).Single(n => n.UserID == fan.Id);
-            var data = new Dictionary<string, string>
-            {
-                { "type", "user" }, { "id", fan.Id.ToString() }, { "news_date", own.ActionDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff") }
-            };
+            Do($"push comment {comment}");
+            News own = Run(() => App.dbConnectionManager.GetAllNewsAsync(false)).Single(n => n.CommentID == comment);
+            string date = own.ActionDate.ToString("yyyy-MM-ddTHH:mm:ss.fffffff");
 
-            Run(async () => { await Phone.App.HandlePushReceivedAsync(data, false); return 0; });
+            Do($"push comment {comment} {date}");
             Assert.Empty(Read());
 
-            Run(async () => { await Phone.App.HandlePushReceivedAsync(data, true); return 0; });
+            Do($"push comment {comment} {date} tap");
             Assert.Equal(new[] { own.Id }, Read().Select(r => r.Id));
+            Do("back");
+            // Five news, one of them read.
+            OpenNewsAndRefresh();
+            Assert.Contains("Als gelesen markieren (4)", Screen);
         }
 
         [Fact]

@@ -179,6 +179,7 @@ namespace LanneVia.Tests
             Assert.Contains("Mehr zum Spieltag im Fanshop", Screen);
             Assert.DoesNotContain("[https://shop.example/fanshop]", Screen);
             Assert.Contains("[browser] https://shop.example/fanshop", HandOff("tap " + Find("Zum Fanshop")));
+            Assert.DoesNotContain("Die Frage konnte leider nicht angezeigt werden", Screen);
 
             Do("back");
             Tap("Was sagst du zur neuen Stadionordnung?");
@@ -187,6 +188,12 @@ namespace LanneVia.Tests
             Type("Deine Antwort", "Zu streng für Stehplätze");
             TapLabel("Senden");
             Assert.Equal(0, Local(new Guid("3435fedd-668f-4636-bac9-31cfa2555205")).AnsweredByCurrentUser);
+            Assert.DoesNotContain("Die Frage konnte leider nicht angezeigt werden", Screen);
+            Do("back");
+            OpenVotings("Aktuell");
+            Assert.Contains("row: Wie bewertest du den Saisonstart des BVB?", Screen);
+            Assert.DoesNotContain("Stadionordnung", Screen);
+            Assert.DoesNotContain("Fanshop", Screen);
         }
 
         [Fact]

@@ -77,6 +77,22 @@ namespace LanneVia.Tests
 
         // J35
         [Fact]
+        public void ProfileReloadFetchesWhatChangedOnTheBackend()
+        {
+            StartOnboarded();
+            // A comment written on another device; the ranking counts as fresh for an hour, so the profile
+            // shows the old points.
+            Fan.AppUser(Backend).Write(new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d"), "Von unterwegs.");
+            Tap("fusericon");
+            Assert.Contains("tap: 0 Punkte", Screen);
+
+            Tap("Alle Daten aktualisieren");
+            Tap("iconback");
+            Tap("fusericon");
+            Assert.Contains("tap: 5 Punkte", Screen);
+        }
+
+        [Fact]
         public void ReloadAllDataPageFetchesEveryTableAgain()
         {
             StartOnboarded();
@@ -308,12 +324,6 @@ namespace LanneVia.Tests
             {
                 Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", Backend.Url);
             }
-        }
-
-        private static int Count(string table)
-        {
-            using (var db = new SQLiteConnection(App.dbConnectionManager.PathToDb()))
-                return db.ExecuteScalar<int>("SELECT COUNT(*) FROM " + table);
         }
 
         private static void Execute(string statements)

@@ -141,7 +141,7 @@ namespace LanneVia.Data
 			Settings.LastRetrievalQuestionAnswers = Settings.MinDate;
 
 			await ExecuteDBOperation("QuestionComments", "DELETE FROM questioncomments");
-			await ExecuteDBOperation("QuestionCommentsLastOpened", "DELETE FROM questioncommentslastopened");
+			await ExecuteDBOperation("QuestionCommentsLastOpened", "DELETE FROM questionscommentslastopened");
 			
 			await ExecuteDBOperation("News", "DELETE FROM news");
 			Settings.LastRetrievalNews = Settings.MinDate;

@@ -405,6 +405,16 @@ namespace LanneVia.Views.UserProfile
         }
 
         /// <summary>
+        /// Activate reload button.
+        /// </summary>
+        /// <param name="sender">Sender object.</param>
+        /// <param name="e">Event arguments.</param>
+        private async void ReloadAllData_Clicked(object sender, EventArgs e)
+        {
+            await this.LoadAllData();
+        }
+
+        /// <summary>
         /// Loads the current user for the header bar.
         /// </summary>
         private void ShowHeader()
