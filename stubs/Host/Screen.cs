@@ -98,9 +98,10 @@ namespace LanneVia.Host
                 case "push":
                     string[] push = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     bool tapped = push.Length > 2 && push[^1] == "tap";
-                    if (push.Length < 2 || push.Length > (tapped ? 4 : 3))
+                    int given = push.Length - (tapped ? 1 : 0);
+                    if (given < 2 || given > 3)
                         return "push <type> <id> [news-date] [tap]";
-                    Phone.Push(push[0], push[1], push.Length > (tapped ? 3 : 2) ? push[2] : null, tapped);
+                    Phone.Push(push[0], push[1], given == 3 ? push[2] : null, tapped);
                     return null;
                 case "tap":
                 case "type":

@@ -43,6 +43,7 @@ namespace LanneVia.Tests
     [Collection("app")]
     public abstract class AppDriver
     {
+        protected static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         protected readonly BackendFixture Backend;
         protected string Screen { get; private set; }
 

@@ -13,7 +13,6 @@ namespace LanneVia.Tests
     /// <summary>Comments on a question, replies, reactions, edits, reports and group chats (J8-J13).</summary>
     public class CommentTests : AppDriver
     {
-        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         private static readonly Guid FanTalk = new Guid("3bc44511-b659-4cd2-9494-38ab0161390f");
         private static readonly Guid FanclubNord = new Guid("4dbe2354-39e4-46d9-b1b0-eda0e9f31517");
         private static readonly Guid SupportChat = new Guid("8f1c2d3e-4b5a-4c6d-9e7f-a0b1c2d3e4f5");

@@ -10,8 +10,6 @@ namespace LanneVia.Tests
     /// <summary>The data layer through the app's own ConnectionManager, against the backend stand-in.</summary>
     public class DataLayerTests : AppDriver
     {
-        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
-
         public DataLayerTests(BackendFixture backend) : base(backend) { }
 
         [Fact]

@@ -11,8 +11,6 @@ namespace LanneVia.Tests
     /// <summary>Following, finding, inviting, blocking and reporting fans, and the fan ranking (J26-J30).</summary>
     public class FansTests : AppDriver
     {
-        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
-
         public FansTests(BackendFixture backend) : base(backend) { }
 
         private void OpenProfile()

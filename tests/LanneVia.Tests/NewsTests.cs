@@ -12,7 +12,6 @@ namespace LanneVia.Tests
     /// <summary>Notifications and news (J14), media news (J15) and content opened from a push (J41).</summary>
     public class NewsTests : AppDriver
     {
-        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         private const string FanprojekteMediaNews = "55d08557-66db-4782-a5ac-e003511c2dd9";
         private const string QuizQuestion = "11d20bd2-0e9d-4633-9698-18a4ba776f6d";
 

@@ -13,7 +13,6 @@ namespace LanneVia.Tests
     /// <summary>The question inbox, answering in the carousel, results, search, interests, new question drafts and sharing (J4-J7, J18, J31, J42).</summary>
     public class QuestionTests : AppDriver
     {
-        private static readonly Guid MessiOrRonaldo = new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d");
         private static readonly Guid Competitions = new Guid("5c2fcd38-0c6e-469a-a0cb-9cc47f7e52a7");
         private static readonly Guid QuizQuestion = new Guid("bc6d5e81-8a95-4f0e-8b34-b643550f720d");
 

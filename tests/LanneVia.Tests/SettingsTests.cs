@@ -82,7 +82,7 @@ namespace LanneVia.Tests
             StartOnboarded();
             // A comment written on another device; the ranking counts as fresh for an hour, so the profile
             // shows the old points.
-            Fan.AppUser(Backend).Write(new Guid("e123a408-d6f2-4e98-ba5c-821fe84b151d"), "Von unterwegs.");
+            Fan.AppUser(Backend).Write(MessiOrRonaldo, "Von unterwegs.");
             Tap("fusericon");
             Assert.Contains("tap: 0 Punkte", Screen);
 
