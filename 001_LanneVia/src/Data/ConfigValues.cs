@@ -51,7 +51,7 @@ namespace LanneVia.Data
 					// characters equal those of the current version. For example, "1.2.*" matches
 					// 1.2.7 because both start with "1.2.".
 					if (version == Settings.CurrentAppVersion ||
-						version == "*" || (version.Contains("*") && version.Substring(0, 4) == Settings.CurrentAppVersion.Substring(0, 4)))
+						version == "*" || (version.Contains("*") && version.Length >= 4 && version.Substring(0, 4) == Settings.CurrentAppVersion.Substring(0, 4)))
 					{
 						retValue = true;
 						break;
@@ -499,7 +499,7 @@ namespace LanneVia.Data
 
 		public static DateTime GetDateLastNameChange()
 		{
-			string dateAsString = GetStringFromConfig("DateLastNameChange", "");
+			string dateAsString = GetStringFromConfig("DateLastNameChange", null);
 
 			return Convert.ToDateTime(dateAsString);
 		}
