@@ -574,12 +574,15 @@ namespace LanneVia.Data
 
             // Update Question
             Questions q = await GetQuestionAsync(questionId);
-            Logger.Debug($"Updating internal question '{q.Question}' with new count of total answers.");
-            // TotalAnswers is set to the number of answer rows returned for this question.
-            q.TotalAnswers = allAnswers.Count();
-            q.AnsweredByCurrentUser = answeredByCurrentUser;
-            q.AnsweredByCurrentUserMulti = answeredByCurrentUserMulti;
-            await conn.UpdateAsync(q);
+            if (q != null)
+            {
+                Logger.Debug($"Updating internal question '{q.Question}' with new count of total answers.");
+                // TotalAnswers is set to the number of answer rows returned for this question.
+                q.TotalAnswers = allAnswers.Count();
+                q.AnsweredByCurrentUser = answeredByCurrentUser;
+                q.AnsweredByCurrentUserMulti = answeredByCurrentUserMulti;
+                await conn.UpdateAsync(q);
+            }
 
             // Update QuestionConditions
             if (answeredByCurrentUserMulti == string.Empty)
