@@ -50,14 +50,16 @@ namespace LanneVia.Data
                         var AllInterests = JsonConvert.DeserializeObject<IEnumerable<Interests>>(json);
 
                         // Clears the interests table and then inserts the download. If the write
-                        // gate refuses, the old rows stay, yet the timestamp below is still set,
-                        // because ReplaceTableRows returns false rather than throwing.
-                        await ReplaceTableRows("interests", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllInterests, null, null);
+                        // gate refuses, the old rows stay and ReplaceTableRows returns false
+                        // rather than throwing, so the timestamp below is not set.
+                        updated = await ReplaceTableRows("interests", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllInterests, null, null);
 
-                        // Set only after a deserialize and store that raised no exception, so an
+                        // Set only after a deserialize and store that succeeded, so an
                         // empty or failed download leaves the previous retrieval time in place.
-                        Settings.LastRetrievalInterests = DateTime.UtcNow;
-                        updated = true;
+                        if (updated)
+                        {
+                            Settings.LastRetrievalInterests = DateTime.UtcNow;
+                        }
 
                         // The null-conditional is there because deserializing the JSON literal
                         // null yields null, which then stores no rows and logs an empty count.
@@ -570,8 +572,8 @@ namespace LanneVia.Data
                 {
                     try
                     { 
-                        // Deserializing the JSON literal null gives a null serverStatuses, and
-                        // ToList would then throw at the end of the method.
+                        // Deserializing the JSON literal null gives a null serverStatuses, which
+                        // is reset to an empty list below.
                         serverStatuses = JsonConvert.DeserializeObject<IEnumerable<ServerStatus>>(json);
 
                         if(serverStatuses != null)
@@ -582,6 +584,7 @@ namespace LanneVia.Data
                         else
                         {
                             Logger.Debug("No ServerStatuses returned from server. Nothing to do.");
+                            serverStatuses = new List<ServerStatus>();
                             updated = false;
                         }
                     }
