@@ -380,15 +380,14 @@ namespace LanneVia.Data
         /// <returns></returns>
         public override bool Equals(object obj)
         {
-            // Equality is by Id only; the cast throws when obj is not a News, and throws
-            // NullReferenceException when obj is null.
+            // Equality is by Id only; an obj that is null or not a News is never equal.
             bool isEqual = true;
 
             // Get the other news object.
-            News otherNews = (News)obj;
+            News otherNews = obj as News;
 
             // If ID differ, the other news object is not the same.
-            if (this.Id != otherNews.Id)
+            if (otherNews == null || this.Id != otherNews.Id)
                 isEqual = false;
 
             return isEqual;
