@@ -46,6 +46,9 @@ namespace LanneVia
         private bool guestionClicked = false;
 
         private bool isInitialized = false;
+
+        // Only the most recently scheduled chat refresh keeps polling.
+        private int pollGeneration = 0;
         // -------------------------------------------------------------------------
         // Construct the page
         // -------------------------------------------------------------------------
@@ -256,14 +259,18 @@ namespace LanneVia
             {
                 // While the question is a chat and the page is open, this schedules another
                 // refresh about every 5 seconds; each refresh schedules the next, so the loop
-                // stops only once isOpen is false when a refresh finishes. The discarded task is
-                // never awaited, and an exception thrown on the main thread there is not observed
-                // here.
+                // stops once isOpen is false when a refresh finishes, or when a newer schedule
+                // supersedes it. The discarded task is never awaited, and an exception thrown on
+                // the main thread there is not observed here.
+                int generation = ++this.pollGeneration;
                 var _ = Task.Run(async () => {
                     await Task.Delay(5000);
                     await Device.InvokeOnMainThreadAsync(async () =>
                     {
-                        await RefreshCommentsAsync();
+                        if (generation == this.pollGeneration)
+                        {
+                            await RefreshCommentsAsync();
+                        }
                     });
 
                 });
@@ -579,6 +586,12 @@ namespace LanneVia
                     {
                         Settings.PostedCommentID = newComments.LastOrDefault().CommentID;
                     }
+
+                    foreach (User taggedUser in this.taggedUsers)
+                    {
+                        this.userFriends.Add(taggedUser);
+                    }
+                    this.taggedUsers.Clear();
                 }
 
                 Logger.Debug("Update UI data.");

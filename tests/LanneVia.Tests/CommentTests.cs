@@ -92,6 +92,12 @@ namespace LanneVia.Tests
             Guid id = fan.Comment(MessiOrRonaldo, mine).GetProperty("CommentID").GetGuid();
             Assert.True(fan.HasNews("TaggedInComment", id));
             Assert.NotNull(App.dbConnectionManager.GetQuestionComment(id));
+
+            // The next comment tags nobody.
+            string next = Unique("Ohne Markierung");
+            Type("editor", next);
+            Tap("send.png");
+            Assert.False(fan.HasNews("TaggedInComment", fan.Comment(MessiOrRonaldo, next).GetProperty("CommentID").GetGuid()));
         }
 
         [Fact]
