@@ -39,6 +39,7 @@ namespace LanneVia
         private News FirstNews;
         private bool showEmailPage;
         private EventHandler overlayHandler;
+        private TapGestureRecognizer currentOverlayTapGestureRecognizer;
 
         public RootPage()
         {
@@ -123,6 +124,11 @@ namespace LanneVia
                 overlayTapGestureRecognizer.Tapped -= overlayHandler;
                 overlayTapGestureRecognizer.Tapped += overlayHandler;                
 
+                if (currentOverlayTapGestureRecognizer != null)
+                {
+                    topQuestionsStackLayout.GestureRecognizers.Remove(currentOverlayTapGestureRecognizer);
+                }
+                currentOverlayTapGestureRecognizer = overlayTapGestureRecognizer;
                 topQuestionsStackLayout.GestureRecognizers.Add(overlayTapGestureRecognizer);
                 overlayStackLayout.IsVisible = true;
                 
@@ -317,7 +323,7 @@ namespace LanneVia
             // is a multiple of three (3, 6, 9 …), the user has no e-mail, and the page has already
             // appeared once. The first qualifying appearance of this page instance only sets
             // showEmailPage, and a later appearance then pushes the page.
-            if (!Settings.EmailPageShown && Settings.AppStartCounter % 3 == 0 && string.IsNullOrEmpty(Settings.CurrentUser.Email))
+            if (!Settings.EmailPageShown && Settings.AppStartCounter % 3 == 0 && Settings.CurrentUser != null && string.IsNullOrEmpty(Settings.CurrentUser.Email))
             {
                 if (showEmailPage)
                 {

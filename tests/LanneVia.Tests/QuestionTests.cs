@@ -97,11 +97,16 @@ namespace LanneVia.Tests
         public void InboxTapsOpenChatsAndTheTutorialCardAndABusyServerHoldsTheRefresh()
         {
             StartOnboarded();
-            // The tutorial card opens the top questions; the chat is opened as a chat, and left out of the carousel.
+            // A top question answered from the list leaves the tutorial card; the card opens the remaining top questions
+            // once. The chat is opened as a chat, and left out of the carousel.
+            Tap("item: Wird der FC Bayern");
+            TapLabel("Ja");
+            Do("back");
             Tap("Starte mit der ersten Frage");
-            Assert.Contains("carousel 1/3: 1/2", Screen);
+            Assert.Contains("carousel 1/2: 1/1", Screen);
             Assert.Contains("tap: Messi", Screen);
             Do("back");
+            Assert.Contains("== RootPage", Screen);
             Assert.True(Settings.TutorialCompleted);
             Tap("Fan-Talk: Der Spieltag");
             Assert.Contains("== QuestionCommentsPage", Screen);
