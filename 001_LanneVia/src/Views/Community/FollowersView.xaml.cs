@@ -60,7 +60,7 @@ namespace LanneVia.Views.Community
                     // Old rows are removed first because AddFriendsToDisplayList only appends.
                     MeFollowingStackLayout.Children.Clear();
                     AddFriendsToDisplayList(showMyFollowers, myFollowers, followedByMe);
-                    NoFollowing.IsVisible = false;
+                    NoFollowers.IsVisible = false;
                     MeFollowingStackLayout.IsVisible = true;
                 }
             }
