@@ -45,9 +45,11 @@ namespace LanneVia.Views
             }
 
             NavigationPage.SetHasNavigationBar(this, false);
-            // Runs after the email parameter is applied, so the stored current user's email always
-            // replaces it; the parameter only survives until this line.
-            emailEntry.Text = Helpers.Settings.CurrentUser.Email;
+            // The stored current user's email is used only when no email parameter was given.
+            if (string.IsNullOrEmpty(email))
+            {
+                emailEntry.Text = Helpers.Settings.CurrentUser.Email;
+            }
         }
 
         protected override void OnAppearing()
@@ -68,11 +70,10 @@ namespace LanneVia.Views
                 {
                     //remove current page from stack
                     await Application.Current.MainPage.Navigation.PopModalAsync();
-                });
 
-                // Runs right after queuing the pop, not after it finishes, so the guard only
-                // blocks taps that arrive while this handler is still running.
-                backButtonClicked = false;
+                    // Runs after the pop finishes, so the guard blocks taps until then.
+                    backButtonClicked = false;
+                });
             }
         }
 
