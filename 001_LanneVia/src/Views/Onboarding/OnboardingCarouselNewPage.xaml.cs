@@ -247,6 +247,13 @@ namespace LanneVia.Views.Onboarding
                     _logger.Debug("Login was successfull. User ID is '" + newUserGUID.ToString() + "'.");
                     General.TrackDebugEvent("Login was successful during onboarding. User ID is '" + newUserGUID.ToString() + "'.");
                     Settings.UserGUID = newUserGUID;
+
+                    // User options must be loaded before the team page can list teams in OnAppearing.
+                    if (!await General.updateTableAsync(General.UpdateRequests.UserOptions, true, false, false))
+                    {
+                        _logger.Debug("Table was not updated");
+                        await Navigation.PushModalAsync(new OfflinePage());
+                    }
                 }
             }
             else
