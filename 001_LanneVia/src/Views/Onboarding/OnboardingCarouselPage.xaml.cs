@@ -147,7 +147,7 @@ namespace LanneVia.Views.Onboarding
                 _logger.Debug("Starting OnAppearing on Onboarding Carousel Page");
 
                 // The pages are built before the user is loaded or registered below, so the name
-                // check inside reads whatever Settings.CurrentUser held at this point.
+                // check inside falls back to the user in the local database when Settings holds none.
                 await RefreshCarouselPagesList();
 
                 #region Usercheck and Registration if necessary
@@ -293,9 +293,10 @@ namespace LanneVia.Views.Onboarding
 
                 User currentUser = await App.dbConnectionManager.GetCurrentUserAsync();
 
-                // Only Settings.CurrentUser decides this, and a missing, empty or whitespace-only
-                // name counts as no name.
-                bool hasValidUserName = (Settings.CurrentUser != null && !string.IsNullOrWhiteSpace(Settings.CurrentUser.Name));
+                // Settings.CurrentUser decides this when set, else the user from the local database;
+                // a missing, empty or whitespace-only name counts as no name.
+                User userForNameCheck = Settings.CurrentUser ?? currentUser;
+                bool hasValidUserName = (userForNameCheck != null && !string.IsNullOrWhiteSpace(userForNameCheck.Name));
 
                 _logger.Debug($"User already has selected a name: {hasValidUserName}");
 
