@@ -237,6 +237,7 @@ namespace LanneVia.Views.Onboarding
 					}
 					catch (Exception ex)
 					{
+						UserDialogs.Instance.HideLoading();
 						Logger.Debug(string.Format("Error processing picture: {0}", ex.Message));
 						Logger.Debug(ex.StackTrace);
 
@@ -409,6 +410,8 @@ namespace LanneVia.Views.Onboarding
 						{
 							General.TrackException("Error uploading image from library.", ex);
 						}
+						UserDialogs.Instance.HideLoading();
+						await UserDialogs.Instance.AlertAsync("Beim Speichern deines Bildes ist leider ein Fehler aufgetreten. Bitte probiere es später nochmal.", "Nicht erfolgreich", null, null);
 					}
 				}
 				else
