@@ -90,9 +90,12 @@ namespace LanneVia.Views.Onboarding
                 MyTeamName.IsVisible = true;
             }
 
-            // This overwrites the image chosen in ShowData, so an empty Picture replaces the
-            // usericon fallback here.
-            HeaderUserImage.Source = currentUser.Picture;
+            // This overwrites the image chosen in ShowData only when a Picture is set, so the
+            // usericon fallback is kept for an empty Picture.
+            if (!string.IsNullOrEmpty(currentUser.Picture))
+            {
+                HeaderUserImage.Source = currentUser.Picture;
+            }
         }
 
         /// <summary>
