@@ -251,10 +251,11 @@ namespace LanneVia.Views
             using (UserDialogs.Instance.Loading("Daten werden geladen"))
             {
                 // Despite its name, networkError is true when a connection exists. Onboarding is
-                // finished only in that case, and the OfflinePage is shown only when it is false.
+                // finished only in that case and with a user ID, and the OfflinePage is shown only
+                // when it is false.
                 networkError = await Data.ConnectivityCheck.IsConnectedAsync(true, true);
                 hasUserId = Helpers.Settings.UserGUID != Guid.Empty;
-                if (networkError)
+                if (networkError && hasUserId)
                 {
                     Helpers.Settings.IsInOnboardingProcess = false;
                     Helpers.General.TrackEvent("Login completed.");
@@ -262,8 +263,8 @@ namespace LanneVia.Views
                     App.dbConnectionManager.RegisterAtNotificationHub();
                     Helpers.Settings.HasConfirmedAgeVerification = true;
 
-                    // Replacing MainPage drops the whole onboarding stack, so the offline and
-                    // error alerts below are raised on a page that is no longer shown.
+                    // Replacing MainPage drops the whole onboarding stack. It happens only when a
+                    // user ID is stored, so the error alert below stays on the shown page.
                     Application.Current.MainPage = new NavigationPage(new RootPage()) { BarTextColor = Color.White };
                     _logger.Debug("Go back to RegisterPage.");
                 }
