@@ -117,8 +117,14 @@ namespace LanneVia.Views
                 QuestionAnswers answer = allAnswers.FirstOrDefault(q => q.QuestionID == _currentQuestion.ID && q.OptionID == qo.OptionID);
                 if (answer != null)
                 {
-                    // The current user's picture is added only when the Buddies list is non-empty.
-                    // If the user picked an option no friend picked, no picture of them appears.
+                    // The current user's picture goes first, ahead of the friends.
+                    if (_currentQuestion.AnsweredByCurrentUser == answer.OptionID)
+                    {
+                        _logger.Debug("Option '" + answer.OptionID + "' was selected by current user.");
+                        CachedImage imageCurrentUser = General.CreateCircleImage(App.dbConnectionManager.GetCurrentUser(), false);
+                        stackVoters.Children.Add(imageCurrentUser);
+                    }
+
                     if (!string.IsNullOrEmpty(answer.Buddies))
                     {
                         // Buddies is a comma-separated list of user GUIDs. Entries that fail to
@@ -126,14 +132,6 @@ namespace LanneVia.Views
                         // without showing anything.
                         string[] friendsWhoVoted = answer.Buddies.Split(",".ToCharArray());
                         _logger.Debug("Option '{0}' was selected by {1} friends.", answer.OptionID.ToString(), friendsWhoVoted.Length.ToString());
-
-                        // The current user's picture goes first, ahead of the friends.
-                        if (_currentQuestion.AnsweredByCurrentUser == answer.OptionID)
-                        {
-                            _logger.Debug("Option '" + answer.OptionID + "' was selected by current user.");
-                            CachedImage imageCurrentUser = General.CreateCircleImage(App.dbConnectionManager.GetCurrentUser(), false);
-                            stackVoters.Children.Add(imageCurrentUser);
-                        }
 
                         foreach (string userIdString in friendsWhoVoted)
                         {
