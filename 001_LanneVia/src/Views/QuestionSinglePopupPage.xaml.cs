@@ -124,7 +124,10 @@ namespace LanneVia.Views
                     {
                         Logger.Debug("Show Page as 5 star rating.");
                         options = CreateReadonlyRatingView(currentQuestion, allOptions, allAnswers);
-                        options.VerticalOptions = LayoutOptions.CenterAndExpand;
+                        if (options != null)
+                        {
+                            options.VerticalOptions = LayoutOptions.CenterAndExpand;
+                        }
                     }
                     else
                     {
@@ -143,10 +146,9 @@ namespace LanneVia.Views
 
                     // SwitchOptionsInfoText finds this view by its StyleId, hides it and reads its
                     // height.
-                    options.StyleId = "Options";
-
                     if (options != null)
                     {
+                        options.StyleId = "Options";
                         // Row 1 is the image row, so the results are drawn on top of the question
                         // image. They share that cell with the info scroller and its buttons.
                         newGrid.Children.Add(options, 0, 1);
@@ -688,11 +690,11 @@ namespace LanneVia.Views
             var answer = AllAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == firstOption.OptionID);
             // A 0% or 100% split gets one Auto column instead of two star columns, so no
             // zero-width column is defined.
-            int minAnswers = answer.VotesPercent == 0 || answer.VotesPercent == 100 ? 1 : 2;
+            int minAnswers = answer == null || answer.VotesPercent == 0 || answer.VotesPercent == 100 ? 1 : 2;
             // Convert.ToInt32 rounds a fractional percentage to the nearest integer, with halves
             // going to the even one. For example, 62.5 becomes 62, which leaves 38 for the second
             // option, so the two weights always add up to 100.
-            int ptsOption1 = System.Convert.ToInt32(answer.VotesPercent);
+            int ptsOption1 = answer == null ? 0 : System.Convert.ToInt32(answer.VotesPercent);
             int ptsOption2 = 100 - ptsOption1;
 
             var outerGrid = new Grid { ColumnSpacing = 0 };
@@ -764,6 +766,11 @@ namespace LanneVia.Views
                 // used for icons, labels and text below.
                 stk.HorizontalOptions = optionId == 1 ? LayoutOptions.StartAndExpand : LayoutOptions.EndAndExpand;
                 answer = AllAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == oneOption.OptionID);
+                if (answer == null)
+                {
+                    Logger.Debug($"No answer record for option {oneOption.OptionID} ({oneOption.OptionText}).");
+                    continue;
+                }
                 StackLayout InnerStk;
                 Label lbl;
 
@@ -1280,7 +1287,7 @@ namespace LanneVia.Views
 
                 foreach (var singleAnswer in allAnswers)
                 {
-                    if (!string.IsNullOrWhiteSpace(singleAnswer.Buddies))
+                    if (singleAnswer.OptionID > 0 && !string.IsNullOrWhiteSpace(singleAnswer.Buddies))
                     {
                         // Friends for rating N go in column N - 1, below the matching star.
                         var optionId = singleAnswer.OptionID - 1;
