@@ -1736,8 +1736,8 @@ namespace LanneVia.Views.Quiz
 
         private int GetNextOpenQuestionIndex()
         {
-            // This looks forward from the current page first, then wraps round from page 0. A page
-            // counts as open while IsEnabled is true.
+            // This looks forward from the current page first, then wraps round from the first
+            // question page, past the ranking page. A page counts as open while IsEnabled is true.
             var curPos = Children.IndexOf(CurrentPage);
             for (var i = curPos + 1; i < Children.Count; i++)
             {
@@ -1749,7 +1749,7 @@ namespace LanneVia.Views.Quiz
             }
 
             // No new page found at the side, so seach from beginning 
-            for (var i = 0; i < curPos; i++)
+            for (var i = (_showRankingPage ? 1 : 0); i < curPos; i++)
             {
                 if (Children[i].IsEnabled)
                 {
