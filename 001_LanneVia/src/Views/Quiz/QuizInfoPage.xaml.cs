@@ -91,7 +91,7 @@ namespace LanneVia.Views.Quiz
                 OKButton.Text = "Alles klar";
                 Fireworks.IsVisible = true;
             }
-            else if (currentQuizRound.EndDate.Date< DateTime.UtcNow.Date)
+            else if (currentQuizRound.EndDate <= DateTime.UtcNow)
             {
                 //quiz already finished
                 Logger.Debug($"Quiz '{currentQuizRound.QuizRoundTitle} is already completed. Enddate is {currentQuizRound.EndDate}.");
