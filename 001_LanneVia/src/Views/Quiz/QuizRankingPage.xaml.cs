@@ -319,8 +319,10 @@ namespace LanneVia.Views.Quiz
                 await retrieveQuizDataFromServer(_currentQuiz.QuizRoundID);
                 _quizRoundSponsors = await App.dbConnectionManager.GetAllQuizRoundSponsorsAsync();
                 await IsNewRankingAvailable(_currentQuiz.QuizRoundID);
+                _firstRefresh = false;
             }
-            // The constructor has already drawn the lists, so the first call only clears the flag.
+            // The constructor has already drawn the lists it was given, so the first call only
+            // clears the flag; lists fetched above are drawn at once.
             // Every later call redraws from whatever IsNewRankingAvailable stored.
             if (_firstRefresh == false)
             {
@@ -329,7 +331,7 @@ namespace LanneVia.Views.Quiz
             else
             {
                 _firstRefresh = false;
-                //No ranking update required because new ranking was added first time anyways when _topRanking or _friendsRanking was null.
+                //No ranking update required because the constructor has drawn the lists it was given.
             }
         }
 
