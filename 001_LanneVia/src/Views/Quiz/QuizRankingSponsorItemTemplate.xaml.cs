@@ -34,8 +34,13 @@ namespace LanneVia.Views.Quiz
             if (!String.IsNullOrEmpty(uri))
             {
                 Logger.Debug($"Opening WebPage of current SponsorHeaderLink '{uri}'.");
-                // new Uri throws on a string that is not an absolute URI.
-                await Browser.OpenAsync(new Uri(uri), BrowserLaunchMode.SystemPreferred);
+                // A string that is not an absolute URI cannot be opened.
+                if (!Uri.TryCreate(uri, UriKind.Absolute, out var target))
+                {
+                    Logger.Debug($"SponsorHeaderLink '{uri}' is not an absolute URI. Nothing to do.");
+                    return;
+                }
+                await Browser.OpenAsync(target, BrowserLaunchMode.SystemPreferred);
             }
         }
     }
