@@ -71,9 +71,8 @@ namespace LanneVia.Views.Quiz
             {
                 Logger.Debug("Website with Quiz Rules not found in Config. Reload configuration.");
                 await General.updateTableAsync(General.UpdateRequests.Configuration, true, true, false);
-                // After the reload this always reads the "QuizRulesWebsite" key, whatever quiz
-                // type was chosen, so countdown and sofa quizzes can fall back to that address.
-                quizRulesUrl = await App.dbConnectionManager.GetConfigValueAsync("QuizRulesWebsite");
+                // After the reload the key of the chosen quiz type is read again.
+                quizRulesUrl = await App.dbConnectionManager.GetConfigValueAsync(countdownQuizRules ? "QuizRulesCountdownWebsite" : kneipenQuizRules ? "QuizRulesWebsite" : "QuizRulesSofaWebsite");
             }
             if (quizRulesUrl is null || (quizRulesUrl is string && quizRulesUrl == ""))
             {
