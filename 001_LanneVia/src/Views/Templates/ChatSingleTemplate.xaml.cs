@@ -168,21 +168,26 @@ namespace LanneVia.Views.Templates
         /// <summary>
         /// Saves the reaction locally first and refreshes with "local" so the list updates at once,
         /// then posts it to the server and refreshes again with "global". If either await throws,
-        /// the cell stays disabled because no finally block restores it.
+        /// the finally block still re-enables the cell.
         /// </summary>
         private async Task StoreReaction(Guid commentID, string reaction)
         {
             chatSingleTemplate.IsEnabled = false;
 
-            await App.dbConnectionManager.SaveQuestionCommentReactionAsync(commentID, reaction);
+            try
+            {
+                await App.dbConnectionManager.SaveQuestionCommentReactionAsync(commentID, reaction);
             
-            Xamarin.Forms.MessagingCenter.Send<object, string>(this, "refresh_comments", "local");
+                Xamarin.Forms.MessagingCenter.Send<object, string>(this, "refresh_comments", "local");
 
-            await App.dbConnectionManager.PostQuestionCommentReactionAsync(commentID, reaction);
+                await App.dbConnectionManager.PostQuestionCommentReactionAsync(commentID, reaction);
 
-            Xamarin.Forms.MessagingCenter.Send<object, string>(this, "refresh_comments", "global");
-
-            chatSingleTemplate.IsEnabled = true;
+                Xamarin.Forms.MessagingCenter.Send<object, string>(this, "refresh_comments", "global");
+            }
+            finally
+            {
+                chatSingleTemplate.IsEnabled = true;
+            }
         }
 
         /// <summary>
