@@ -390,8 +390,8 @@ namespace LanneVia.Views.Templates
                 // the early return for an empty id.
                 IsEnabled = false;
 
-                // The tap parameter must be a boxed Guid, or this cast throws. The handler has no
-                // catch, so the exception leaves an async void method.
+                // The tap parameter must be a boxed Guid, or this cast throws and the catch logs
+                // it.
                 Guid userID = (Guid)((TappedEventArgs)e).Parameter;
 
                 if (userID == Guid.Empty)
@@ -416,6 +416,10 @@ namespace LanneVia.Views.Templates
                     OtherUserPage page = new OtherUserPage(userID);
                     await Application.Current.MainPage.Navigation.PushModalAsync(page);
                 }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Error opening user profile");
             }
             finally
             {
