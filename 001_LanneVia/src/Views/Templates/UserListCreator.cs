@@ -120,6 +120,7 @@ namespace LanneVia.Views.Templates
 
 			var listContainer = new Grid();
 			var listStackLayout = new StackLayout();
+			listContainer.Children.Add(listStackLayout);
 			// Friend lists show only users ranked beyond maxRank who are flagged ShowAlways. Rank
 			// 0 is excluded in both branches. Ties in rank are ordered by display name.
 			if (isFriendlist)
@@ -144,12 +145,15 @@ namespace LanneVia.Views.Templates
 							Margin = 0,
 							BindingContext = startSponsor,
 						};
+						if (listStackLayout.Children.Count > 0)
+							tempList.Add(listContainer);
 						tempList.Add(sponsor);
 						sponsors.Add(startSponsor.QuizRoundSponsorID);
 
 						// Each new sponsor starts a fresh Grid, with its background image
-						// underneath. The same listStackLayout is placed in it, so user rows keep
-						// accumulating in that one layout.
+						// underneath. A new listStackLayout is placed in it, so the user rows that
+						// follow are collected under this sponsor.
+						listStackLayout = new StackLayout();
 						listContainer = new Grid();
 						if (!string.IsNullOrEmpty(startSponsor.RankingBackgroundImage))
 						{
@@ -205,8 +209,8 @@ namespace LanneVia.Views.Templates
 				}
 			}
 
-			// The list returned holds the sponsor headers in order, followed by the last container
-			// built.
+			// The list returned holds each sponsor header followed by its container, ending with
+			// the last container built.
 			tempList.Add(listContainer);
 			return tempList;
 		}
