@@ -539,6 +539,10 @@ namespace LanneVia.Views.UserProfile
                 {
                     DisplayMoreQuestions();
                 }
+                else
+                {
+                    LoadMore.IsVisible = QuestionsShowing < userQuestions.Count;
+                }
                 QuestionsCreatedSL.IsVisible = true;
                 CommentsPostedSL.IsVisible = false;
 
