@@ -120,6 +120,7 @@ namespace LanneVia.Views.UserProfile {
                 // The settings button is offered only when this tab is hidden by the member's own
                 // setting.
                 ChangeSettings.IsVisible = !showQuestions;
+                LoadMore.IsVisible = QuestionsShowing != 0 && QuestionsShowing < userQuestions.Count;
             }
 
             Logger.Debug("OnShowUserQuestions_Tapped -> End.");
