@@ -399,12 +399,14 @@ namespace LanneVia.Data
                                 // The true argument is passed here, unlike the per-question
                                 // refresh, which clears that question's rows itself before
                                 // replacing.
-                                await ReplaceTableRows("questionanswers", true, null, null, AllQuestionAnswers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
-                                updated = true;
+                                updated = await ReplaceTableRows("questionanswers", true, null, null, AllQuestionAnswers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
                                 // The retrieval time advances only when rows actually arrived. An
                                 // empty or failed response keeps the old timestamp, so the next
                                 // call asks for the same window again.
-                                Settings.LastRetrievalQuestionAnswers = DateTime.UtcNow;
+                                if (updated)
+                                {
+                                    Settings.LastRetrievalQuestionAnswers = DateTime.UtcNow;
+                                }
                             }
                             else
                             {
@@ -628,11 +630,13 @@ namespace LanneVia.Data
                         {
                             if (AllQuestionOptions.Any())
                             {
-                                await ReplaceTableRows("questionoptions", true, null, AllQuestionOptions, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+                                updated = await ReplaceTableRows("questionoptions", true, null, AllQuestionOptions, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
                                 // The options retrieval time is recorded only when at least one
                                 // option was stored.
-                                Settings.LastRetrievalQuestionOptions = DateTime.UtcNow;
-                                updated = true;
+                                if (updated)
+                                {
+                                    Settings.LastRetrievalQuestionOptions = DateTime.UtcNow;
+                                }
                             }
                             else
                             {

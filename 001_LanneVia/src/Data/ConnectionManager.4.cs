@@ -145,12 +145,14 @@ namespace LanneVia.Data
                         // survive.
                         var AllQuizRoundSponsors = JsonConvert.DeserializeObject<IEnumerable<QuizRoundSponsors>>(json);
                         //Delete table content before storing.
-                        await ReplaceTableRows("quizroundsponsors", true, AllQuizRoundSponsors: AllQuizRoundSponsors);
+                        returnValue = await ReplaceTableRows("quizroundsponsors", true, AllQuizRoundSponsors: AllQuizRoundSponsors);
                         // The retrieval timestamp is set only after the table replacement
                         // completed, so a failed store keeps the previous timestamp and allows a
                         // retry.
-                        Settings.LastRetrievalQuizRoundSponsors = DateTime.UtcNow;
-                        returnValue = true;
+                        if (returnValue)
+                        {
+                            Settings.LastRetrievalQuizRoundSponsors = DateTime.UtcNow;
+                        }
                         // Count() runs after the store; on a null sequence it throws into the
                         // catch, and false is returned even though the replace call already ran.
                         Logger.Debug($"Deleted Quiz Round Sponsors and stored {AllQuizRoundSponsors.Count()} Quiz Round Sponsors entries from server.");
@@ -258,11 +260,13 @@ namespace LanneVia.Data
                     {
                         var AllUserRanking = JsonConvert.DeserializeObject<IEnumerable<UserRanking>>(json);
                         //Delete table content before storing.
-                        await ReplaceTableRows("userranking", true, AllUserRanking: AllUserRanking);
+                        returnValue = await ReplaceTableRows("userranking", true, AllUserRanking: AllUserRanking);
                         // Timestamp only on a successful store, so failures leave the last good
                         // retrieval time.
-                        Settings.LastRetrievalUserRanking = DateTime.UtcNow;
-                        returnValue = true;
+                        if (returnValue)
+                        {
+                            Settings.LastRetrievalUserRanking = DateTime.UtcNow;
+                        }
                         Logger.Debug($"Deleted user ranking and stored {AllUserRanking.Count()} ranking entries from server.");
                     }
                     catch (Exception ex)

@@ -120,13 +120,15 @@ namespace LanneVia.Data
                         // The downloaded list replaces the cached quizrounds table.
                         // ReplaceTableRows takes one list per table by position, so AllQuizRounds
                         // must stay in this argument slot.
-                        await ReplaceTableRows("quizrounds", true, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizRounds, null, null, null, null, null, null);
+                        result = await ReplaceTableRows("quizrounds", true, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizRounds, null, null, null, null, null, null);
 
                         // The retrieval time is only recorded after the table replacement
                         // succeeds. A failed parse or replace leaves the previous time unchanged.
-                        Settings.LastRetrievalQuizRounds = DateTime.UtcNow;
+                        if (result)
+                        {
+                            Settings.LastRetrievalQuizRounds = DateTime.UtcNow;
+                        }
 
-                        result = true;
                         Logger.Debug($"Processed {AllQuizRounds?.Count()} quizrounds successfully.");
                     }
                     catch (Exception ex)
@@ -391,11 +393,13 @@ namespace LanneVia.Data
                     {
                         var AllQuizPubs = JsonConvert.DeserializeObject<IEnumerable<QuizPubs>>(response);
 
-                        await ReplaceTableRows("quizpubs", true, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizPubs, null, null, null, null, null);
+                        result = await ReplaceTableRows("quizpubs", true, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizPubs, null, null, null, null, null);
 
-                        Settings.LastRetrievalQuizPubs = DateTime.UtcNow;
+                        if (result)
+                        {
+                            Settings.LastRetrievalQuizPubs = DateTime.UtcNow;
+                        }
 
-                        result = true;
                         Logger.Debug($"Processed {AllQuizPubs?.Count()} quizpubs successfully.");
                     }
                     catch (Exception ex)
@@ -470,11 +474,13 @@ namespace LanneVia.Data
                     {
                         var AllQuizRankings = JsonConvert.DeserializeObject<IEnumerable<QuizRanking>>(response);
 
-                        await ReplaceTableRows("quizranking", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizRankings, null, null, null, null);
+                        result = await ReplaceTableRows("quizranking", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizRankings, null, null, null, null);
 
-                        Settings.LastRetrievalQuizRankings = DateTime.UtcNow;
+                        if (result)
+                        {
+                            Settings.LastRetrievalQuizRankings = DateTime.UtcNow;
+                        }
 
-                        result = true;
                         Logger.Debug($"Processed {AllQuizRankings.Count()} quizrankings successfully.");
                     }
                     catch (Exception ex)
@@ -644,11 +650,13 @@ namespace LanneVia.Data
                     try
                     {
                         var AllQuizQuestions = JsonConvert.DeserializeObject<IEnumerable<QuizQuestions>>(response);
-                        await ReplaceTableRows("quizquestions", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizQuestions, null, null, null);
+                        result = await ReplaceTableRows("quizquestions", true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, AllQuizQuestions, null, null, null);
 
-                        Settings.LastRetrievalQuizRounds = DateTime.UtcNow;
+                        if (result)
+                        {
+                            Settings.LastRetrievalQuizRounds = DateTime.UtcNow;
+                        }
 
-                        result = true;
                         Logger.Debug($"Processed {AllQuizQuestions?.Count()} quizquestions successfully.");
                     }
                     catch (Exception ex)

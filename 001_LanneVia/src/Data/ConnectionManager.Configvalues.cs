@@ -58,15 +58,17 @@ namespace LanneVia.Data
                         var configvalues = JsonConvert.DeserializeObject<IEnumerable<ConfigValues>>(json);
 
                         // all configvalues needs to get replaced
-                        await ReplaceTableRows("configvalues", true, AllConfigValues: configvalues);
+                        updated = await ReplaceTableRows("configvalues", true, AllConfigValues: configvalues);
 
                         // Cached advert settings are refreshed right after the table write and
                         // again below when updated is true.
                         ConfigValues.RefreshCachedAdvertSettings();
 
                         // Mark Last Retrieval as now, can't be a moment ago.
-                        Settings.LastRetrievalConfigValues = DateTime.UtcNow;
-                        updated = true;
+                        if (updated)
+                        {
+                            Settings.LastRetrievalConfigValues = DateTime.UtcNow;
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -126,12 +126,14 @@ namespace LanneVia.Data
                             Logger.Debug("Retrieved " + mediaNews.Count().ToString() + " MediaNews and user from Server.");
 
                             // all mediaNews needs to get replaced in the local DB
-                            await ReplaceTableRows("medianews", true, AllMediaNews: mediaNews);
+                            updated = await ReplaceTableRows("medianews", true, AllMediaNews: mediaNews);
 
                             // The timestamp is set only after the local table was replaced, so a
                             // failed write leaves the previous retrieval time.
-                            Settings.LastRetrievalMediaNews = DateTime.UtcNow;
-                            updated = true;
+                            if (updated)
+                            {
+                                Settings.LastRetrievalMediaNews = DateTime.UtcNow;
+                            }
                         }
                         else
                         {
@@ -240,10 +242,12 @@ namespace LanneVia.Data
                                 Logger.Debug("Retrieved " + news.Count().ToString() + " news from server.");
 
                                 // all news needs to get replaced in the local DB
-                                await ReplaceTableRows("news", true, AllNews: news);
+                                updated = await ReplaceTableRows("news", true, AllNews: news);
 
-                                Settings.LastRetrievalNews = DateTime.UtcNow;
-                                updated = true;
+                                if (updated)
+                                {
+                                    Settings.LastRetrievalNews = DateTime.UtcNow;
+                                }
                             }
                             else
                             {

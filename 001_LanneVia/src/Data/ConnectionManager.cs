@@ -808,12 +808,14 @@ namespace LanneVia.Data
 						{
 							Logger.Debug(string.Format("Retrieved {0} questions from server.", questionsDownloaded.Count()));
 							// Replace all questions
-							await ReplaceTableRows("questions", true, questionsDownloaded);
+							updated = await ReplaceTableRows("questions", true, questionsDownloaded);
 
 							// The timestamp advances only after the table has been replaced. A
 							// failed replace keeps the old window for the next attempt.
-							Settings.LastRetrievalQuestions = DateTime.UtcNow;
-							updated = true;
+							if (updated)
+							{
+								Settings.LastRetrievalQuestions = DateTime.UtcNow;
+							}
 						}
 						else
 						{
