@@ -199,7 +199,7 @@ namespace LanneVia.Data
         {
             bool result = true;
 
-            if (this.ID != ((Questions)obj).ID) { result = false; }
+            if (!(obj is Questions) || this.ID != ((Questions)obj).ID) { result = false; }
 
             return result;
         }
