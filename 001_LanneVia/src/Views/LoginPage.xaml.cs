@@ -48,10 +48,10 @@ namespace LanneVia.Views
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await Navigation.PopModalAsync();
+
+                    // Runs after the pop finishes, so the guard blocks taps until then.
+                    backButtonClicked = false;
                 });
-                // The flag is cleared right after queuing the pop, not after it finishes, so a
-                // fast second tap can queue another pop.
-                backButtonClicked = false;
             }
         }
 

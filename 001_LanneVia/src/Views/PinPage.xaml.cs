@@ -93,10 +93,10 @@ namespace LanneVia.Views
                     {
                         await Application.Current.MainPage.Navigation.PopModalAsync();
                     }
+
+                    // Runs after the navigation finishes, so the guard blocks taps until then.
+                    backButtonClicked = false;
                 });
-                // The flag is cleared right after the navigation is queued, not after it ends. It
-                // only blocks taps that arrive during this synchronous call.
-                backButtonClicked = false;
             }
         }
 
