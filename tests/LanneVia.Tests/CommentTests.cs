@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Comments on a question, replies, reactions, edits, reports and group chats (J8-J13).</summary>
+    /// <summary>Comments on a question, replies, reactions, edits, reports and group chats.</summary>
     public class CommentTests : AppDriver
     {
         private static readonly Guid FanTalk = new Guid("3bc44511-b659-4cd2-9494-38ab0161390f");
@@ -65,7 +65,6 @@ namespace LanneVia.Tests
             ((ITemplatedItemsView<Cell>)Phone.TopPage().FindByName<ListView>("commentsListView")).TemplatedItems.OfType<ViewCell>()
                 .First(c => (c.BindingContext as QuestionComments)?.Comment == comment).View);
 
-        // J8
         [Fact]
         public void WriteACommentTaggingAFanFromTheCarousel()
         {
@@ -144,7 +143,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("== QuestionCommentsPage", Screen);
         }
 
-        // J9
         [Fact]
         public void ReplyToAFansCommentShowsIndentedUnderIt()
         {
@@ -171,7 +169,6 @@ namespace LanneVia.Tests
             Assert.True(fan.HasNews("ReplyToMyComment", stored.GetProperty("CommentID").GetGuid()));
         }
 
-        // J10
         [Fact]
         public void ReactToAFansCommentSwitchTheReactionAndTakeItBack()
         {
@@ -201,7 +198,6 @@ namespace LanneVia.Tests
             Assert.Equal(0, fan.Comment(MessiOrRonaldo, theirs).GetProperty("Bored").GetInt32());
         }
 
-        // J11
         [Fact]
         public void EditYourOwnCommentShowsItWithTheEditedMark()
         {
@@ -224,7 +220,6 @@ namespace LanneVia.Tests
             Assert.Equal("(bearbeitet)", stored.GetProperty("EditedText").GetString());
         }
 
-        // J12
         [Fact]
         public void ReportAFansCommentWithAReason()
         {
@@ -318,7 +313,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("-- alert", Screen);
         }
 
-        // J13
         [Fact]
         public void GroupChatsListJoinChatLeaveAndJoinAgain()
         {

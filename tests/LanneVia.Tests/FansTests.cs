@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Following, finding, inviting, blocking and reporting fans, and the fan ranking (J26-J30).</summary>
+    /// <summary>Following, finding, inviting, blocking and reporting fans, and the fan ranking.</summary>
     public class FansTests : AppDriver
     {
         public FansTests(BackendFixture backend) : base(backend) { }
@@ -28,7 +28,6 @@ namespace LanneVia.Tests
 
         private void Offline() => Environment.SetEnvironmentVariable("LANNEVIA_BACKEND", "http://127.0.0.1:9/");
 
-        // J26
         [Fact]
         public void FollowBackAFollowerFromTheProfileAndUnfollowOnTheirPage()
         {
@@ -104,7 +103,6 @@ namespace LanneVia.Tests
             Assert.Null(anna.Row(Settings.UserGUID));
         }
 
-        // J27
         [Fact]
         public void FindAFanByNameAndFollowFromTheHits()
         {
@@ -133,7 +131,6 @@ namespace LanneVia.Tests
             Do("answer OK");
         }
 
-        // J28
         [Fact]
         public void InviteContactsByEmailAndWhatsApp()
         {
@@ -191,7 +188,6 @@ namespace LanneVia.Tests
             Assert.Contains("[share] LanneVia Voting App", HandOff("tap " + Find("button:")));
         }
 
-        // J29
         [Fact]
         public void BlockAFanHidesTheirCommentsAndUnblockFromTheSettings()
         {
@@ -259,7 +255,6 @@ namespace LanneVia.Tests
             Assert.Single(Run(() => App.dbConnectionManager.GetAllNewsAsync()), n => n.NewsType == "ThanksForReporting");
         }
 
-        // J30
         [Fact]
         public void FanRankingFromTheProfileAndTheCommunityTab()
         {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Notifications and news (J14), media news (J15) and content opened from a push (J41).</summary>
+    /// <summary>Notifications and news, media news and content opened from a push.</summary>
     public class NewsTests : AppDriver
     {
         private const string FanprojekteMediaNews = "55d08557-66db-4782-a5ac-e003511c2dd9";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Register and onboard, verify the e-mail, log in on a new device, change the name, log off, version and offline blocks (J1-J3, J23, J34, J39).</summary>
+    /// <summary>Register and onboard, verify the e-mail, log in on a new device, change the name, log off, version and offline blocks.</summary>
     public class OnboardingTests : AppDriver
     {
         public OnboardingTests(BackendFixture backend) : base(backend) { }

@@ -9,14 +9,13 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Issue 15: own profile, details, photo, favourite team, another fan's profile, privacy, statistics.</summary>
+    /// <summary>Own profile, details, photo, favourite team, another fan's profile, privacy, statistics.</summary>
     public class ProfileTests : AppDriver
     {
         private const string Question = "Messi oder Ronaldo";
 
         public ProfileTests(BackendFixture backend) : base(backend) { }
 
-        // J19
         [Fact]
         public void HeaderAvatarOpensTheOwnProfileWithItsData()
         {
@@ -30,7 +29,6 @@ namespace LanneVia.Tests
             Assert.Contains("Per E-Mail einladen", Screen);
         }
 
-        // J20
         [Fact]
         public void EditedDetailsAreSavedOnTheBackendAndShownInTheProfile()
         {
@@ -55,7 +53,6 @@ namespace LanneVia.Tests
             Assert.Equal("28203", Run(() => App.dbConnectionManager.GetCurrentUserAsync()).Postcode);
         }
 
-        // J21
         [Fact]
         public void ProfilePhotoIsUploadedFromAFileAndTheAvatarClearsIt()
         {
@@ -79,7 +76,6 @@ namespace LanneVia.Tests
             Assert.Null(Run(() => App.dbConnectionManager.RetrieveUserAsync(Settings.UserGUID)).Picture);
         }
 
-        // J22
         [Fact]
         public void ChosenFavouriteTeamIsStoredAndTheProfileAndMyClubListFollowIt()
         {
@@ -98,7 +94,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("Nordderby", Screen);
         }
 
-        // J25
         [Fact]
         public void AnotherFansProfileOpensFromTheirCommentWithTheirDataAndComments()
         {
@@ -121,7 +116,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("Einstellungen ändern", Screen);
         }
 
-        // J33
         [Fact]
         public void HiddenCommentsAreStoredAndNotShownToOtherFans()
         {
@@ -141,7 +135,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("Ronaldo ist der Größte", Screen);
         }
 
-        // J40
         [Fact]
         public void CommunityStatisticsShowTheStoredAnswersAndTheAccordanceWithOtherFans()
         {
@@ -161,7 +154,7 @@ namespace LanneVia.Tests
             Assert.Contains("== OtherUserPage", Screen);
         }
 
-        // J20: a birthday under 16 years and an unknown postcode are refused, letters are not taken,
+        // A birthday under 16 years and an unknown postcode are refused, letters are not taken,
         // and a cleared birthday is saved as none.
         [Fact]
         public void EditPageRefusesYoungBirthdaysUnknownPostcodesAndLetters()
@@ -190,7 +183,7 @@ namespace LanneVia.Tests
             Assert.Null(Run(() => App.dbConnectionManager.RetrieveUserAsync(Settings.UserGUID)).BirthDay);
         }
 
-        // J21: a photo over 4,000,000 bytes is refused and not uploaded.
+        // A photo over 4,000,000 bytes is refused and not uploaded.
         [Fact]
         public void TooLargePhotoIsRefused()
         {
@@ -206,7 +199,7 @@ namespace LanneVia.Tests
             Assert.Null(Run(() => App.dbConnectionManager.RetrieveUserAsync(Settings.UserGUID)).Picture);
         }
 
-        // J22: "no club" clears the favourite team on the backend and in the profile.
+        // "No club" clears the favourite team on the backend and in the profile.
         [Fact]
         public void NoClubClearsTheFavouriteTeam()
         {
@@ -219,7 +212,7 @@ namespace LanneVia.Tests
             Assert.Null(Run(() => App.dbConnectionManager.RetrieveUserAsync(Settings.UserGUID)).MyTeam);
         }
 
-        // J25/J33: a fan who hides their own comments sees no one else's either, and is offered the
+        // A fan who hides their own comments sees no one else's either, and is offered the
         // settings, where showing them again brings the other fan's comments back.
         [Fact]
         public void OwnHiddenCommentsHideOtherFansCommentsUntilShownAgain()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>The question inbox, answering in the carousel, results, search, interests, new question drafts and sharing (J4-J7, J18, J31, J42).</summary>
+    /// <summary>The question inbox, answering in the carousel, results, search, interests, new question drafts and sharing.</summary>
     public class QuestionTests : AppDriver
     {
         private static readonly Guid Competitions = new Guid("5c2fcd38-0c6e-469a-a0cb-9cc47f7e52a7");
@@ -57,7 +57,6 @@ namespace LanneVia.Tests
             Tap(tab);
         }
 
-        // J4
         [Fact]
         public void InboxShowsTheBackendsQuestionsAndOpensThem()
         {
@@ -133,7 +132,6 @@ namespace LanneVia.Tests
             Do("answer Ok");
         }
 
-        // J5
         [Fact]
         public void AnswerInTheCarouselAndASecondUserSeesTheVoteCounted()
         {
@@ -224,7 +222,6 @@ namespace LanneVia.Tests
             Assert.Contains("== RootPage", Screen);
         }
 
-        // J6
         [Fact]
         public void VotingsListAnsweredQuestionsAndOpenTheirResults()
         {
@@ -273,7 +270,6 @@ namespace LanneVia.Tests
             Assert.All(fans.Skip(1), f => Assert.Contains(f.Id.ToString(), Screen.Substring(cl, el - cl)));
         }
 
-        // J7
         [Fact]
         public void SearchListsTheBackendsHits()
         {
@@ -309,7 +305,6 @@ namespace LanneVia.Tests
             Assert.DoesNotContain("keine Fragen gefunden", Screen);
         }
 
-        // J31
         [Fact]
         public void ChosenInterestIsSavedAndSortsTheInbox()
         {
@@ -377,7 +372,6 @@ namespace LanneVia.Tests
             Assert.True(Screen.IndexOf("Wie bewertest du den Saisonstart des BVB?") < Screen.IndexOf("Was sagst du zur neuen Stadionordnung?"));
         }
 
-        // J18
         [Fact]
         public void NewQuestionDraftIsSentToTheBackend()
         {
@@ -442,7 +436,6 @@ namespace LanneVia.Tests
             Assert.Equal("", draft.GetProperty("UserDisplayName").GetString());
         }
 
-        // J42
         [Fact]
         public void ShareIconsOfAQuestionAndAQuizQuestionHandTheTextOn()
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LanneVia.Tests
 {
-    /// <summary>Quiz rounds (J16), hiding quizzes and quiz pubs (J17), promo codes and groups on the profile (J24).</summary>
+    /// <summary>Quiz rounds, hiding quizzes and quiz pubs, promo codes and groups on the profile.</summary>
     public class QuizTests : AppDriver
     {
         private static readonly Guid Round = new Guid("03713f2e-2673-498d-a4be-93884fe7bc57");

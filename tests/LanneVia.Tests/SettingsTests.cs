@@ -21,7 +21,6 @@ namespace LanneVia.Tests
     {
         public SettingsTests(BackendFixture backend) : base(backend) { }
 
-        // J32
         [Fact]
         public void PushSettingsAreSavedToTheServerAndShownAgain()
         {
@@ -75,7 +74,6 @@ namespace LanneVia.Tests
             Assert.Equal("1", ServerConfig("PushQuestionInfo"));
         }
 
-        // J35
         [Fact]
         public void ProfileReloadFetchesWhatChangedOnTheBackend()
         {
@@ -125,7 +123,6 @@ namespace LanneVia.Tests
             Assert.Equal(questions, Count("questions"));
         }
 
-        // J36
         [Fact]
         public void ErrorReportIsPostedWithItsDetailsAndTheZippedLog()
         {
@@ -212,7 +209,6 @@ namespace LanneVia.Tests
             Assert.Contains("== ErrorReportPage", Screen);
         }
 
-        // J37
         [Fact]
         public void StaticPagesOpenAndClose()
         {
@@ -246,7 +242,6 @@ namespace LanneVia.Tests
             }
         }
 
-        // J38
         [Fact]
         public void VersionLabelOpensDebugPageOnlyForMembers()
         {
