@@ -450,10 +450,10 @@ namespace LanneVia
             {
                 // Reopens the comments page flagged closed in OnSleep and reloads its comments
                 // without awaiting them.
-                if (navigationPage2.Navigation.ModalStack.LastOrDefault() is QuestionCommentsPage quesitonCommentPage)
+                if (navigationPage2.Navigation.ModalStack.LastOrDefault() is QuestionCommentsPage questionCommentsPage)
                 {
-                    quesitonCommentPage.isOpen = true;
-                    _ = quesitonCommentPage.RefreshCommentsAsync();
+                    questionCommentsPage.isOpen = true;
+                    _ = questionCommentsPage.RefreshCommentsAsync();
                 }
             }
 
@@ -841,14 +841,14 @@ namespace LanneVia
                                 DateTime newsDate = Convert.ToDateTime(newsDateString);
                                 var news = await dbConnectionManager.GetAllNewsAsync(false);
 
-                                foreach (var add in news)
+                                foreach (var newsItem in news)
                                 {
                                     // News matches on the exact ActionDate and on the push id
                                     // appearing as a comment, question or user id.
-                                    if (add.ActionDate == newsDate && (add.CommentID == id||add.QuestionID==id||add.UserID==id))
+                                    if (newsItem.ActionDate == newsDate && (newsItem.CommentID == id||newsItem.QuestionID==id||newsItem.UserID==id))
                                     {
-                                        Logger.Info("Add News '" + add.Id + "' into ReadedNews");
-                                        await dbConnectionManager.AddNewsToReadedNewsAsync(new List<News> { add });
+                                        Logger.Info("Add News '" + newsItem.Id + "' into ReadedNews");
+                                        await dbConnectionManager.AddNewsToReadedNewsAsync(new List<News> { newsItem });
                                     }
                                 }
 

@@ -43,7 +43,7 @@ namespace LanneVia
         bool isSending = false;
 
         private bool backButtonClicked = false;
-        private bool guestionClicked = false;
+        private bool questionClicked = false;
 
         private bool isInitialized = false;
 
@@ -333,12 +333,12 @@ namespace LanneVia
                       this.Navigation.ModalStack.ElementAt(this.Navigation.ModalStack.Count() - 2) is QuestionCarouselPage) ||
                      this.Navigation.ModalStack.Count <= 1)
                 {
-                    // guestionClicked blocks a second tap while the question, options and answers
+                    // questionClicked blocks a second tap while the question, options and answers
                     // are still loading; it is reset after the attempt whether or not the popup
                     // opened.
-                    if (!this.guestionClicked)
+                    if (!this.questionClicked)
                     {
-                        this.guestionClicked = true;
+                        this.questionClicked = true;
                         Questions question = await App.dbConnectionManager.RetrieveQuestionAsync(this.currentQuestionID);
                         if (question != null)
                         {
@@ -354,7 +354,7 @@ namespace LanneVia
                                 await this.Navigation.PushModalAsync(modalPage);
                             }
                         }
-                        this.guestionClicked = false;
+                        this.questionClicked = false;
                         return;
                     }
 

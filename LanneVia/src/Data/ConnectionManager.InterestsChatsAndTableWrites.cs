@@ -94,7 +94,7 @@ namespace LanneVia.Data
 
             // Sorts in memory with an ordinal, case-insensitive comparison, so the order is by
             // code point and not by locale. Null InterestSmallLetters values sort first.
-            myInterests.Sort((emp1, emp2) => string.Compare(emp1.InterestSmallLetters, emp2.InterestSmallLetters, StringComparison.OrdinalIgnoreCase));
+            myInterests.Sort((first, second) => string.Compare(first.InterestSmallLetters, second.InterestSmallLetters, StringComparison.OrdinalIgnoreCase));
 
             return myInterests;
         }

@@ -744,9 +744,9 @@ namespace LanneVia.Data
                     // not catch it.
                     individualselectedOptions = selectedOptions.Split (new[] { ';' });
 
-                    foreach (string convertedOption in individualselectedOptions)
+                    foreach (string optionText in individualselectedOptions)
                     {
-                        int selectedOption = Convert.ToInt32 (convertedOption);
+                        int selectedOption = Convert.ToInt32 (optionText);
 
                         // -1 means any answer meets the condition. Meeting it deletes every
                         // condition of the dependent question, which makes that question visible.
@@ -810,9 +810,9 @@ namespace LanneVia.Data
 
         public async Task<List<Guid>> GetQuestionsToHideAsync ()
         {
-            var allQuestions = await conn.Table<QuestionConditions> ().ToListAsync ();
+            var allConditions = await conn.Table<QuestionConditions> ().ToListAsync ();
 
-            var questionsToHide = allQuestions.Select (q => q.QuestionID).Distinct ().ToList ();
+            var questionsToHide = allConditions.Select (q => q.QuestionID).Distinct ().ToList ();
 
             return questionsToHide;
         }
@@ -915,13 +915,13 @@ namespace LanneVia.Data
 
             Logger.Debug ("Check whether some of currently " + AllUsersInternal.Count ().ToString () + " internal friends are un-friended.");
 
-            foreach (var currentUser in AllUsersInternal)
+            foreach (var localUser in AllUsersInternal)
             {
                 // The current user's row is never deleted; it only refreshes the Settings copy.
-                if (currentUser.UserID == Settings.UserGUID)
+                if (localUser.UserID == Settings.UserGUID)
                 {
-                    Settings.CurrentUser = currentUser;
-                    Logger.Debug ($"Updated internal variable storage of current user '" + currentUser.Name + "'. Picture: " + currentUser.Picture);
+                    Settings.CurrentUser = localUser;
+                    Logger.Debug ($"Updated internal variable storage of current user '" + localUser.Name + "'. Picture: " + localUser.Picture);
                     continue;
                 }
 
@@ -930,26 +930,26 @@ namespace LanneVia.Data
 
                 foreach (var serverUser in AllUsersFromServer)
                 {
-                    if (currentUser.UserID == serverUser.UserID)
+                    if (localUser.UserID == serverUser.UserID)
                     {
                         foundInServerList = true;
 
                         // Found user in both lists, retrieving user and internal list.
                         // Do they have same value for being a friend. If not, then update the internal status.
-                        if (currentUser.isFriend != serverUser.isFriend)
+                        if (localUser.isFriend != serverUser.isFriend)
                         {
-                            Logger.Debug ($"Updating friendship status of '" + currentUser.Name + "' (" + currentUser.UserID.ToString () + ") to '" + serverUser.isFriend.ToString () + "'.");
+                            Logger.Debug ($"Updating friendship status of '" + localUser.Name + "' (" + localUser.UserID.ToString () + ") to '" + serverUser.isFriend.ToString () + "'.");
 
-                            currentUser.isFriend = serverUser.isFriend;
-                            await conn.UpdateAsync (currentUser);
+                            localUser.isFriend = serverUser.isFriend;
+                            await conn.UpdateAsync (localUser);
                         }
 
-                        if (currentUser.isBlocked != serverUser.isBlocked)
+                        if (localUser.isBlocked != serverUser.isBlocked)
                         {
-                            Logger.Debug ($"Updating blocked status of '" + currentUser.Name + "' (" + currentUser.UserID.ToString () + ") to '" + serverUser.isBlocked.ToString () + "'.");
+                            Logger.Debug ($"Updating blocked status of '" + localUser.Name + "' (" + localUser.UserID.ToString () + ") to '" + serverUser.isBlocked.ToString () + "'.");
 
-                            currentUser.isBlocked = serverUser.isBlocked;
-                            await conn.UpdateAsync (currentUser);
+                            localUser.isBlocked = serverUser.isBlocked;
+                            await conn.UpdateAsync (localUser);
                         }
 
                         // Exit inner loop
@@ -963,10 +963,10 @@ namespace LanneVia.Data
                 {
                     // This removes users the server no longer returns, so local blocked and follow
                     // flags for them are lost too.
-                    string sqlCommand = "DELETE FROM user WHERE [UserID] = '" + currentUser.UserID.ToString () + "'";
+                    string sqlCommand = "DELETE FROM user WHERE [UserID] = '" + localUser.UserID.ToString () + "'";
                     await ExecuteDBOperation ("User", sqlCommand);
 
-                    Logger.Debug ($"Deleted user '" + currentUser.UserID.ToString () + "' from internal usertable because user was not found in list supplied by server.");
+                    Logger.Debug ($"Deleted user '" + localUser.UserID.ToString () + "' from internal usertable because user was not found in list supplied by server.");
                 }
             }
 

@@ -69,18 +69,18 @@ namespace LanneVia.Data
 
         public async Task DeleteLastDownloadsBefore(DateTime dateTime)
         {
-            string theDB = "LastDownload";
+            string tableName = "LastDownload";
             // Compares with the date part only, so rows from the given day itself are kept.
             string theStatement = $"DELETE FROM LastDownload WHERE [LastCommentsDownloadFromServer] < date('{dateTime.Date.ToString("yyyy-MM-dd")}')";
-            bool result = await ExecuteDBOperation(theDB, theStatement);
+            bool result = await ExecuteDBOperation(tableName, theStatement);
             Logger.Debug("Deleted LastDownloads before " + dateTime.Date.ToString("yyyy-MM-dd") + ": " + result.ToString());
         }
 
         public async Task DeleteCommentsBefore(DateTime dateTime)
         {
-            string theDB = "QuestionComments";
+            string tableName = "QuestionComments";
             string theStatement = "DELETE FROM questioncomments WHERE [CreationDate] < date('" + dateTime.Date.ToString("yyyy-MM-dd") + "')";
-            bool result = await ExecuteDBOperation(theDB, theStatement);
+            bool result = await ExecuteDBOperation(tableName, theStatement);
             Logger.Debug("Deleted comments before " + dateTime.Date.ToString("yyyy-MM-dd") + ": " + result.ToString());
         }
 

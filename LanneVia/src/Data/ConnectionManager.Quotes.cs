@@ -107,15 +107,15 @@ namespace LanneVia.Data
         {
             try
             {
-                var alltext = await conn.Table<Quotes>().ToListAsync();
+                var allQuotes = await conn.Table<Quotes>().ToListAsync();
 
                 // Requires at least two quotes; with exactly one, null is returned.
-                if (alltext != null && alltext.Count() > 1)
+                if (allQuotes != null && allQuotes.Count() > 1)
                 {
                     Random rnd = new Random();
                     // Next(n) returns 0..n-1, so the index is always within the list.
-                    int randomnum = rnd.Next(alltext.Count());
-                    return alltext[randomnum];
+                    int randomnum = rnd.Next(allQuotes.Count());
+                    return allQuotes[randomnum];
                 }
                 else
                 {

@@ -97,10 +97,7 @@ namespace LanneVia.Data
 				// is. "…/img/club.png" gives "team_club.png". A value without '/' is used whole.
 				if (!string.IsNullOrEmpty(MyTeam))
 				{
-					string imageUrl = MyTeamImageURL;
-					imageUrl = "team_" + MyTeamImageURL.Substring(MyTeamImageURL.LastIndexOf('/') + 1);
-
-					return imageUrl;
+					return "team_" + MyTeamImageURL.Substring(MyTeamImageURL.LastIndexOf('/') + 1);
 				}
 				else
 				{

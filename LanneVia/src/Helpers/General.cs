@@ -212,7 +212,7 @@ namespace LanneVia.Helpers
         {
             // The checks are joined with ||, so evaluation stops at the first stale table. The
             // second argument is the allowed age, where 1440 means 24 hours.
-            bool updateNecessary = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15);
+            bool updateNecessary = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval);
             updateNecessary = updateNecessary || Settings.isUpdateNecessary(Settings.LastRetrievalQuestionOptions, 60);
             updateNecessary = updateNecessary || Settings.isUpdateNecessary(Settings.LastRetrievalQuestionAnswers, 15);
             updateNecessary = updateNecessary || Settings.isUpdateNecessary(Settings.LastRetrievalFriends, 1440/*24h*/);
@@ -241,7 +241,7 @@ namespace LanneVia.Helpers
             switch (table)
             {
                 case UpdateRequests.Questions:
-                    return Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15);
+                    return Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval);
                 case UpdateRequests.Options:
                     return Settings.isUpdateNecessary(Settings.LastRetrievalQuestionOptions, 15);
                 case UpdateRequests.Answers:
@@ -308,7 +308,7 @@ namespace LanneVia.Helpers
                     // A questions refresh also loads question conditions; options are refreshed in
                     // their own case.
                     case UpdateRequests.Questions:
-                        if (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15))
+                        if (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval))
                         {
                             Logger.Debug("Updating login, questions, conditions and options...");
                             await App.dbConnectionManager.RetrieveAllQuestionsAsync();
@@ -660,8 +660,7 @@ namespace LanneVia.Helpers
                 if (await ConnectivityCheck.IsConnectedAsync(true, true))
                 {
                     int updates = 0;
-                    var optionsAge = 15;//minutes
-                    bool updateQuestions = (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, optionsAge));
+                    bool updateQuestions = (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval));
                     bool updateAnswers = (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalQuestionAnswers, 15));
                     bool updateFriends = (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalFriends, 1440/*24h*/));
                     bool updateNews = (alwaysUpdate || Settings.isUpdateNecessary(Settings.LastRetrievalNews, 15));
@@ -1551,14 +1550,14 @@ namespace LanneVia.Helpers
             if (string.IsNullOrEmpty(zipFilename))
             {
                 //take txt-Dateien
-                string txt;
+                string logFolder;
                 if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
                 {
-                    txt = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "..", "Library", "logs");
+                    logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "..", "Library", "logs");
                 }
                 else if (Device.RuntimePlatform == "Android")
                 {
-                    txt = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "logs");
+                    logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "logs");
                 }
                 else
                 {
@@ -1566,9 +1565,9 @@ namespace LanneVia.Helpers
                     // exception cannot be caught by the caller.
                     throw new Exception("Could not show log: Platform undefined.");
                 }
-                if (Directory.Exists(txt))
+                if (Directory.Exists(logFolder))
                 {
-                    fileToTransfer = Path.Combine(txt, "nlog.csv");
+                    fileToTransfer = Path.Combine(logFolder, "nlog.csv");
                     if (!File.Exists(fileToTransfer))
                     {
                         fileToTransfer = string.Empty;
