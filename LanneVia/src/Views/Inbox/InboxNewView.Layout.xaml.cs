@@ -312,7 +312,7 @@ namespace LanneVia.Views.Inbox
 		private sealed class CommunityNewsTemplate
 		{
 			internal InboxNewView root;
-			internal object LoadDataTemplate() => new tm().LoadDataTemplate();
+			internal object LoadDataTemplate() => new CommunityNewsTemplateLoader().LoadDataTemplate();
 		}
 	}
 }

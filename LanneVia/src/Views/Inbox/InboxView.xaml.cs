@@ -4,7 +4,7 @@ namespace LanneVia.Views.Inbox {
     
     
     public partial class InboxNewView : ContentView {
-        private sealed partial class tm {
+        private sealed partial class CommunityNewsTemplateLoader {
             /// <summary>
             /// Builds one inbox tile per call, so each item gets its own frame, grid, image and
             /// label; no view instance is shared between tiles.

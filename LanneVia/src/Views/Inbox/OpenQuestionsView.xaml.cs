@@ -110,8 +110,8 @@ namespace LanneVia.Views.Inbox
 
             // The spinner shows only when isUpdateNecessary reports the last question retrieval as
             // older than 15. Both spinners are cleared once the local read completes.
-            allOpenQuestions.IsRefreshing = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15);
-            AllDonePullToRefresh.IsRefreshing = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15);
+            allOpenQuestions.IsRefreshing = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval);
+            AllDonePullToRefresh.IsRefreshing = Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval);
             await General.updateTableAsync(LanneVia.Helpers.General.UpdateRequests.Questions, false, true);
             currentQuestionsUnGrouped = await App.dbConnectionManager.GetAllQuestionsAsync(true, false, false, true);
             allOpenQuestions.IsRefreshing = false;
@@ -155,7 +155,7 @@ namespace LanneVia.Views.Inbox
                 General.TrackDebugEvent("Found " + currentQuestionsUnGrouped.Count + " open questions for current user.");
 
                 bool showAdMobInbox = false;
-                int articleCounter = 0;
+                int advertsInBlockCount = 0;
                 int currentQuestionCounter = 0;
 
                 int adInboxCurrentPosition;
@@ -185,12 +185,12 @@ namespace LanneVia.Views.Inbox
                         Logger.Debug($"Added Advert at Row {adInboxCurrentPosition}.");
                         articlesWithAdvert.Add(adInboxRow);
 
-                        // An advert is counted in articleCounter only if it falls inside the
+                        // An advert is counted in advertsInBlockCount only if it falls inside the
                         // visible block. This lets the advert take a row without displacing a
                         // question.
-                        if (adInboxCurrentPosition <= (Settings.AppMax20QuestionBlockCount * 20) + articleCounter)
+                        if (adInboxCurrentPosition <= (Settings.AppMax20QuestionBlockCount * 20) + advertsInBlockCount)
                         {
-                            articleCounter++;
+                            advertsInBlockCount++;
                         }
 
                         adInboxCurrentPosition += ConfigValues.AdvertInboxRowRepeat();
@@ -206,9 +206,9 @@ namespace LanneVia.Views.Inbox
 
                 // Counted adverts lower the start of the counter, so they do not use up question
                 // slots. Example: one block (limit 20) with one advert inside it gives
-                // articleCounter 1. The counter starts at 0, so 21 rows fit: 20 questions plus the
+                // advertsInBlockCount 1. The counter starts at 0, so 21 rows fit: 20 questions plus the
                 // advert.
-                int questionCounter = 1 - articleCounter;
+                int questionCounter = 1 - advertsInBlockCount;
 
                 foreach (Questions article in articlesWithAdvert)
                 {

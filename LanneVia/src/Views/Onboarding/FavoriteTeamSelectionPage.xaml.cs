@@ -138,8 +138,8 @@ namespace LanneVia.Views.Onboarding
             {
                 _logger.Debug($"Updating List of all available options...");
                 await General.updateTableAsync(General.UpdateRequests.UserOptions, false, false);
-                var result1 = await App.dbConnectionManager.CountAllFavoriteTeams();
-                _logger.Debug($"Now {result1} favorite teams are available.");
+                var favoriteTeamCount = await App.dbConnectionManager.CountAllFavoriteTeams();
+                _logger.Debug($"Now {favoriteTeamCount} favorite teams are available.");
             }
             // Don't update
             else
@@ -223,7 +223,7 @@ namespace LanneVia.Views.Onboarding
                     TeamsGrid.RowDefinitions.Add(new RowDefinition { Height = 50 });
                     // Spans columns 0–4 in the grid API's left/right/top/bottom form, so the
                     // header fills all ColumnsPerRow columns of its own row.
-                    TeamsGrid.Children.Add(headerLabel, 0, 4, row, row + 1);
+                    TeamsGrid.Children.Add(headerLabel, 0, ColumnsPerRow, row, row + 1);
                     row += 1;
                     col = 0;
 

@@ -202,10 +202,10 @@ namespace LanneVia.Views.Onboarding
             }
             else if (_isVideoPlaying == true && _videoPageIndex >= 0)
             {
-                WelcomeVideoSinglePage wvsp = (WelcomeVideoSinglePage)Children[_videoPageIndex];
-                if (wvsp.IsVideoPlaying())
+                WelcomeVideoSinglePage welcomeVideoPage = (WelcomeVideoSinglePage)Children[_videoPageIndex];
+                if (welcomeVideoPage.IsVideoPlaying())
                 {
-                    wvsp.SetVideoStatus(false);
+                    welcomeVideoPage.SetVideoStatus(false);
                     General.TrackEvent("Video swiped before finished playing during onboarding.");
                 }
                 _isVideoPlaying = false;

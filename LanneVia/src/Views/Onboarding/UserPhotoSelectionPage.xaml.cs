@@ -124,19 +124,19 @@ namespace LanneVia.Views.Onboarding
 					return;
 				}
 
-				PermissionStatus rscs;
+				PermissionStatus cameraPermissionStatus;
 				try
 				{
 					Logger.Debug("Camera available.");
-					rscs = await Permissions.CheckStatusAsync<Permissions.Camera>();
-					Logger.Debug(string.Format("Camera Status: {0}.", rscs));
+					cameraPermissionStatus = await Permissions.CheckStatusAsync<Permissions.Camera>();
+					Logger.Debug(string.Format("Camera Status: {0}.", cameraPermissionStatus));
 
 					// The request runs only when the status isn't already Granted, so a user who
 					// has already granted access sees no prompt.
-					if (rscs != Xamarin.Essentials.PermissionStatus.Granted)
+					if (cameraPermissionStatus != Xamarin.Essentials.PermissionStatus.Granted)
 					{
-						rscs = await Permissions.RequestAsync<Permissions.Camera>();
-						Logger.Debug(string.Format("New Camera Status: {0}.", rscs));
+						cameraPermissionStatus = await Permissions.RequestAsync<Permissions.Camera>();
+						Logger.Debug(string.Format("New Camera Status: {0}.", cameraPermissionStatus));
 					}
 				}
 				catch(Exception cex)
@@ -153,10 +153,10 @@ namespace LanneVia.Views.Onboarding
 					}
 					// When the permission check fails, the status becomes Unknown, so the flow
 					// falls into the "access denied" branch and offers the settings link.
-					rscs = PermissionStatus.Unknown;
+					cameraPermissionStatus = PermissionStatus.Unknown;
 				}
 
-				if (rscs == Xamarin.Essentials.PermissionStatus.Granted)
+				if (cameraPermissionStatus == Xamarin.Essentials.PermissionStatus.Granted)
 				{
 					MediaFile _taken;
 
@@ -296,16 +296,16 @@ namespace LanneVia.Views.Onboarding
 			{
 				Logger.Debug("Picking photos is supported by current device.");
 
-				PermissionStatus prss;
+				PermissionStatus photosPermissionStatus;
 
 				try
 				{
 					// Check status
-					prss = await Permissions.CheckStatusAsync<Permissions.Photos>();
-					if (prss != Xamarin.Essentials.PermissionStatus.Granted)
+					photosPermissionStatus = await Permissions.CheckStatusAsync<Permissions.Photos>();
+					if (photosPermissionStatus != Xamarin.Essentials.PermissionStatus.Granted)
 					{
-						prss = await Permissions.RequestAsync<Permissions.Photos>();
-						Logger.Debug(string.Format("New Camera Status: {0}.", prss));
+						photosPermissionStatus = await Permissions.RequestAsync<Permissions.Photos>();
+						Logger.Debug(string.Format("New Camera Status: {0}.", photosPermissionStatus));
 					}
 				}
 				catch(Exception cex)
@@ -320,12 +320,12 @@ namespace LanneVia.Views.Onboarding
 					}
 					// Unknown sends a failed check into the denied branch below, which returns
 					// before any pick is attempted.
-					prss = PermissionStatus.Unknown;
+					photosPermissionStatus = PermissionStatus.Unknown;
 				}
 				
 				MediaFile selectedImage = null;
 
-				if (prss == Xamarin.Essentials.PermissionStatus.Granted)
+				if (photosPermissionStatus == Xamarin.Essentials.PermissionStatus.Granted)
 				{
 					try
 					{
@@ -429,13 +429,13 @@ namespace LanneVia.Views.Onboarding
 
 			// The size check runs on the full byte array after conversion, not on the file's size
 			// on disk.
-			byte[] bLocation = General.ImageToByteArray(selectedImage);
-            Logger.Debug("Photo size: " + bLocation.Length.ToString("###,###,###") + " Bytes.");
+			byte[] imageBytes = General.ImageToByteArray(selectedImage);
+            Logger.Debug("Photo size: " + imageBytes.Length.ToString("###,###,###") + " Bytes.");
 
             bool updated;
             // The limit is decimal, 4,000,000 bytes, not 4 MiB. A 4,100,000-byte photo is rejected
             // even though it is under 4,194,304.
-            if (bLocation.Length > 4000000) // 4 Megabyte
+            if (imageBytes.Length > 4000000) // 4 Megabyte
             {
                 updated = false;
                 await DisplayAlert("Foto zu groß", "Das ausgewählte Foto ist zu groß. Bitte wähle ein kleineres Foto aus.", "OK");
@@ -444,7 +444,7 @@ namespace LanneVia.Views.Onboarding
             {
                 // The boolean result drives both the caller's success path and whether data is
                 // reloaded. A false here never throws.
-                updated = await App.dbConnectionManager.UpdateUserPhotoAsync(bLocation, fromLibrary);
+                updated = await App.dbConnectionManager.UpdateUserPhotoAsync(imageBytes, fromLibrary);
                 Logger.Debug("Uploaded image to server: " + updated.ToString() + ".");
 
                 if (updated)

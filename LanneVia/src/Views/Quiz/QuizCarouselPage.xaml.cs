@@ -403,7 +403,7 @@ namespace LanneVia.Views.Quiz
         /// currentPos is 1-based for the "n/total" footer. Returns false when options or results
         /// cannot be built.
         /// </summary>
-        private async Task<bool> SetOptions(Questions q, ContentPage c, int currentPos, int totalQuestions)
+        private async Task<bool> SetOptions(Questions q, ContentPage questionPage, int currentPos, int totalQuestions)
         {
             _logger.Debug($"Set Options for current question {q.Question} ({q.ID}).");
 
@@ -425,7 +425,7 @@ namespace LanneVia.Views.Quiz
             else
             {
                 _logger.Debug($"Found {allOptions.Count} options for current question '{q.Question}'.");
-                var scrollview = (ScrollView)c.Content;
+                var scrollview = (ScrollView)questionPage.Content;
                 var mainGrid = (Grid)scrollview.Content;
                 _logger.Debug($"Question '{q.Question}' is answered: {q.HasCurrentUserAnswered}. Is outdated: {q.EndDate < DateTime.UtcNow} (Enddate: {q.EndDate}). " +
                               $"Has Infotext: {!string.IsNullOrWhiteSpace(q.InfoText)}.");
@@ -636,12 +636,12 @@ namespace LanneVia.Views.Quiz
                 WidthRequest = 40,
                 HeightRequest = 40
             };
-            var ssigr = new TapGestureRecognizer();
-            ssigr.Tapped += (sender, e) =>
+            var showInfoTapRecognizer = new TapGestureRecognizer();
+            showInfoTapRecognizer.Tapped += (sender, e) =>
             {
                 OnInfoTextShowPressed();
             };
-            infoFrame.GestureRecognizers.Add(ssigr);
+            infoFrame.GestureRecognizers.Add(showInfoTapRecognizer);
             infoFrame.Content = showInfoLabel;
 
             return infoFrame;
@@ -673,12 +673,12 @@ namespace LanneVia.Views.Quiz
                 IsVisible = false,
                 StyleId = "HideInfo"
             };
-            var hidgr = new TapGestureRecognizer();
-            hidgr.Tapped += (sender, e) =>
+            var hideInfoTapRecognizer = new TapGestureRecognizer();
+            hideInfoTapRecognizer.Tapped += (sender, e) =>
             {
                 OnInfoTextHidePressed();
             };
-            infoFrame.GestureRecognizers.Add(hidgr);
+            infoFrame.GestureRecognizers.Add(hideInfoTapRecognizer);
             infoFrame.Content = hideInfoLabel;
 
             return infoFrame;
@@ -827,7 +827,7 @@ namespace LanneVia.Views.Quiz
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await StoreSelectedOptionOnboarding(0, string.Empty, _currentQuestionId);
+                                await StoreSelectedQuizOptionAsync(0, string.Empty, _currentQuestionId);
                             });
                         });
                         _logger.Debug("Finished processing timed-out question.");
@@ -839,7 +839,7 @@ namespace LanneVia.Views.Quiz
                 }
 
                 // The label is looked up once per question and cached.
-                // StoreSelectedOptionOnboarding clears the cache so the next question finds its
+                // StoreSelectedQuizOptionAsync clears the cache so the next question finds its
                 // own label. The lookup expects the page's main grid to hold a StackLayout at
                 // child 1 whose child 1 is the countdown label. Any other layout leaves the label
                 // null, and the countdown is then not displayed.
@@ -908,16 +908,15 @@ namespace LanneVia.Views.Quiz
                     BackgroundColor = Color.FromHex("#A0000000")
                 };
 
-                var frm = lblFrame;
                 var gr = new TapGestureRecognizer();
                 gr.Tapped += async (sender, e) =>
                 {
-                    frm.BackgroundColor = Color.FromHex("#30FFFFFF");
-                    await StoreSelectedOptionOnboarding(qo.OptionID, qo.OptionText, qo.QuestionID);
+                    lblFrame.BackgroundColor = Color.FromHex("#30FFFFFF");
+                    await StoreSelectedQuizOptionAsync(qo.OptionID, qo.OptionText, qo.QuestionID);
                 };
-                frm.GestureRecognizers.Add(gr);
+                lblFrame.GestureRecognizers.Add(gr);
 
-                grd.Children.Add(frm, curCol, curRow);
+                grd.Children.Add(lblFrame, curCol, curRow);
                 curCol++;
                 if (curCol >= numCols)
                 {
@@ -991,12 +990,12 @@ namespace LanneVia.Views.Quiz
         private View CreateOptionGridReadonly2Options(IReadOnlyList<QuestionOptions> allOptions, IReadOnlyCollection<QuestionAnswers> allAnswers, Questions currentQuestion, QuizQuestions qq)
         {
             // Create Grid with 1 row and either 1 (one option has all or no votes) or 2 columns for the colored and sized areas.
-            var answerPoints = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == allOptions[0].OptionID);
+            var optionAnswer = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == allOptions[0].OptionID);
             // There is one column when option 1 has 0% or 100% of the votes, so a single colour
             // fills the bar. Without an answer record for option 1, a 30/70 split is used.
-            var numColumns = answerPoints != null && (answerPoints.VotesPercent == 0 || answerPoints.VotesPercent == 100) ? 1 : 2;
+            var numColumns = optionAnswer != null && (optionAnswer.VotesPercent == 0 || optionAnswer.VotesPercent == 100) ? 1 : 2;
             // Convert.ToInt32 rounds halves to even, so 62.5 gives widths 62 and 38.
-            var widthColumn1 = answerPoints == null ? 30 : Convert.ToInt32(answerPoints.VotesPercent);
+            var widthColumn1 = optionAnswer == null ? 30 : Convert.ToInt32(optionAnswer.VotesPercent);
             var widthColumn2 = 100 - widthColumn1;
 
             var grd = new Grid
@@ -1064,7 +1063,7 @@ namespace LanneVia.Views.Quiz
                 grd.Children.Add(new Label { BackgroundColor = clr1 }, 0, 0);
                 grd.Children.Add(new Label { BackgroundColor = clr2 }, 1, 0);
 
-                percentColumn1 = answerPoints.VotesPercent;
+                percentColumn1 = optionAnswer.VotesPercent;
                 percentColumn2 = 100 - percentColumn1;
             }
             _logger.Debug($"Width of Column 1: {widthColumn1}%. Width of Column 2: {widthColumn2}%.");
@@ -1113,8 +1112,8 @@ namespace LanneVia.Views.Quiz
                     optionPanel.HorizontalOptions = id == 1 ? LayoutOptions.StartAndExpand : LayoutOptions.EndAndExpand;
 
                     // Row 0: Bubbles with friends who also selected this option
-                    answerPoints = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == qo.OptionID);
-                    if (answerPoints != null && string.IsNullOrEmpty(answerPoints.Buddies))
+                    optionAnswer = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == qo.OptionID);
+                    if (optionAnswer != null && string.IsNullOrEmpty(optionAnswer.Buddies))
                     {
                         _logger.Debug($"Option {qo.OptionID} ({qo.OptionText}) was not selected by any friend of current user.");
                     }
@@ -1127,12 +1126,12 @@ namespace LanneVia.Views.Quiz
                             VerticalOptions = LayoutOptions.StartAndExpand,
                             Margin = new Thickness(0, 10, 0, 0)
                         };
-                        if (answerPoints != null)
+                        if (optionAnswer != null)
                         {
                             // Buddies is a comma-separated list of user GUIDs. Entries that do not
                             // parse, and users missing from the local DB, are skipped and do not
                             // count toward the limit.
-                            var votingBuddies = answerPoints.Buddies.Split(",".ToCharArray());
+                            var votingBuddies = optionAnswer.Buddies.Split(",".ToCharArray());
                             var numFriends = 0;
                             var maxFriends = Globals.MaxUserIconsPerOptionOn2Options(id == 1 ? widthColumn1 : widthColumn2);
                             foreach (var votingBuddiesPart in votingBuddies)
@@ -1207,7 +1206,7 @@ namespace LanneVia.Views.Quiz
 
             foreach (var qo in allOptions)
             {
-                if (answerPoints != null)
+                if (optionAnswer != null)
                 {
                     // Row 0: Percentage of votes
                     var lblParticipants = new Label
@@ -1293,7 +1292,7 @@ namespace LanneVia.Views.Quiz
                     Padding = new Thickness(10, 5, 10, -10),
                     HeightRequest = 45
                 };
-                var barHeight = new Grid
+                var barGrid = new Grid
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Padding = new Thickness(10, 0, 10, 5),
@@ -1318,21 +1317,21 @@ namespace LanneVia.Views.Quiz
                     }
                 };
 
-                var answerPoints = allAnswers.FirstOrDefault(q => q.QuestionID == questionId && q.OptionID == qo.OptionID);
-                if (answerPoints != null)
+                var optionAnswer = allAnswers.FirstOrDefault(q => q.QuestionID == questionId && q.OptionID == qo.OptionID);
+                if (optionAnswer != null)
                 {
                     gridOptionTitle.Children.Add(new Label
                     {
-                        Text = answerPoints.VotesPercent.ToString(PercentToStringFormat) + "% ",
+                        Text = optionAnswer.VotesPercent.ToString(PercentToStringFormat) + "% ",
                         TextColor = colBackground,
                         LineBreakMode = LineBreakMode.NoWrap,
                         HorizontalOptions = LayoutOptions.End
                     });
                     var numBuddies = 0;
-                    if (!string.IsNullOrEmpty(answerPoints.Buddies))
+                    if (!string.IsNullOrEmpty(optionAnswer.Buddies))
                     {
-                        var votingBuddies = answerPoints.Buddies.Split(",".ToCharArray());
-                        _logger.Debug($"Option '{answerPoints.OptionID}' was selected by {votingBuddies.Length} friends.");
+                        var votingBuddies = optionAnswer.Buddies.Split(",".ToCharArray());
+                        _logger.Debug($"Option '{optionAnswer.OptionID}' was selected by {votingBuddies.Length} friends.");
                         foreach (var votingBuddiesPart in votingBuddies)
                         {
                             if (Guid.TryParse(votingBuddiesPart, out var uid))
@@ -1377,13 +1376,13 @@ namespace LanneVia.Views.Quiz
                     }
                     else
                     {
-                        _logger.Debug($"No friends selected option {answerPoints.OptionID} '{qo.OptionText}'");
+                        _logger.Debug($"No friends selected option {optionAnswer.OptionID} '{qo.OptionText}'");
                     }
 
                     // Add current User
-                    if (currentQuestion.AnsweredByCurrentUser == answerPoints.OptionID)
+                    if (currentQuestion.AnsweredByCurrentUser == optionAnswer.OptionID)
                     {
-                        _logger.Debug($"Option '{answerPoints.OptionID}' was selected by current user.");
+                        _logger.Debug($"Option '{optionAnswer.OptionID}' was selected by current user.");
                         var u = App.dbConnectionManager.GetCurrentUser();
                         var img = General.CreateCircleImage(u, false);
                         img.HorizontalOptions = LayoutOptions.EndAndExpand;
@@ -1393,20 +1392,20 @@ namespace LanneVia.Views.Quiz
                     // The bar is two star columns, so 40% gives 40* and 60*. A zero side gets no
                     // column, so 0% or 100% is one solid colour, and the remainder label then
                     // moves to column 0.
-                    var votesPercent = Convert.ToInt32(answerPoints.VotesPercent);
+                    var votesPercent = Convert.ToInt32(optionAnswer.VotesPercent);
                     var votesPercentInverted = 100 - votesPercent;
 
                     if (votesPercent > 0)
                     {
                         var colPerc = new ColumnDefinition { Width = new GridLength(votesPercent, GridUnitType.Star) };
-                        barHeight.ColumnDefinitions.Add(colPerc);
+                        barGrid.ColumnDefinitions.Add(colPerc);
                     }
                     if (votesPercentInverted > 0)
                     {
                         var colPercInverted = new ColumnDefinition { Width = new GridLength(votesPercentInverted, GridUnitType.Star) };
-                        barHeight.ColumnDefinitions.Add(colPercInverted);
+                        barGrid.ColumnDefinitions.Add(colPercInverted);
                     }
-                    barHeight.RowDefinitions.Add(new RowDefinition { Height = 10 });
+                    barGrid.RowDefinitions.Add(new RowDefinition { Height = 10 });
                     if (votesPercent > 0)
                     {
                         var optionBarLabel = new Label
@@ -1414,7 +1413,7 @@ namespace LanneVia.Views.Quiz
                             BackgroundColor = colBackground,
                             Margin = (Thickness)0
                         };
-                        barHeight.Children.Add(optionBarLabel, 0, 0);
+                        barGrid.Children.Add(optionBarLabel, 0, 0);
                     }
 
                     if (votesPercentInverted > 0)
@@ -1424,14 +1423,14 @@ namespace LanneVia.Views.Quiz
                             BackgroundColor = Globals.Colors.OptionsBarRight,
                             Margin = (Thickness)0
                         };
-                        barHeight.Children.Add(optionBarInvertedLabel, (votesPercent > 0) ? 1 : 0, 0);
+                        barGrid.Children.Add(optionBarInvertedLabel, (votesPercent > 0) ? 1 : 0, 0);
                     }
 
                     if (optionSection != null)
                     {
                         optionSection.Children.Add(cellSection);
                         optionSection.Children.Add(gridOptionTitle);
-                        optionSection.Children.Add(barHeight);
+                        optionSection.Children.Add(barGrid);
                     }
                 }
                 else
@@ -1624,7 +1623,7 @@ namespace LanneVia.Views.Quiz
         /// Posts the selected option (0 for a timeout) and, on success, moves to the next open
         /// question.
         /// </summary>
-        private async Task StoreSelectedOptionOnboarding(int selectedOption, string selectedText, Guid questionId)
+        private async Task StoreSelectedQuizOptionAsync(int selectedOption, string selectedText, Guid questionId)
         {
             // While this is set, a countdown that expires during the post does not store a timeout
             // on top of the user's answer.

@@ -56,7 +56,7 @@ namespace LanneVia.Views.Results
         {
             // Reloads when the retrieval check says an update is due, the list is empty, or
             // placeholders are still shown; otherwise keeps the current list.
-            if (Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15) || resultsListView.IsListNullOrEmpty() || hasSkeletons)
+            if (Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval) || resultsListView.IsListNullOrEmpty() || hasSkeletons)
             {
                 resultsListView.SetIsRefreshing(true);
 

@@ -46,7 +46,7 @@ namespace LanneVia.Views.Results
         {
             // The refresh indicator shows only when the retrieval check says an update is due,
             // though the table update below runs on every call.
-            resultsListView.SetIsRefreshing(Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15));
+            resultsListView.SetIsRefreshing(Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval));
 
             // The local store is updated before reading, so the list is filled from the refreshed
             // table.

@@ -43,7 +43,7 @@ namespace LanneVia.Views.Results
         internal async Task SetAnswers()
         {
             // Shows the refresh indicator only when the retrieval check says an update is due.
-            resultsListView.SetIsRefreshing(Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, 15));
+            resultsListView.SetIsRefreshing(Settings.isUpdateNecessary(Settings.LastRetrievalQuestions, Constants.questionsUpdateInterval));
 
             // Updates the local table before reading so the list reflects the latest stored
             // questions.

@@ -355,7 +355,6 @@ namespace LanneVia.Views.Results
         {
             Logger.Debug("allCompletedQuestions_ItemTapped");
 
-            var itemTappedEvent = e as ItemTappedEventArgs;
             // Clearing the selection stops the tapped row from staying highlighted and lets the
             // same row raise ItemTapped again.
             this.allCompletedQuestions.SelectedItem = null;
@@ -364,7 +363,7 @@ namespace LanneVia.Views.Results
             {
                 this.questionTapped = true;
 
-                var question = (Questions)itemTappedEvent.Item;
+                var question = (Questions)e.Item;
                 var questionID = question.ID;
                 Logger.Debug($"Tapped Question ID is '{questionID}'.");
                 // A lookup that finds a quiz round means the tapped ID belongs to a round, and the
