@@ -25,14 +25,14 @@ namespace LanneVia.Views
 
         private async void  BindingView_BindingContextChanged(object sender, EventArgs e)
         {
-            var frame = sender as BindingView;
-            if(frame!= null)
+            var bindingView = sender as BindingView;
+            if(bindingView!= null)
             {
-                var innerView = frame.BindingContext as View;
+                var innerView = bindingView.BindingContext as View;
                 if(innerView!= null)
                 {
                     // A context that is not a View leaves the previous Content in place.
-                    frame.Content = innerView;
+                    bindingView.Content = innerView;
                 }
             }
         }

@@ -75,21 +75,21 @@ namespace LanneVia.Views
 			VersionNumber.Text = Plugin.DeviceInfo.CrossDeviceInfo.Current.VersionNumber.ToString();
 			DatabaseLocation.Text = App.dbConnectionManager.PathToDb();
 
-			var countUser = CountUsers.Text = (await App.dbConnectionManager.CountAllUsersAsync()).ToString();
-			var countNews = CountNews.Text = (await App.dbConnectionManager.CountAllNewsAsync()).ToString();
-			var countQuotes = CountQuotes.Text = (await App.dbConnectionManager.CountAllQuotesAsync()).ToString();
+			CountUsers.Text = (await App.dbConnectionManager.CountAllUsersAsync()).ToString();
+			CountNews.Text = (await App.dbConnectionManager.CountAllNewsAsync()).ToString();
+			CountQuotes.Text = (await App.dbConnectionManager.CountAllQuotesAsync()).ToString();
 			// Both flags are passed as true to the question count; the meaning of each flag is
 			// defined in the data layer.
-			var countQuizrounds = CountQuestions.Text = (await App.dbConnectionManager.CountAllQuestionsAsync(true, true)).ToString();
-			var countQuizQuestionOptions = CountQuestionOptions.Text = (await App.dbConnectionManager.CountallQuestionOptionsAsync()).ToString();
-			var countQuizQuestionComments = CountQuestionComments.Text = (await App.dbConnectionManager.CountAllQuestionCommentsAsync()).ToString();
-			var countQuizQuestionConditions = CountQuestionConditions.Text = (await App.dbConnectionManager.CountallQuestionConditionsAsync()).ToString();
-			var countQuizQuestionDraftImages = CountQuestionDraftImages.Text = (await App.dbConnectionManager.CountAllQuestionDraftImagesAsync()).ToString();
-			var countQuizRounds = CountQuizPubs.Text = (await App.dbConnectionManager.CountAllQuizPubsAsync()).ToString();
-			var countQuizPubQuestionOptions = CountQuizrounds.Text = (await App.dbConnectionManager.CountAllQuizRoundsAsync()).ToString();
-			var countQuizRanking = CountQuizRankings.Text = (await App.dbConnectionManager.CountAllQuizRankingAsync()).ToString();
-			var countLastDownload = countLastDownloads.Text = (await App.dbConnectionManager.CountLastDownloadAsync()).ToString();
-			var countReadedNew = countReadedNews.Text = (await App.dbConnectionManager.CountReadedNewsAsync()).ToString();
+			CountQuestions.Text = (await App.dbConnectionManager.CountAllQuestionsAsync(true, true)).ToString();
+			CountQuestionOptions.Text = (await App.dbConnectionManager.CountallQuestionOptionsAsync()).ToString();
+			CountQuestionComments.Text = (await App.dbConnectionManager.CountAllQuestionCommentsAsync()).ToString();
+			CountQuestionConditions.Text = (await App.dbConnectionManager.CountallQuestionConditionsAsync()).ToString();
+			CountQuestionDraftImages.Text = (await App.dbConnectionManager.CountAllQuestionDraftImagesAsync()).ToString();
+			CountQuizPubs.Text = (await App.dbConnectionManager.CountAllQuizPubsAsync()).ToString();
+			CountQuizrounds.Text = (await App.dbConnectionManager.CountAllQuizRoundsAsync()).ToString();
+			CountQuizRankings.Text = (await App.dbConnectionManager.CountAllQuizRankingAsync()).ToString();
+			countLastDownloads.Text = (await App.dbConnectionManager.CountLastDownloadAsync()).ToString();
+			countReadedNews.Text = (await App.dbConnectionManager.CountReadedNewsAsync()).ToString();
 
 			// Each round becomes one label line holding title, evaluation status, dates,
 			// participants, own score, promo code flag, participation and ID.

@@ -46,11 +46,11 @@ namespace LanneVia.Views
             base.OnDisappearing();
 
             // A stack count of 1 means only the root page is left, so it can be refreshed.
-            if (Application.Current.MainPage is NavigationPage navGroups && navGroups.Navigation.NavigationStack.Count == 1)
+            if (Application.Current.MainPage is NavigationPage navPage && navPage.Navigation.NavigationStack.Count == 1)
             {
                 // New Page opened from this navigation page is no longer on the stack
                 // it is safe to refresh the current navigation page
-                if (navGroups.Navigation.NavigationStack[0] is RootPage rootPage)
+                if (navPage.Navigation.NavigationStack[0] is RootPage rootPage)
                 {
                     rootPage.RefreshOnAppearing();
                 }

@@ -194,9 +194,6 @@ namespace LanneVia.Views
 
         void Editor_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
-
             var editor = sender as Editor;
             var text = editor.Text;
 
@@ -246,16 +243,15 @@ namespace LanneVia.Views
         public async Task FinishLoginAsync()
         {
             _logger.Debug("Close LoginPage and go to RegisterPage.");
-            var networkError = false;
+            var isConnected = false;
             var hasUserId = false;
             using (UserDialogs.Instance.Loading("Daten werden geladen"))
             {
-                // Despite its name, networkError is true when a connection exists. Onboarding is
-                // finished only in that case and with a user ID, and the OfflinePage is shown only
-                // when it is false.
-                networkError = await Data.ConnectivityCheck.IsConnectedAsync(true, true);
+                // Onboarding is finished only when a connection exists and a user ID is stored, and
+                // the OfflinePage is shown only when there is no connection.
+                isConnected = await Data.ConnectivityCheck.IsConnectedAsync(true, true);
                 hasUserId = Helpers.Settings.UserGUID != Guid.Empty;
-                if (networkError && hasUserId)
+                if (isConnected && hasUserId)
                 {
                     Helpers.Settings.IsInOnboardingProcess = false;
                     Helpers.General.TrackEvent("Login completed.");
@@ -269,7 +265,7 @@ namespace LanneVia.Views
                     _logger.Debug("Go back to RegisterPage.");
                 }
             }
-            if (!networkError)
+            if (!isConnected)
             {
                 await Navigation.PushModalAsync(new Onboarding.OfflinePage());
             }

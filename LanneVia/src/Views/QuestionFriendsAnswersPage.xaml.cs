@@ -186,7 +186,7 @@ namespace LanneVia.Views
             var optionsSorted = new List<int>();
             // -1 means no "Keine Meinung" option was found; any ID of zero or more is appended
             // last.
-            var idOpinionIos = -1;
+            var noOpinionOptionId = -1;
 
             if (currentQuestion.SortResultsByVotes)
             {
@@ -199,8 +199,8 @@ namespace LanneVia.Views
                     // list.
                     if (currentOption != null && string.Equals(currentOption.OptionText.Trim(), "Keine Meinung", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        idOpinionIos = answer.OptionID;
-                        _logger.Debug($"'Keine Meinung' is option id '{idOpinionIos}'.");
+                        noOpinionOptionId = answer.OptionID;
+                        _logger.Debug($"'Keine Meinung' is option id '{noOpinionOptionId}'.");
                     }
                     else
                     {
@@ -209,10 +209,10 @@ namespace LanneVia.Views
                     }
                 }
 
-                if (idOpinionIos >= 0)
+                if (noOpinionOptionId >= 0)
                 {
                     _logger.Debug("Add 'No Opinion' at the end.");
-                    optionsSorted.Add(idOpinionIos);
+                    optionsSorted.Add(noOpinionOptionId);
                 }
             }
             else

@@ -226,7 +226,7 @@ namespace LanneVia.Views
             #endregion
 
             #region Row 4
-            StackLayout stkRowFour = new StackLayout
+            StackLayout endDateStack = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(10),
@@ -235,14 +235,14 @@ namespace LanneVia.Views
 
             // The -10 horizontal margin cancels the parent's 10-unit margin, so the divider runs
             // the full width.
-            stkRowFour.Children.Add(new StackLayout
+            endDateStack.Children.Add(new StackLayout
             {
                 BackgroundColor = Color.Silver,
                 HeightRequest = 1,
                 Margin = new Thickness(-10, 0)
             });
 
-            stkRowFour.Children.Add(new Label
+            endDateStack.Children.Add(new Label
             {
                 Text = General.CreateUserFriendlyDate(currentQuestion.EndDate.ToLocalTime(), false, false),
                 TextColor = Color.White,
@@ -250,14 +250,14 @@ namespace LanneVia.Views
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             });
 
-                        stkRowFour.Children.Add(new StackLayout
+                        endDateStack.Children.Add(new StackLayout
             {
                 BackgroundColor = Color.Silver,
                 HeightRequest = 1,
                 Margin = new Thickness(-10, 0)
             });
 
-            pageGrid.Children.Add(stkRowFour, 0, 2);
+            pageGrid.Children.Add(endDateStack, 0, 2);
 
             #endregion
 
@@ -567,11 +567,11 @@ namespace LanneVia.Views
                             break;
 
                         case "Actions":
-                            ((StackLayout)item).IsVisible = showOptions;
+                            item.IsVisible = showOptions;
                             break;
 
                         case "Comments":
-                            ((Grid)item).IsVisible = showOptions;
+                            item.IsVisible = showOptions;
                             break;
                     }
 
@@ -690,7 +690,7 @@ namespace LanneVia.Views
             var answer = AllAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == firstOption.OptionID);
             // A 0% or 100% split gets one Auto column instead of two star columns, so no
             // zero-width column is defined.
-            int minAnswers = answer == null || answer.VotesPercent == 0 || answer.VotesPercent == 100 ? 1 : 2;
+            int barColumnCount = answer == null || answer.VotesPercent == 0 || answer.VotesPercent == 100 ? 1 : 2;
             // Convert.ToInt32 rounds a fractional percentage to the nearest integer, with halves
             // going to the even one. For example, 62.5 becomes 62, which leaves 38 for the second
             // option, so the two weights always add up to 100.
@@ -699,7 +699,7 @@ namespace LanneVia.Views
 
             var outerGrid = new Grid { ColumnSpacing = 0 };
 
-            if (minAnswers == 2)
+            if (barColumnCount == 2)
             {
                 outerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(ptsOption1, GridUnitType.Star) });
                 outerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(ptsOption2, GridUnitType.Star) });
@@ -996,13 +996,13 @@ namespace LanneVia.Views
                 });
 
                 //right label
-                var answers = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == selectedOption.OptionID);
+                var optionAnswer = allAnswers.FirstOrDefault(q => q.QuestionID == currentQuestion.ID && q.OptionID == selectedOption.OptionID);
 
-                if (answers != null)
+                if (optionAnswer != null)
                 {
                     descAndVoteGrid.Children.Add(new Label
                     {
-                        Text = answers.VotesPercent.ToString(PercentToStringFormat) + "% ",
+                        Text = optionAnswer.VotesPercent.ToString(PercentToStringFormat) + "% ",
                         TextColor = Globals.Colors.OptionsBarLeft,
                         LineBreakMode = LineBreakMode.NoWrap,
                         VerticalOptions = LayoutOptions.End,
@@ -1012,11 +1012,11 @@ namespace LanneVia.Views
 
                     int n = 0;
 
-                    if (!string.IsNullOrEmpty(answers.Buddies))
+                    if (!string.IsNullOrEmpty(optionAnswer.Buddies))
                     {
-                        var buddies = answers.Buddies.Split(",".ToCharArray());
+                        var buddies = optionAnswer.Buddies.Split(",".ToCharArray());
 
-                        Logger.Debug("Option '" + answers.OptionID + "' was selected by " + buddies.Length + " friends.");
+                        Logger.Debug("Option '" + optionAnswer.OptionID + "' was selected by " + buddies.Length + " friends.");
 
                         for (int j = 0; j < buddies.Count(); j++)
                         {
@@ -1075,7 +1075,7 @@ namespace LanneVia.Views
                     }
                     else
                     {
-                        Logger.Debug("No friends selected option " + answers.OptionID + " '" + selectedOption.OptionText + "'");
+                        Logger.Debug("No friends selected option " + optionAnswer.OptionID + " '" + selectedOption.OptionText + "'");
                     }
 
                     //add users answer
@@ -1085,9 +1085,9 @@ namespace LanneVia.Views
                         // choice is matched as the option id's string form.
                         var userAnswers = currentQuestion.AnsweredByCurrentUserMulti.Split(";".ToCharArray());
 
-                        if (userAnswers.Contains(answers.OptionID.ToString()))
+                        if (userAnswers.Contains(optionAnswer.OptionID.ToString()))
                         {
-                            Logger.Debug("Option '" + answers.OptionID + "' was selected by current user.");
+                            Logger.Debug("Option '" + optionAnswer.OptionID + "' was selected by current user.");
 
                             var icon = General.CreateCircleImage(App.dbConnectionManager.GetCurrentUser(), false);
                             icon.HorizontalOptions = LayoutOptions.EndAndExpand;
@@ -1097,7 +1097,7 @@ namespace LanneVia.Views
                     }
 
                     //HORIZONTAL SPLIT VIEW REPRESENTING THE PERCENTAGES
-                    int votes = System.Convert.ToInt32(answers.VotesPercent);
+                    int votes = System.Convert.ToInt32(optionAnswer.VotesPercent);
                     int votesInverted = 100 - votes;
 
                     // define and perform the split according to percentage defined in the votes
@@ -1179,7 +1179,7 @@ namespace LanneVia.Views
             }
             else
             {
-                var imgOffsetMaxAnswer = (decimal)0;
+                var averageRating = (decimal)0;
 
                 //calculate the average of the given answers (because 1 (star) till X (star) are given)
                 foreach (var x in allAnswers)
@@ -1189,7 +1189,7 @@ namespace LanneVia.Views
                     // percentage.
                     if (x.OptionID > 0)
                     {
-                        imgOffsetMaxAnswer += x.OptionID * x.VotesPercent;
+                        averageRating += x.OptionID * x.VotesPercent;
                     }
                     else
                     {
@@ -1197,12 +1197,12 @@ namespace LanneVia.Views
                     }
                 }
 
-                Logger.Debug("Average rating is " + imgOffsetMaxAnswer.ToString(System.Globalization.CultureInfo.CurrentCulture));
+                Logger.Debug("Average rating is " + averageRating.ToString(System.Globalization.CultureInfo.CurrentCulture));
 
                 // Compute the rating as 1.0-5.0 star slider 
-                imgOffsetMaxAnswer = Math.Round(imgOffsetMaxAnswer / 100, 1);
+                averageRating = Math.Round(averageRating / 100, 1);
 
-                Logger.Debug("This is " + imgOffsetMaxAnswer.ToString(System.Globalization.CultureInfo.CurrentCulture) + " stars");
+                Logger.Debug("This is " + averageRating.ToString(System.Globalization.CultureInfo.CurrentCulture) + " stars");
 
                 //First show the stars as you would select it (if you would be the user on the survey) because it looks better
 
@@ -1234,20 +1234,20 @@ namespace LanneVia.Views
 
                 // next show the ratingslider with the number of stars
                 int row;
-                if (imgOffsetMaxAnswer >= 1)
+                if (averageRating >= 1)
                 {
                     int i = 1;
                     // The label goes over the star that contains the average. 3.4 floors to column
                     // 3 (the fourth star). A whole value such as 3.0 is moved back to column 2,
                     // because it fills the third star exactly.
-                    int sliderIndex = (int)Math.Floor(imgOffsetMaxAnswer);
-                    if ((imgOffsetMaxAnswer - sliderIndex) == 0)
+                    int sliderIndex = (int)Math.Floor(averageRating);
+                    if ((averageRating - sliderIndex) == 0)
                     {
                         sliderIndex -= 1;
                     }
                     var sliderLabel = new Label
                     {
-                        Text = imgOffsetMaxAnswer.ToString(System.Globalization.CultureInfo.CurrentCulture),
+                        Text = averageRating.ToString(System.Globalization.CultureInfo.CurrentCulture),
                         TextColor = Color.White,
                         HorizontalTextAlignment = TextAlignment.Center
                     };
@@ -1264,17 +1264,17 @@ namespace LanneVia.Views
                     // below its lower edge. Otherwise the image name carries the filled tenths.
                     // For example, an average of 3.4 at i = 4 gives (3.4 + 1 - 4) * 10 = 4, so the
                     // file is "star04.png". The int cast truncates any further digits.
-                    if (imgOffsetMaxAnswer >= i)
+                    if (averageRating >= i)
                     {
                         imageFilename = "star10.png";
                     }
-                    else if (imgOffsetMaxAnswer < (i - 1))
+                    else if (averageRating < (i - 1))
                     {
                         imageFilename = "star00.png";
                     }
                     else
                     {
-                        imageFilename = "star0" + (int)(((imgOffsetMaxAnswer + 1 - i) * 10)) + ".png";
+                        imageFilename = "star0" + (int)(((averageRating + 1 - i) * 10)) + ".png";
                     }
 
                     Logger.Debug("Image Filename for column '" + (i - 1) + "' is '" + imageFilename + "'.");
@@ -1290,11 +1290,11 @@ namespace LanneVia.Views
                     if (singleAnswer.OptionID > 0 && !string.IsNullOrWhiteSpace(singleAnswer.Buddies))
                     {
                         // Friends for rating N go in column N - 1, below the matching star.
-                        var optionId = singleAnswer.OptionID - 1;
+                        var column = singleAnswer.OptionID - 1;
                         var buddies = singleAnswer.Buddies.Split(",".ToCharArray());
                         Logger.Debug("Option '" + singleAnswer.OptionID + "' was selected by " + buddies.Length + " friends.");
 
-                        var wrapLayout = new StackLayout { Orientation = StackOrientation.Vertical };
+                        var friendsColumn = new StackLayout { Orientation = StackOrientation.Vertical };
 
                         int j = 0;
 
@@ -1318,7 +1318,7 @@ namespace LanneVia.Views
 
                                     moreImg.GestureRecognizers.Add(moreGesture);
 
-                                    wrapLayout.Children.Add(moreImg);
+                                    friendsColumn.Children.Add(moreImg);
 
                                     break;
                                 }
@@ -1332,8 +1332,8 @@ namespace LanneVia.Views
                                     }
                                     else
                                     {
-                                        Logger.Debug("Add friend '" + tmpFriendId + "' to column '" + optionId + "'.");
-                                        wrapLayout.Children.Add(General.CreateCircleImage(tmpFriend, true));
+                                        Logger.Debug("Add friend '" + tmpFriendId + "' to column '" + column + "'.");
+                                        friendsColumn.Children.Add(General.CreateCircleImage(tmpFriend, true));
                                         j += 1;
                                     }
                                 }
@@ -1345,7 +1345,7 @@ namespace LanneVia.Views
 
                         }
 
-                        ratingsGrid.Children.Add(wrapLayout, optionId, row);
+                        ratingsGrid.Children.Add(friendsColumn, column, row);
                     }
                 }
             }

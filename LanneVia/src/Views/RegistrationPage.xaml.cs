@@ -208,7 +208,7 @@ namespace LanneVia.Views
             // pass.
             if (!isConnected)
             {
-                await ((NavigableElement)this).Navigation.PushModalAsync(new OfflinePage());
+                await Navigation.PushModalAsync(new OfflinePage());
             }
             else if (!Settings.EmailPageShown)
             {
@@ -340,7 +340,7 @@ namespace LanneVia.Views
 
             if (!isConnected)
             {
-                await ((NavigableElement)this).Navigation.PushModalAsync(new OfflinePage());
+                await Navigation.PushModalAsync(new OfflinePage());
             }
             if (!hasUserId)
             {
@@ -448,7 +448,7 @@ namespace LanneVia.Views
                     if (!Settings.IsInOnboardingProcess)
                     {
                         _logger.Debug("Favorite Team Selection Page is opened as popup so close popup now.");
-                        await ((NavigableElement)this).Navigation.PopModalAsync();
+                        await Navigation.PopModalAsync();
                     }
                     else
                     {

@@ -202,11 +202,10 @@ namespace LanneVia.Views
                     return;
                 }
 
-                var oldValue = string.IsNullOrEmpty(e.NewTextValue) ? string.Empty : e.NewTextValue;
-                var currentValue = string.IsNullOrEmpty(e.OldTextValue) ? string.Empty : e.OldTextValue;
-                // The whitespace check above guarantees at least one character here. Despite the
-                // names, oldValue holds the new text and currentValue holds the previous text.
-                var lastCharacter = oldValue.Substring(oldValue.Length - 1, 1);
+                var newText = string.IsNullOrEmpty(e.NewTextValue) ? string.Empty : e.NewTextValue;
+                var oldText = string.IsNullOrEmpty(e.OldTextValue) ? string.Empty : e.OldTextValue;
+                // The whitespace check above guarantees at least one character here.
+                var lastCharacter = newText.Substring(newText.Length - 1, 1);
 
                 // TagFriend Feature enabled?
                 if (lastCharacter == "@" || isTagging)
@@ -227,14 +226,14 @@ namespace LanneVia.Views
                         this.TagFriendResultsListView.EndRefresh();
 
                         // remember position of the tag mark
-                        lastTagMarkIdx = oldValue.LastIndexOf('@');
+                        lastTagMarkIdx = newText.LastIndexOf('@');
                     }
-                    else if (lastTagMarkIdx > oldValue.Length - 1)
+                    else if (lastTagMarkIdx > newText.Length - 1)
                     {
                         // Deletion of @ 
                         // Go back to normal mode.
                         isTagging = false;
-                        lastTagMarkIdx = oldValue.LastIndexOf('@');
+                        lastTagMarkIdx = newText.LastIndexOf('@');
                         this.TagFriendResultsListView.IsVisible = false;
                         this.TagFriendButton.IsVisible = true;
                     }
@@ -243,7 +242,7 @@ namespace LanneVia.Views
                         // The search text is everything after the tag mark. For example, "Hi @an"
                         // with the mark at 3 gives "an", which is compared case-insensitively
                         // against friend names.
-                        var searchText = oldValue.Substring(lastTagMarkIdx + 1);
+                        var searchText = newText.Substring(lastTagMarkIdx + 1);
                         Logger.Debug("searchText: '" + searchText + "'.");
                         var filteredUsers = from user in userFriends
                                             where user.Name.ToLower().Contains(searchText.ToLower())
@@ -272,20 +271,20 @@ namespace LanneVia.Views
                     // Deleted "@" from comment so that the name list can no longer be displayed
 
                     // do we detect a removal of chars?
-                    if (currentValue.Length > oldValue.Length)
+                    if (oldText.Length > newText.Length)
                     {
                         Logger.Debug("Scan for removed tag");
                         foreach (var user in taggedUsers.ToList())
                         {
                             // Any tagged user whose name no longer appears anywhere in the text
                             // counts as untagged.
-                            if (!oldValue.Contains(user.Name))
+                            if (!newText.Contains(user.Name))
                             {
                                 taggedUsers.Remove(user);
                                 var tagMarker = "@" + user.Name;
                                 // This works on the previous text, removing the whole "@Name"
                                 // marker at once. Setting Text raises TextChanged again.
-                                this.NewCommentText.Text = currentValue.Replace(tagMarker, "");
+                                this.NewCommentText.Text = oldText.Replace(tagMarker, "");
                                 Logger.Debug("Removed friend '" + user.Name + "' from Tagged Users List.");
 
                                 // The untagged user becomes selectable again in the proposal list.
