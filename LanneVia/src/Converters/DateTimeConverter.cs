@@ -11,7 +11,7 @@ namespace LanneVia.Converters
 		{
 			// Value must be a non-null DateTime. ToLocalTime treats an Unspecified kind as UTC
 			// before formatting.
-			return this.relativeDate(((DateTime)value).ToLocalTime());
+			return this.FormatDate(((DateTime)value).ToLocalTime());
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -19,7 +19,7 @@ namespace LanneVia.Converters
 			throw new NotImplementedException();
 		}
 
-		string relativeDate(DateTime localDate)
+		string FormatDate(DateTime localDate)
 		{
 			return General.CreateDateTime(localDate, true, true);
 		}

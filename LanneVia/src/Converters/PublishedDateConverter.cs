@@ -10,7 +10,7 @@ namespace LanneVia.Converters
         {
             // The value must be a DateTime. ToLocalTime treats Unspecified kind as UTC and leaves
             // Local unchanged.
-            return relativeDate(((DateTime)value).ToLocalTime());
+            return FormatDate(((DateTime)value).ToLocalTime());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -18,7 +18,7 @@ namespace LanneVia.Converters
             throw new NotImplementedException();
         }
 
-        private string relativeDate(DateTime localDate)
+        private string FormatDate(DateTime localDate)
         {
             string deDate = "Veröffentlicht am ";
             // "d.M.yyyy" gives no leading zeros for single-digit days or months.

@@ -101,7 +101,7 @@ namespace LanneVia.Views.Static
             IsBusy = true;
             UserDialogs.Instance.ShowLoading("Fehlerbericht wird gesendet...");
 
-            string zipFilepath;
+            string reportFilePath;
             // An empty zipFilename means CreateZipFile gave up, so the report falls back to the
             // live nlog.csv; when that is missing too, an empty path is passed and the report goes
             // out without logs.
@@ -129,24 +129,24 @@ namespace LanneVia.Views.Static
 
                 if (Directory.Exists(folderPath))
                 {
-                    zipFilepath = Path.Combine(folderPath, "nlog.csv");
-                    if (!File.Exists(zipFilepath))
+                    reportFilePath = Path.Combine(folderPath, "nlog.csv");
+                    if (!File.Exists(reportFilePath))
                     {
-                        zipFilepath = string.Empty;
+                        reportFilePath = string.Empty;
                     }
                 }
                 else
                 {
-                    zipFilepath = string.Empty;
+                    reportFilePath = string.Empty;
                 }
             }
             else
             {
                 // Createing the zip file was successfull, use that file
-                zipFilepath = zipFilename;
+                reportFilePath = zipFilename;
             }
 
-            bool reportCreated = await App.dbConnectionManager.PostErrorReportAsync(this.ErrorDetails.Text, this.errorFrequency, zipFilepath, this.EmailAddress.Text);
+            bool reportCreated = await App.dbConnectionManager.PostErrorReportAsync(this.ErrorDetails.Text, this.errorFrequency, reportFilePath, this.EmailAddress.Text);
             // The local archive is deleted only after a successful post and only when an archive
             // was made; the raw nlog.csv fallback is never deleted here. A failed post keeps the
             // zip so a retry can send the same file.

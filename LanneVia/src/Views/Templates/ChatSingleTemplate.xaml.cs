@@ -37,10 +37,10 @@ namespace LanneVia.Views.Templates
 
                 // The tap parameter is bound to UserID in the XAML, so a non-Guid or null binding
                 // throws here before any navigation happens.
-                var UserGUID = (Guid)((TappedEventArgs)e).Parameter;
+                var tappedUserId = (Guid)((TappedEventArgs)e).Parameter;
 
                 // An empty id ends the handler early; the finally block still re-enables the cell.
-                if (UserGUID == Guid.Empty)
+                if (tappedUserId == Guid.Empty)
                 {
                     Logger.Debug("Could not find user id. Nothing to do.");
                     return;
@@ -48,16 +48,16 @@ namespace LanneVia.Views.Templates
 
                 // The signed-in user gets their own editable page, loaded from the local database;
                 // every other id opens the read-only page for that id.
-                if (UserGUID == Helpers.Settings.UserGUID)
+                if (tappedUserId == Helpers.Settings.UserGUID)
                 {
-                    Logger.Debug("Opening UserPage of current user '" + UserGUID.ToString() + "'.");
+                    Logger.Debug("Opening UserPage of current user '" + tappedUserId.ToString() + "'.");
                     UserProfile.UserPage page = new UserProfile.UserPage(await App.dbConnectionManager.GetCurrentUserAsync());
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(page);
                 }
                 else
                 {
-                    Logger.Debug("Opening UserPage of selected user '" + UserGUID.ToString() + "'.");
-                    UserProfile.OtherUserPage page = new UserProfile.OtherUserPage(UserGUID);
+                    Logger.Debug("Opening UserPage of selected user '" + tappedUserId.ToString() + "'.");
+                    UserProfile.OtherUserPage page = new UserProfile.OtherUserPage(tappedUserId);
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(page);
                 }
             }

@@ -24,9 +24,9 @@ namespace LanneVia.Views.Templates
             Logger.Debug("Following User...");
             // Parsing CommandParameter through ToString accepts UserID bound as either a Guid or a
             // string; text that is not a Guid throws here.
-            Guid usToFollow = new Guid(((Button)sender).CommandParameter.ToString());
-            Logger.Debug($"User to follow: '{usToFollow}'.");
-            await ChangeFollow(usToFollow, true);
+            Guid userToFollow = new Guid(((Button)sender).CommandParameter.ToString());
+            Logger.Debug($"User to follow: '{userToFollow}'.");
+            await ChangeFollow(userToFollow, true);
         }
 
         private async void User_TappedAsync(object sender, EventArgs e)

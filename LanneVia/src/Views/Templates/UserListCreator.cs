@@ -283,7 +283,7 @@ namespace LanneVia.Views.Templates
 			if (allUsers.Count > 0)
 			{
 				var even = false;
-				var showFromAccordanceOrAbove = 0;
+				var maxAccordanceShown = 0;
 				if (friendsOnly)
 				{
 					var friends = allUsers.FindAll(u => u.Follow);
@@ -294,23 +294,23 @@ namespace LanneVia.Views.Templates
 					// entry from the end. Example: accordances 10, 20, 30, 40, 50 and
 					// numberOfUsers 2 give index 3, so the threshold is 40.
 					if (friends.Count <= numberOfUsers)
-						showFromAccordanceOrAbove = friends[0].Accordance;
+						maxAccordanceShown = friends[0].Accordance;
 					else
-						showFromAccordanceOrAbove = friends[friends.Count - numberOfUsers].Accordance;
+						maxAccordanceShown = friends[friends.Count - numberOfUsers].Accordance;
 				}
 				else
 				{
 					if (allUsers.Count <= numberOfUsers)
-						showFromAccordanceOrAbove = allUsers[0].Accordance;
+						maxAccordanceShown = allUsers[0].Accordance;
 					else
-						showFromAccordanceOrAbove = allUsers[allUsers.Count - numberOfUsers].Accordance;
+						maxAccordanceShown = allUsers[allUsers.Count - numberOfUsers].Accordance;
 				}
 
 				foreach (var user in allUsers)
 				{
 					// Every user at or below the threshold is shown, so ties with the threshold
 					// value are all included.
-					if (user.Accordance <= showFromAccordanceOrAbove)
+					if (user.Accordance <= maxAccordanceShown)
 					{
 						if (!friendsOnly || user.Follow)
 						{

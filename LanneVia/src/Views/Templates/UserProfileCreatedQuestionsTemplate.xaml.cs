@@ -59,8 +59,8 @@ namespace LanneVia.Views.Templates
                 }
 
                 //Open the selected question.
-                var qvpp = new QuestionSinglePopupPage(q, allOptions, allAnswers);
-                await Navigation.PushModalAsync(qvpp);
+                var singleQuestionPopup = new QuestionSinglePopupPage(q, allOptions, allAnswers);
+                await Navigation.PushModalAsync(singleQuestionPopup);
             }
         }
         public async void OnCompletedCommentsTapped(object sender, EventArgs e)

@@ -102,7 +102,7 @@ namespace LanneVia.Views.UserProfile
             }
 
             // Change display of quesitons and comments on user profile
-            await ShowUserCommentsAsync();
+            await ShowUserCountsAsync();
 
             // Change visibility and color of icons for following and blocked user
             if (user.isBlocked)
@@ -137,7 +137,7 @@ namespace LanneVia.Views.UserProfile
         /// singular and plural wording. It also fetches the followers and followings from the server
         /// each time it runs.
         /// </summary>
-        private async Task ShowUserCommentsAsync()
+        private async Task ShowUserCountsAsync()
         {
             // Show number of questions
             switch (user.QuestionsCreated ?? 0)
@@ -567,7 +567,7 @@ namespace LanneVia.Views.UserProfile
             else
             {
                 // Switching to comments refreshes all counts and follower numbers from the server.
-                await ShowUserCommentsAsync();
+                await ShowUserCountsAsync();
 
                 if (CommentsShowing == 0)
                 {
@@ -891,10 +891,7 @@ namespace LanneVia.Views.UserProfile
                         if (userComments == null)
                         {
                             Logger.Debug(string.Format("Get all {0} comments posted by current user '{1}'.", user.CommentsPosted, user.Name));
-                            // The local name shadows the field; the field is assigned on the next
-                            // line.
-                            List<QuestionCommentsFromUser> userComments = await App.dbConnectionManager.RetrieveAllQuestionCommentsFromUserAsync(userId);
-                            this.userComments = userComments;
+                            this.userComments = await App.dbConnectionManager.RetrieveAllQuestionCommentsFromUserAsync(userId);
                             Logger.Debug(string.Format("Retrieved {0} comments posted by user '{1}' from server.", userComments?.Count, userId));
                         }
                         else

@@ -331,9 +331,9 @@ namespace LanneVia.Views.UserProfile {
 
                     // Next batch end, capped at the list size. For example, with 10 questions and
                     // 4 showing, this gives 8. With 8 showing it gives 12, which is cut to 10.
-                    int currentCount = QuestionsShowing + LoadMoreIncreaseQuestions;
-                    if (currentCount > userQuestions.Count) {
-                        currentCount = userQuestions.Count;
+                    int lastQuestionToDisplay = QuestionsShowing + LoadMoreIncreaseQuestions;
+                    if (lastQuestionToDisplay > userQuestions.Count) {
+                        lastQuestionToDisplay = userQuestions.Count;
                     }
 
                     // The first batch replaces any placeholder label left in the layout.
@@ -342,7 +342,7 @@ namespace LanneVia.Views.UserProfile {
                         ChangeSettings.IsVisible = false;
                     }
 
-                    for (int i = QuestionsShowing; i < currentCount; i++) {
+                    for (int i = QuestionsShowing; i < lastQuestionToDisplay; i++) {
 
                         // Each template receives the whole question list as well as its own item
                         // as binding context.
@@ -350,7 +350,7 @@ namespace LanneVia.Views.UserProfile {
                         createdQuestionsTemplate.BindingContext = userQuestions[i];
                         QuestionsCreatedSL.Children.Add(createdQuestionsTemplate);
                     }
-                    QuestionsShowing = currentCount;
+                    QuestionsShowing = lastQuestionToDisplay;
                     Logger.Debug($"Now showing {QuestionsShowing} user questions.");
                 }
 
@@ -399,9 +399,9 @@ namespace LanneVia.Views.UserProfile {
 
                     // Comments grow in steps of six. For example, with 9 comments, 0 becomes 6 and
                     // then 12, which is cut to 9.
-                    int currentCount = CommentsShowing + LoadMoreIncreaseComments;
-                    if (currentCount > userComments.Count) {
-                        currentCount = userComments.Count;
+                    int lastCommentToDisplay = CommentsShowing + LoadMoreIncreaseComments;
+                    if (lastCommentToDisplay > userComments.Count) {
+                        lastCommentToDisplay = userComments.Count;
                     }
 
                     // The first batch replaces any placeholder label left in the layout.
@@ -410,13 +410,13 @@ namespace LanneVia.Views.UserProfile {
                         ChangeSettings.IsVisible = false;
                     }
 
-                    for (int i = CommentsShowing; i < currentCount; i++) {
+                    for (int i = CommentsShowing; i < lastCommentToDisplay; i++) {
 
                         UserProfileCreatedCommentsTemplate createdCommentsTemplate = new UserProfileCreatedCommentsTemplate();
                         createdCommentsTemplate.BindingContext = userComments[i];
                         CommentsPostedSL.Children.Add(createdCommentsTemplate);
                     }
-                    CommentsShowing = currentCount;
+                    CommentsShowing = lastCommentToDisplay;
                     Logger.Debug($"Now showing {CommentsShowing} user comments.");
                 }
 

@@ -81,9 +81,9 @@ namespace LanneVia.Views.UserProfile
                 // Clearing first keeps a repeated search from appending to the previous list.
                 SearchFriendsResultStackLayout.Children.Clear();
 
-                foreach (Xamarin.Forms.View AV in result)
+                foreach (Xamarin.Forms.View userView in result)
                 {
-                    SearchFriendsResultStackLayout.Children.Add(AV);
+                    SearchFriendsResultStackLayout.Children.Add(userView);
                 }
 
                 SearchFriendsResultStackLayout.IsVisible = true;

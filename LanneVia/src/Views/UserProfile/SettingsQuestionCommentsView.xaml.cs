@@ -56,9 +56,9 @@ namespace LanneVia.Views.UserProfile
                 // The Enabled image's current source is the only record of the shown state, so
                 // this is true when "on" is currently displayed; equal to the tapped value means
                 // no change.
-                bool updateOnServerRequired = showMyQuestionsEnabled.Source.ToString().Contains(filenameSelected);
+                bool isShownAsEnabled = showMyQuestionsEnabled.Source.ToString().Contains(filenameSelected);
 
-                if (switchEnabled == updateOnServerRequired)
+                if (switchEnabled == isShownAsEnabled)
                 {
                     Logger.Debug("Nothing to do. Show My Questions is already set to '" + switchEnabled + "'.");
                     return;
@@ -86,9 +86,9 @@ namespace LanneVia.Views.UserProfile
             try
             {
                 bool switchEnabled = Convert.ToBoolean(((TappedEventArgs)e).Parameter);
-                bool updateOnServerRequired = showMyCommentsEnabled.Source.ToString().Contains(filenameSelected);
+                bool isShownAsEnabled = showMyCommentsEnabled.Source.ToString().Contains(filenameSelected);
 
-                if (switchEnabled == updateOnServerRequired)
+                if (switchEnabled == isShownAsEnabled)
                 {
                     Logger.Debug("Nothing to do. Show My Comments is already set to '" + switchEnabled + "'.");
                     return;
@@ -113,9 +113,9 @@ namespace LanneVia.Views.UserProfile
             try
             {
                 bool switchEnabled = Convert.ToBoolean(((TappedEventArgs)e).Parameter);
-                bool updateOnServerRequired = showMyRankEnabled.Source.ToString().Contains(filenameSelected);
+                bool isShownAsEnabled = showMyRankEnabled.Source.ToString().Contains(filenameSelected);
 
-                if (switchEnabled == updateOnServerRequired)
+                if (switchEnabled == isShownAsEnabled)
                 {
                     Logger.Debug("Nothing to do. Show My Rank is already set to '" + switchEnabled + "'.");
                     return;
