@@ -43,13 +43,13 @@ namespace LanneVia.Views
             {
                 emailEntry.Text = email;
             }
-
-            NavigationPage.SetHasNavigationBar(this, false);
-            // The stored current user's email is used only when no email parameter was given.
-            if (string.IsNullOrEmpty(email))
+            else
             {
+                // The stored current user's email is used only when no email parameter was given.
                 emailEntry.Text = Helpers.Settings.CurrentUser.Email;
             }
+
+            NavigationPage.SetHasNavigationBar(this, false);
         }
 
         protected override void OnAppearing()

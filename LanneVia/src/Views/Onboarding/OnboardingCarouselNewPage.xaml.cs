@@ -241,19 +241,13 @@ namespace LanneVia.Views.Onboarding
                     General.TrackDebugEvent("Could not find existing user during onboarding for device id " + CrossDeviceInfo.Current.Id + " on server....??");
 
                     await Navigation.PushModalAsync(new OfflinePage());
+                    return;
                 }
                 else
                 {
                     _logger.Debug("Login was successfull. User ID is '" + newUserGUID.ToString() + "'.");
                     General.TrackDebugEvent("Login was successful during onboarding. User ID is '" + newUserGUID.ToString() + "'.");
                     Settings.UserGUID = newUserGUID;
-
-                    // User options must be loaded before the team page can list teams in OnAppearing.
-                    if (!await General.updateTableAsync(General.UpdateRequests.UserOptions, true, false, false))
-                    {
-                        _logger.Debug("Table was not updated");
-                        await Navigation.PushModalAsync(new OfflinePage());
-                    }
                 }
             }
             else
@@ -264,13 +258,13 @@ namespace LanneVia.Views.Onboarding
                 // The new ID is also written to the local database through a login. The returned
                 // ID is not needed.
                 _ = await App.dbConnectionManager.LoginUser(newUserGUID); // Update UserId in Local DB
+            }
 
-                // User options must be loaded before the team page can list teams in OnAppearing.
-                if (!await General.updateTableAsync(General.UpdateRequests.UserOptions, true, false, false))
-                {
-                    _logger.Debug("Table was not updated");
-                    await Navigation.PushModalAsync(new OfflinePage());
-                }
+            // User options must be loaded before the team page can list teams in OnAppearing.
+            if (!await General.updateTableAsync(General.UpdateRequests.UserOptions, true, false, false))
+            {
+                _logger.Debug("Table was not updated");
+                await Navigation.PushModalAsync(new OfflinePage());
             }
         }
 
