@@ -159,17 +159,26 @@ namespace LanneVia.Tests
         public void MultiRatingFreeTextAndLinkAnswersFollowTheirRules()
         {
             StartOnboarded();
+            // A followed fan has no opinion on the BVB's start, which has no star to show the fan under.
+            var fan = new Fan(Backend);
+            fan.Post("api/questionanswer", new { QuestionID = new Guid("028cd884-a398-40fc-a968-cf781c87e82d"), Answer = 0 });
+            Fan.AppUser(Backend).Follow(fan.Id);
+            int players = Local(Competitions).TotalAnswers;
             Tap("Welche Wettbewerbe schaust du");
             // Nothing selected: nothing is sent.
             TapLabel("Senden");
             Assert.Null(Local(Competitions).AnsweredByCurrentUser);
-            foreach (string option in new[] { "Bundesliga", "Champions League", "Europa League", "Nationalelf" })
+            // The order number goes, the option's own brackets stay.
+            TapLabel("Nationalelf (DFB)");
+            TapLabel("Nationalelf (DFB) (1)");
+            foreach (string option in new[] { "Bundesliga", "Champions League", "Europa League", "Nationalelf (DFB)" })
                 TapLabel(option);
             // At most MaxAllowedAnswers (3) are taken.
             TapLabel("[3] Senden");
             Assert.True(Percent("Europa League") > 0);
             Assert.Equal(-1, Local(Competitions).AnsweredByCurrentUser);
             Assert.Equal("1;2;3", Local(Competitions).AnsweredByCurrentUserMulti);
+            Assert.Equal(players + 1, Local(Competitions).TotalAnswers);
 
             Do("swipe " + Find("carousel") + " left");
             Assert.Contains("Wie bewertest du den Saisonstart des BVB?", Screen);
@@ -341,7 +350,7 @@ namespace LanneVia.Tests
             StartOnboarded();
             // Answering an interest question (config InterestsQuestionIds) reloads the inbox on the way back.
             Tap("Welche Wettbewerbe schaust du");
-            TapLabel("Nationalelf");
+            TapLabel("Nationalelf (DFB)");
             TapLabel("[1] Senden");
             Assert.True(Settings.ReloadQuestionsDueToInterestsChanges);
             Assert.Contains("[loading] Wir sortieren die Fragen-Inbox jetzt nach deinen Interessen", HandOff("back"));

@@ -579,8 +579,9 @@ namespace LanneVia.Data
             if (q != null)
             {
                 Logger.Debug($"Updating internal question '{q.Question}' with new count of total answers.");
-                // TotalAnswers is set to the number of answer rows returned for this question.
-                q.TotalAnswers = allAnswers.Count();
+                // The answer rows hold percentages, not counts, so a first answer of the user
+                // adds one to the question's count of answers.
+                q.TotalAnswers += q.AnsweredByCurrentUser == null ? 1 : 0;
                 q.AnsweredByCurrentUser = answeredByCurrentUser;
                 q.AnsweredByCurrentUserMulti = answeredByCurrentUserMulti;
                 await conn.UpdateAsync(q);
