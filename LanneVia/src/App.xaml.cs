@@ -495,6 +495,9 @@ namespace LanneVia
             Logger.Debug(logDetail);
             Logger.Debug($"App is running in foreground: {Settings.IsAppInForeground}.");
 
+            // A push without custom data is read as one with none of the keys below.
+            notificationData = notificationData ?? new Dictionary<string, string>();
+
             // When "type" is missing, type stays null and no case matches; only the news read
             // marking below can still run.
             notificationData.TryGetValue("type", out string type);

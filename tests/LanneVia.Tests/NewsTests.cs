@@ -155,6 +155,9 @@ namespace LanneVia.Tests
             // An unknown media news opens nothing and leaves no empty page behind.
             Do($"push medianews {Guid.NewGuid()} tap");
             Assert.Contains("== RootPage", Screen);
+
+            // A push without custom data opens nothing either.
+            Assert.True(Run(async () => { await Phone.App.HandlePushReceivedAsync(null, true); return true; }));
         }
 
         [Fact]
