@@ -130,10 +130,76 @@ namespace LanneVia.Views.Onboarding
         private async Task<List<UserOptions>> GetAllClubs()
         {
             // allClubs is filled only once per view instance. While a first fill is running, a
-            // second caller gets the partly built list back instead of waiting for it.
-            if (allClubs.Count == 0 && !allClubsAreBusy)
+            // second caller waits for it, so a search never runs on a partly built list.
+            while (allClubsAreBusy)
+            {
+                await Task.Delay(100);
+            }
+            if (allClubs.Count == 0)
             {
                 allClubsAreBusy = true;
+                try
+                {
+                    // Update complete leagues/clubs table to have latest information (no user information, just all possible leagues/clubs)
+                    if (Settings.isUpdateNecessary(Settings.LastRetrievalUserOptions, 60 * 24))
+                    {
+                        // Update table
+                        _logger.Debug("Updating List of all available options...");
+                        await General.updateTableAsync(General.UpdateRequests.UserOptions, false, true, false);
+
+                        int numberOfFavoriteTeamsAfterUpdate = await App.dbConnectionManager.CountAllFavoriteTeams();
+                        _logger.Debug("Now " + numberOfFavoriteTeamsAfterUpdate + " favorite teams are available.");
+                    }
+                    else
+                    {
+                        _logger.Debug("No need to refresh List of Favorite Teams because last update was on " + Settings.LastRetrievalUserOptions.ToString(CultureInfo.CurrentCulture) + ".");
+                    }
+
+                    // Get all available leagues
+                    List<UserOptions> leagues = await App.dbConnectionManager.GetAllFavoriteTeamsLeaguesAsync();
+
+                    List<UserOptions> clubs = new List<UserOptions>();
+                    foreach (UserOptions currentLeague in leagues)
+                    {
+                        // Get every team from the current league and add it to clubs
+                        _logger.Debug("Processing League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
+                        List<UserOptions> clubsInLeague = await App.dbConnectionManager.GetAllFavoriteTeamsAsync(currentLeague.OptionCategory);
+                        _logger.Debug("Found " + clubsInLeague.Count + " teams for league '" + currentLeague.OptionCategory + "'.");
+
+                        // Merge Lists
+                        clubs = clubs.Concat(clubsInLeague).ToList();
+                    }
+                    // Only a complete list is kept, so a failed fill is tried again by the next search.
+                    allClubs = clubs;
+                }
+                finally
+                {
+                    allClubsAreBusy = false;
+                }
+            }
+            return allClubs;
+        }
+
+        private async Task SetDataAsync(bool showProLeagues, bool showAmateurLeagues, bool showEuropeanLeagues)
+        {
+            _logger.Debug("Start Setting Data.");
+            // Waits in 500 ms steps while another load runs, so two overlapping tab taps never
+            // fill the list at the same time. The flag is cleared also when a load throws.
+            while (dataSetting)
+            {
+                await Task.Delay(500);
+            }
+            dataSetting = true;
+            try
+            {
+                this.tabsStackLayout.IsVisible = true;
+                ObservableCollection<UserOptionsGrouped> clubsGrouped = new ObservableCollection<UserOptionsGrouped>();
+
+                // Empties the list before the awaits below, so stale clubs from the previous tab are
+                // not shown or selectable while the new data loads.
+                this.clubsCollectionView.ItemsSource = new ObservableCollection<UserOptionsGrouped>();
+                // Sends false so listeners treat the current choice as gone while the list is rebuilt.
+                MessagingCenter.Send<FavoriteTeamSelectionView, bool>(this, "Club-Changed", false);
 
                 // Update complete leagues/clubs table to have latest information (no user information, just all possible leagues/clubs)
                 if (Settings.isUpdateNecessary(Settings.LastRetrievalUserOptions, 60 * 24))
@@ -152,102 +218,51 @@ namespace LanneVia.Views.Onboarding
 
                 // Get all available leagues
                 List<UserOptions> leagues = await App.dbConnectionManager.GetAllFavoriteTeamsLeaguesAsync();
+                _logger.Debug("" + leagues.Count() + " leagues are available. Show Pro Leagues: " + showProLeagues + ". Show Amateur Leagues: " + showAmateurLeagues + ". Show European Leagues: " + showEuropeanLeagues + ".");
 
-                foreach (UserOptions currentLeague in leagues)
+
+                // Log current user's favorite team
+                User currentUser = Settings.CurrentUser;
+                if (currentUser == null)
                 {
-                    // Get every team from the current league and add it to allClubs
-                    _logger.Debug("Processing League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
-                    List<UserOptions> clubsInLeague = await App.dbConnectionManager.GetAllFavoriteTeamsAsync(currentLeague.OptionCategory);
-                    _logger.Debug("Found " + clubsInLeague.Count + " teams for league '" + currentLeague.OptionCategory + "'.");
-
-                    // Merge Lists
-                    allClubs = allClubs.Concat(clubsInLeague).ToList();
+                    _logger.Debug("Current user is not set yet (onboarding) so there is no favorite team for user yet.");
                 }
-                allClubsAreBusy = false;
-            }
-            return allClubs;
-        }
-
-        private async Task SetDataAsync(bool showProLeagues, bool showAmateurLeagues, bool showEuropeanLeagues)
-        {
-            _logger.Debug("Start Setting Data.");
-            // Waits in 500 ms steps while another load runs, so two overlapping tab taps never
-            // fill the list at the same time. The flag is only cleared on the normal path, so an
-            // exception in a later await leaves every future call waiting here.
-            while (dataSetting)
-            {
-                await Task.Delay(500);
-            }
-            dataSetting = true;
-
-            this.tabsStackLayout.IsVisible = true;
-            ObservableCollection<UserOptionsGrouped> clubsGrouped = new ObservableCollection<UserOptionsGrouped>();
-
-            // Empties the list before the awaits below, so stale clubs from the previous tab are
-            // not shown or selectable while the new data loads.
-            this.clubsCollectionView.ItemsSource = new ObservableCollection<UserOptionsGrouped>();
-            // Sends false so listeners treat the current choice as gone while the list is rebuilt.
-            MessagingCenter.Send<FavoriteTeamSelectionView, bool>(this, "Club-Changed", false);
-
-            // Update complete leagues/clubs table to have latest information (no user information, just all possible leagues/clubs)
-            if (Settings.isUpdateNecessary(Settings.LastRetrievalUserOptions, 60 * 24))
-            {
-                // Update table
-                _logger.Debug("Updating List of all available options...");
-                await General.updateTableAsync(General.UpdateRequests.UserOptions, false, true, false);
-
-                int numberOfFavoriteTeamsAfterUpdate = await App.dbConnectionManager.CountAllFavoriteTeams();
-                _logger.Debug("Now " + numberOfFavoriteTeamsAfterUpdate + " favorite teams are available.");
-            }
-            else
-            {
-                _logger.Debug("No need to refresh List of Favorite Teams because last update was on " + Settings.LastRetrievalUserOptions.ToString(CultureInfo.CurrentCulture) + ".");
-            }
-
-            // Get all available leagues
-            List<UserOptions> leagues = await App.dbConnectionManager.GetAllFavoriteTeamsLeaguesAsync();
-            _logger.Debug("" + leagues.Count() + " leagues are available. Show Pro Leagues: " + showProLeagues + ". Show Amateur Leagues: " + showAmateurLeagues + ". Show European Leagues: " + showEuropeanLeagues + ".");
-
-
-            // Log current user's favorite team
-            User currentUser = Settings.CurrentUser;
-            if (currentUser == null)
-            {
-                _logger.Debug("Current user is not set yet (onboarding) so there is no favorite team for user yet.");
-            }
-            else if (string.IsNullOrWhiteSpace(currentUser.MyTeam))
-            {
-                _logger.Debug("Current user has no favorite team yet.");
-            }
-            else
-            {
-                _logger.Debug("Current user already has a favorite team: " + currentUser.MyTeam + ".");
-            }
-
-            foreach (UserOptions currentLeague in leagues)
-            {
-                // Get every team from the current league and add it to clubsGrouped
-                if (showProLeagues == true && currentLeague.OptionCategorySort <= 3 ||
-                    showAmateurLeagues == true && currentLeague.OptionCategorySort >= 4 && currentLeague.OptionCategorySort <= 8 ||
-                    showEuropeanLeagues == true && currentLeague.OptionCategorySort >= 9 && currentLeague.OptionCategorySort <= 16 ||
-                    showAmateurLeagues == true && currentLeague.OptionCategorySort == 17)
+                else if (string.IsNullOrWhiteSpace(currentUser.MyTeam))
                 {
-                    _logger.Debug("Processing League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
-                    List<UserOptions> clubsInLeague = await App.dbConnectionManager.GetAllFavoriteTeamsAsync(currentLeague.OptionCategory);
-                    _logger.Debug("Found " + clubsInLeague.Count + " teams for league '" + currentLeague.OptionCategory + "'.");
-                    UserOptionsGrouped clubsInLeagueGrouped = new UserOptionsGrouped(currentLeague.OptionCategory, clubsInLeague);
-
-                    clubsGrouped.Add(clubsInLeagueGrouped);
+                    _logger.Debug("Current user has no favorite team yet.");
                 }
                 else
                 {
-                    _logger.Debug("Skipping League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
+                    _logger.Debug("Current user already has a favorite team: " + currentUser.MyTeam + ".");
                 }
+
+                foreach (UserOptions currentLeague in leagues)
+                {
+                    // Get every team from the current league and add it to clubsGrouped
+                    if (showProLeagues == true && currentLeague.OptionCategorySort <= 3 ||
+                        showAmateurLeagues == true && currentLeague.OptionCategorySort >= 4 && currentLeague.OptionCategorySort <= 8 ||
+                        showEuropeanLeagues == true && currentLeague.OptionCategorySort >= 9 && currentLeague.OptionCategorySort <= 16 ||
+                        showAmateurLeagues == true && currentLeague.OptionCategorySort == 17)
+                    {
+                        _logger.Debug("Processing League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
+                        List<UserOptions> clubsInLeague = await App.dbConnectionManager.GetAllFavoriteTeamsAsync(currentLeague.OptionCategory);
+                        _logger.Debug("Found " + clubsInLeague.Count + " teams for league '" + currentLeague.OptionCategory + "'.");
+                        UserOptionsGrouped clubsInLeagueGrouped = new UserOptionsGrouped(currentLeague.OptionCategory, clubsInLeague);
+
+                        clubsGrouped.Add(clubsInLeagueGrouped);
+                    }
+                    else
+                    {
+                        _logger.Debug("Skipping League " + currentLeague.OptionCategorySort + ": '" + currentLeague.OptionCategory + "'.");
+                    }
+                }
+
+                this.clubsCollectionView.ItemsSource = clubsGrouped;
             }
-
-            this.clubsCollectionView.ItemsSource = clubsGrouped;
-
-            dataSetting = false;
+            finally
+            {
+                dataSetting = false;
+            }
             _logger.Debug("Finished Setting Data.");
         }
 

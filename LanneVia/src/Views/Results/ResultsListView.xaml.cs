@@ -157,7 +157,7 @@ namespace LanneVia.Views.Results
                 {
                     Logger.Debug($"User is currently not on Search Page.");
 
-                    List<Questions> questions = this.allCompletedQuestions.ItemsSource as List<Questions>;
+                    List<Questions> questions = (this.allCompletedQuestions.ItemsSource as List<Questions>).ToList();
 
                     Logger.Debug($"Remove quiz questions from currently {questions.Count} questions.");
                     questions.RemoveAll(q => q.QuizRoundID != null);
@@ -424,10 +424,9 @@ namespace LanneVia.Views.Results
                     {
                         Logger.Debug($"User is currently not on Search Page.");
 
-                        // This is the list bound as ItemsSource. RemoveAll changes that same
-                        // instance, so the quiz and advert entries also disappear from the bound
-                        // list.
-                        List<Questions> questions = this.allCompletedQuestions.ItemsSource as List<Questions>;
+                        // A copy of the list bound as ItemsSource, so removing the quiz and advert
+                        // entries below leaves the bound list and its snapshot as they are.
+                        List<Questions> questions = (this.allCompletedQuestions.ItemsSource as List<Questions>).ToList();
 
                         Logger.Debug($"Remove quiz questions from currently {questions.Count} questions.");
                         // Questions that belong to a quiz round are dropped so that the carousel
@@ -492,14 +491,12 @@ namespace LanneVia.Views.Results
         {
             Logger.Debug($"Scroll to question '{id}'.");
             // The scroll is queued on the UI thread, so the lookup below uses whatever ItemsSource
-            // and LastSeenQuestionId hold when the queued action runs, not when this method is
-            // called.
+            // holds when the queued action runs, not when this method is called.
             Device.BeginInvokeOnMainThread(() =>
             {
                 var allQuestions = this.allCompletedQuestions.ItemsSource as List<Questions>;
-                // Nothing scrolls while LastSeenQuestionId is Guid.Empty, whatever id is passed
-                // in.
-                if (allQuestions != null && Settings.LastSeenQuestionId != Guid.Empty)
+                // Nothing scrolls for an empty id, such as no last seen question.
+                if (allQuestions != null && id != Guid.Empty)
                 {
                     foreach (Questions q in allQuestions)
                     {

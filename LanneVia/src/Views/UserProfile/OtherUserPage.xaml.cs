@@ -857,13 +857,13 @@ namespace LanneVia.Views.UserProfile
                 {
                     DisplayMoreComments();
                 }
-                // HideLoading is only reached on success; an exception is rethrown with the
-                // loading dialog still shown.
                 UserDialogs.Instance.HideLoading();
                 return true;
             }
             catch (Exception)
             {
+                // The loading dialog is closed before an exception is rethrown.
+                UserDialogs.Instance.HideLoading();
                 throw;
             }
         }
