@@ -925,6 +925,8 @@ namespace LanneVia.Views.UserProfile
             }
             catch (Exception)
             {
+                // The loading dialog is closed before an exception is rethrown.
+                UserDialogs.Instance.HideLoading();
                 throw;
             }
         }
